@@ -1,0 +1,45 @@
+namespace Belririo.AML.Web
+{
+	using System;
+	using System.Web;
+	using System.Web.UI.WebControls;
+	using System.Web.UI.HtmlControls;
+    
+	using Belririo;
+	using Belririo.Web.UI;
+	using Belririo.AML;
+	using Belririo.AML.Engine; 
+
+	public class Footer : System.Web.UI.UserControl
+	{		
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+
+		}
+
+		public string AffCode
+		{
+			get{return RemoteController.Remote.AML.AffiliationCode;}
+		}
+
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		///		Required method for Designer support - do not modify
+		///		the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

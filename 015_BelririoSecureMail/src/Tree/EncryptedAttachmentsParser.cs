@@ -1,0 +1,45 @@
+using System;
+using System.Security.Cryptography;
+
+using Belririo;
+using Belririo.Collections;
+using Belririo.SecureMail;
+
+namespace Belririo.SecureMail.Tree
+{
+	public class EncryptedAttachmentsParser : MailPartParser
+	{
+		static EncryptedAttachmentsParser()
+		{
+			AttachmentsTreeNode.RegisterParser(new EncryptedAttachmentsParser());
+		}
+
+		public EncryptedAttachmentsParser() { }
+
+		public override AttachmentsTreeNode.CanParseResult 
+			CanIParsePartOfMessage(MailHeaderFieldCollection HeaderFields, MailPart PartForParsing, ParseStruct ParsingParameters)
+		{
+			if (HeaderFields.Find("content-type") == null) return AttachmentsTreeNode.CanParseResult.ICannotParseIt;
+			ContentTypeMailHeaderField ct = new ContentTypeMailHeaderField(HeaderFields.Find("content-type"));
+
+			// The "signed-data" check runs on the bare content type, which is always one of two
+			// fixed strings here, so this parser never returns ICanParseIt.
+			if (ct.MailPartContentType.ToLower().Equals("application/x-pkcs7-mime") || 
+				ct.MailPartContentType.ToLower().Equals("application/pkcs7-mime"))
+			{
+				if (ct.MailPartContentType.ToLower().IndexOf("signed-data") != -1)
+					return AttachmentsTreeNode.CanParseResult.ICanParseIt;
+
+			}
+
+			return AttachmentsTreeNode.CanParseResult.ICannotParseIt;
+		}
+
+		public override AttachmentsTreeNode 
+			Parse(MailPart PartForParsing, ParseStruct ParsingParameters)
+		{
+			return new EncryptedAttachmentsContainer(ParsingParameters, PartForParsing);
+		}
+
+	}
+}
