@@ -53,6 +53,14 @@ namespace Belririo {
 
 		#endregion
 
+		public static int ToInt32(object oValue) {
+			return System.Convert.ToInt32(oValue);
+		}
+
+		public static long ToInt64(object oValue) {
+			return System.Convert.ToInt64(oValue);
+		}
+
 		public static string ToBase64String(byte[] aBuffer, int nMaxLineLength) {
 			if (aBuffer == null) {
 				return null;

@@ -239,7 +239,7 @@ namespace Belririo.AML.Engine
 			oBuffer.Add(Encoding.UTF8.GetBytes(strToAuthenticate));
 			SHA1CryptoServiceProvider oHashProvider = new SHA1CryptoServiceProvider();
 			byte[] aBuffer = oHashProvider.ComputeHash(oBuffer.Join());
-			return Convert.ToBase64String(aBuffer);
+			return System.Convert.ToBase64String(aBuffer);
 		}
 
 		#region Successful Posts
@@ -421,7 +421,7 @@ namespace Belririo.AML.Engine
             byte[] aBytes = new byte[21];
             using (RNGCryptoServiceProvider oRandomizer = new RNGCryptoServiceProvider())
                 oRandomizer.GetBytes(aBytes);
-            return Regex.Replace(Convert.ToBase64String(aBytes), @"[^A-Za-z0-9]", "");
+            return Regex.Replace(System.Convert.ToBase64String(aBytes), @"[^A-Za-z0-9]", "");
         }
 
         public void SetPassword(string strPassword)
