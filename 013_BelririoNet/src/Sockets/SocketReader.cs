@@ -117,8 +117,8 @@ namespace Belririo.Net.Sockets
 			}
 			catch(SocketException exc)
 			{
-				// if error is not timeout, send it along to the caller
-				if( (int) SocketErrorCodes.TimedOut != exc.ErrorCode )
+				// if error is not timeout (Mono reports a receive timeout as WouldBlock), send it along to the caller
+				if( (int) SocketErrorCodes.TimedOut != exc.ErrorCode && SocketError.WouldBlock != exc.SocketErrorCode )
 					throw exc;
 			}
 
