@@ -13,7 +13,7 @@ namespace Catonet
 	{
 		private bool m_end;
 		private DotNetRequest m_worker;
-		private int m_waitEvent;
+		private System.Threading.ManualResetEvent m_waitEvent;
 
 		[DllImport("kernel32", EntryPoint = "WaitForSingleObject", CharSet = CharSet.Ansi, ExactSpelling = true, SetLastError = true)]
 		public static extern int WaitForSingleObject(int hHandle, int dwMilliseconds);
@@ -44,7 +44,7 @@ namespace Catonet
 				{
 					// The event is manual-reset, so it stays signalled from the last request until
 					// it is reset here, before the runtime can call EndOfRequest.
-					ResetEvent(m_waitEvent);
+					m_waitEvent.Reset();
 					m_worker.InitClass(this, ServerObject, RequestObject, ResponseObject);
 					if( m_worker.DebugOn )
 						m_worker.TTrace("[New request for] " + (string)RequestObject.GetType().InvokeMember("RequestPage", BindingFlags.GetProperty, null, RequestObject, null));
@@ -52,7 +52,7 @@ namespace Catonet
 					HttpRuntime.ProcessRequest(m_worker);
 					// HttpRuntime.ProcessRequest can return before the page finishes. This wait
 					// holds the caller until SignalFinishRequest sets the event, with no timeout.
-					WaitForSingleObject(m_waitEvent, -1);
+					m_waitEvent.WaitOne();
 					break;
 				}
 				catch(AppDomainUnloadedException)
@@ -75,15 +75,15 @@ namespace Catonet
 		public void SignalFinishRequest()
 		{
 			m_end = true;
-			SetEvent(m_waitEvent);
+			m_waitEvent.Set();
 		}
 
 		public DotNETServer()
 		{
 			m_worker = new DotNetRequest();
 
-			// Manual-reset event, initially unsignalled and unnamed. The handle is kept as an int.
-			m_waitEvent = CreateEvent(0,1,0,0);
+			// Manual-reset event, initially unsignalled.
+			m_waitEvent = new System.Threading.ManualResetEvent(false);
 		}
 	}
 }

@@ -274,7 +274,7 @@ namespace Belririo.AML.Engine
 
                         if(oUnknownLists.Count>0){
                             foreach(string strUnknownListEmail in oUnknownLists)
-                                Transmitter.NewReport(Transmitter.ReportType.UnDelivedInbox_ListUnknown, strSender, strUnknownListEmail);
+                                Transmitter.NewReport(Transmitter.ReportType.ListWithRecipientsEmailNotFound, strSender, strUnknownListEmail);
                         }
                         List[] aLists = new List[oLists.Count];
                         int nCounter = 0;

@@ -251,9 +251,9 @@ namespace Belririo.AML.Engine
 				// string with PadLeft(10). For example, list 7 and message 42 give "         7
 				// 42".
 				oIndex.add("ID_IDX",				"STR(List,10)+STR(Message,10)",	"",	(short)(-340));
-				// Filtered index: it holds only rows whose State equals WaitingForListExpiration.
+				// Filtered index: it holds only rows whose State equals WaitingForModeration.
 				// GetListWaybillsReachedTimeout walks it without checking State again.
-				oIndex.add("TQ_IDX",				"State",	"State = '" + (int)ListWaybill.States.WaitingForListExpiration + "'",		(short)0);					
+				oIndex.add("TQ_IDX",				"State",	"State = '" + (int)ListWaybill.States.WaitingForModeration + "'",		(short)0);					
 				// Unfiltered index on State.
 				oIndex.add("State_IDX",				"State",	"",		(short)0);
 
@@ -741,7 +741,7 @@ namespace Belririo.AML.Engine
 				//creating indexes
 				oIndex.add("ID_IDX",				"ID",		"",		(short)(-340));
 				// Holds only groupings waiting to be resent, ordered by Time.
-				oIndex.add("Resent_IDX",			"Time",		"State = '" + (int)Grouping.State.WaitingForResending + "'",		(short)0);
+				oIndex.add("Resent_IDX",			"Time",		"State = '" + (int)Grouping.State.TemporarilyNotSent + "'",		(short)0);
 
 				int nRes = oGroupingTable.create(ref oCodeBase, TableNames[(int)Tables.Grouping], ref oFields, ref oIndex);
 
@@ -2368,7 +2368,7 @@ namespace Belririo.AML.Engine
 			CodeBase.Field4 oField = new CodeBase.Field4(oTable, "Message");
 			oField.assignInt(nMessageID);
 			oField = new CodeBase.Field4(oTable, "State");
-			oField.assign(((int)MessageWaybill.States.NoAction).ToString());
+			oField.assign(((int)MessageWaybill.States.Created).ToString());
 			oField = new CodeBase.Field4(oTable, "SelfModer");
 			oField.assignDateTime(DateTime.MinValue.ToString(m_strCodeBaseDateFormat));
 			oField = new CodeBase.Field4(oTable, "Timeout");
@@ -2399,7 +2399,7 @@ namespace Belririo.AML.Engine
 		#region ListWaybill
 
 		/// <summary>
-		/// Returns the list waybills in the WaitingForListExpiration state whose Timeout is already
+		/// Returns the list waybills in the WaitingForModeration state whose Timeout is already
 		/// earlier than now. Equal to now does not yet count.
 		/// </summary>
 		public ArrayList GetListWaybillsReachedTimeout()
@@ -2414,7 +2414,7 @@ namespace Belririo.AML.Engine
 			oTable.select("TQ_IDX");
             CodeBase.Field4 oTimeout = new CodeBase.Field4(oTable, "Timeout");
 			
-			String strTmp = ((int)ListWaybill.States.WaitingForListExpiration).ToString();
+			String strTmp = ((int)ListWaybill.States.WaitingForModeration).ToString();
 			// TQ_IDX contains only waiting rows, so the seek starts at the first one and seekNext
 			// stops after the last.
 			int nRes = oTable.seek(strTmp);
@@ -3637,7 +3637,7 @@ namespace Belririo.AML.Engine
 			CodeBase.Data4 oTable = new CodeBase.Data4();
 			int nRealLid = nLID;
 			// make a list id as zero if sending is single or adaptive
-            if (eSubsMode == SubscribeMethod.Single || eSubsMode == SubscribeMethod.Adaptive)
+            if (eSubsMode == SubscribeMethod.Direct || eSubsMode == SubscribeMethod.Adaptive)
             {
                 nLID = 0;
             }
@@ -3769,7 +3769,7 @@ namespace Belririo.AML.Engine
 			CodeBase.Field4 oTimeField = new CodeBase.Field4(oTable, "Time");
 			CodeBase.Field4 oStateField = new CodeBase.Field4(oTable, "State");
 
-			char chState = ((int)Grouping.State.WaitingForResending).ToString()[0];
+			char chState = ((int)Grouping.State.TemporarilyNotSent).ToString()[0];
 			
 			int nID = -1;
 
@@ -3823,13 +3823,13 @@ namespace Belririo.AML.Engine
 			CodeBase.Field4 oField = new CodeBase.Field4(oTable, "ID");
 			oField.assignInt(nID);
 			oField = new CodeBase.Field4(oTable, "State");
-			oField.assignInt((int)Grouping.State.WaitingForMessage);
+			oField.assignInt((int)Grouping.State.Created);
 			oField = new CodeBase.Field4(oTable, "SubsMode");
-			oField.assignInt((int)SubscribeMethod.Single);
+			oField.assignInt((int)SubscribeMethod.Direct);
 			oField = new CodeBase.Field4(oTable, "Indexed");
 			oField.assignInt(0);
 			oField = new CodeBase.Field4(oTable, "ErrorType");
-			oField.assignInt((int)Grouping.Error.NoErrors);
+			oField.assignInt((int)Grouping.Error.None);
 			oField = new CodeBase.Field4(oTable, "Time");
 			oField.assignDateTime(DateTime.MinValue.ToString(m_strCodeBaseDateFormat));
 			oField = new CodeBase.Field4(oTable, "Recipient");
@@ -3890,16 +3890,16 @@ namespace Belririo.AML.Engine
 			oTable.top();
 
 			int nRes = 0;
-			// Groupings left in Sending state are moved to resend. Attempt 0 becomes 1, and higher
+			// Groupings left in Processing state are moved to resend. Attempt 0 becomes 1, and higher
 			// attempts stay the same. The delay is SENDING_STEPS[attempt - 1] minutes, counted
 			// from now; for example, attempt 3 waits SENDING_STEPS[2].
-			char chState = ((int)Grouping.State.Sending).ToString()[0];
+			char chState = ((int)Grouping.State.Processing).ToString()[0];
 			while(nRes == 0)
 			{
 				if(oState.getChar() == chState)
 				{
 					oTable.lockAll();
-					oState.assign(((int)Grouping.State.WaitingForResending).ToString());
+					oState.assign(((int)Grouping.State.TemporarilyNotSent).ToString());
 					int i = oAttempt.getInt() - 1;
 					if(i<0)
 						i=0;

@@ -207,7 +207,7 @@ namespace Belririo.AML.Engine
 					{
 						// Every moderator whose report is accepted gets a request; the supervisor
 						// is used only when no report was accepted.
-						if (Transmitter.NewReport(Transmitter.ReportType.ApprovingRequest, oMember.MainEmailAddress, oWb.Message.BuildMessageWaybill(), oWb.List))
+						if (Transmitter.NewReport(Transmitter.ReportType.ModerationRequiredToModerator, oMember.MainEmailAddress, oWb.Message.BuildMessageWaybill(), oWb.List))
 							foundCorrectModerator = true;
 					}
 					// а если не нашли для списка правильного модератора - то
@@ -216,10 +216,10 @@ namespace Belririo.AML.Engine
 						// лог
 						Logger.Logger.LogMessage(LogLevel.Warning, "The approving for list " + oWb.List.Name + " is required, but the list has no valid moderators.");
 						// отправка запроса на одобрение супервизору
-						Transmitter.NewReport(Transmitter.ReportType.ApprovingRequest, oWb.List.Supervisor.MainEmailAddress, oWb.Message.BuildMessageWaybill(),oWb.List);
+						Transmitter.NewReport(Transmitter.ReportType.ModerationRequiredToModerator, oWb.List.Supervisor.MainEmailAddress, oWb.Message.BuildMessageWaybill(),oWb.List);
 					}
 					// отправляем юзеру сообщение о том, что все нормально
-					Transmitter.NewReport(Transmitter.ReportType.MessageWasSentForModerationSuccessfully, oMW.Message.Sender.MainEmailAddress, oWb.Message.BuildMessageWaybill(), oWb.List);
+					Transmitter.NewReport(Transmitter.ReportType.ModerationRequiredToSender, oMW.Message.Sender.MainEmailAddress, oWb.Message.BuildMessageWaybill(), oWb.List);
 				}
 				else
 				{

@@ -193,7 +193,7 @@ namespace Belririo.AML.Engine
 		{
 			MemberListSettings oMemberListSettings = MemberListSettings.GetOrCreateSettings(oList.ID, this.ID);
 			if ( bSendWelcome == true )
-				Transmitter.NewReport(Transmitter.ReportType.Welcome, this.MainEmailAddress, oList, oList, this);
+				Transmitter.NewReport(Transmitter.ReportType.SubscriptionWelcome, this.MainEmailAddress, oList, oList, this);
 			return oMemberListSettings;
 		}
 
@@ -214,10 +214,10 @@ namespace Belririo.AML.Engine
                 }
                 if (eAuthMeth == AuthenticationMethod.ResentCode)
                 {
-                    Transmitter.NewReport(Transmitter.ReportType.InvalidGlobalAuthenticator, this.MainEmailAddress, "{Subscribe:}", aList, this);
+                    Transmitter.NewReport(Transmitter.ReportType.CommandAuthenticationByResendCodeRequired, this.MainEmailAddress, "{Subscribe:}", aList, this);
                     return SubscriptionState.ResendCode;
                 }
-                Transmitter.NewReport(Transmitter.ReportType.InvalidIndividualAuthenticator, this.MainEmailAddress, "{Subscribe:}", aList, this);
+                Transmitter.NewReport(Transmitter.ReportType.CommandAuthenticationFailed, this.MainEmailAddress, "{Subscribe:}", aList, this);
                 return SubscriptionState.Signature;
             }
             catch
@@ -326,7 +326,7 @@ namespace Belririo.AML.Engine
 		{
 			MemberListSettings.DropSubscription(oList.ID, this.ID);
 			if ( bSendWelcome == true )
-				Transmitter.NewReport(Transmitter.ReportType.Goodbye, this.MainEmailAddress, oList, oList, this);
+				Transmitter.NewReport(Transmitter.ReportType.UnsubscriptionGoodbye, this.MainEmailAddress, oList, oList, this);
 		}
 
         public SubscriptionState UnsubscribeToListWithRules(int nListID)
@@ -346,10 +346,10 @@ namespace Belririo.AML.Engine
                 }
                 if (eAuthMeth == AuthenticationMethod.ResentCode)
                 {
-                    Transmitter.NewReport(Transmitter.ReportType.InvalidGlobalAuthenticator, this.MainEmailAddress, "{Unsubscribe:}", aList, this);
+                    Transmitter.NewReport(Transmitter.ReportType.CommandAuthenticationByResendCodeRequired, this.MainEmailAddress, "{Unsubscribe:}", aList, this);
                     return SubscriptionState.ResendCode;
                 }
-                Transmitter.NewReport(Transmitter.ReportType.InvalidIndividualAuthenticator, this.MainEmailAddress, "{Unsubscribe:}", aList, this);
+                Transmitter.NewReport(Transmitter.ReportType.CommandAuthenticationFailed, this.MainEmailAddress, "{Unsubscribe:}", aList, this);
                 return SubscriptionState.Signature;
             }
             catch

@@ -97,14 +97,14 @@ namespace Belririo.AML.Engine
 				// when their usable settings are Banned or lower.
 				if (lst.GetMemberPositions (message.Sender) < lst.CanPost)
 					denied.Add (lst);
-				else if (MemberListSettings.GetUsableSettings(lst.ID, Message.Sender.ID).Permission <= ListPermission.Banned)
+				else if (MemberListSettings.GetUsableSettings(lst.ID, Message.Sender.ID).Permission <= ListPermission.Forbidden)
 					denied.Add (lst);
 			}
 
 			// send a deny message to author to notify him !!! only once
 			if (denied.Count > 0)
 			{
-				Transmitter.NewReport(Transmitter.ReportType.NoPermissions, Message.Sender.MainEmailAddress, this, denied);
+				Transmitter.NewReport(Transmitter.ReportType.CannotPost, Message.Sender.MainEmailAddress, this, denied);
 				return false;
 			}
 
@@ -120,7 +120,7 @@ namespace Belririo.AML.Engine
 			// send a deny message to author to notify him !!! only once
 			if (denied.Count > 0)
 			{
-				Transmitter.NewReport(Transmitter.ReportType.ExceedMaxMiailSize, Message.Sender.MainEmailAddress, this,
+				Transmitter.NewReport(Transmitter.ReportType.TooBigEmail, Message.Sender.MainEmailAddress, this,
 										denied, minSize);
 				return false;
 			}
@@ -134,7 +134,7 @@ namespace Belririo.AML.Engine
 			// if requird any extensions - send question to an author
 			if (denied.Count > 0)
 			{
-				Transmitter.NewReport(Transmitter.ReportType.UnacceSendExceeded, Message.Sender.MainEmailAddress, this,
+				Transmitter.NewReport(Transmitter.ReportType.ExtensionsForbidden, Message.Sender.MainEmailAddress, this,
 										denied, oBadExtensions);
 				return false;
 			}
@@ -142,7 +142,7 @@ namespace Belririo.AML.Engine
 	        // check Encryption and Signature in each list
 			if (message.EncryptionState == Belririo.SecureMail.StateOfEncryption.Missing)
 			{
-				Transmitter.NewReport(Transmitter.ReportType.MustBeEncrypted, Message.Sender.MainEmailAddress, this);
+				Transmitter.NewReport(Transmitter.ReportType.MessageEncrypted, Message.Sender.MainEmailAddress, this);
 				return false;
 			}
 
@@ -157,7 +157,7 @@ namespace Belririo.AML.Engine
 					denied.Add (lst);
 					if (oMethodNeed < lst.AuthorAuthentication)
 					{
-						if (bForceUseCertificate && lst.AuthorAuthentication > AuthenticationMethod.SMIME)
+						if (bForceUseCertificate && lst.AuthorAuthentication > AuthenticationMethod.SMIMESignature)
 							bForceUseCertificate = false;
 						oMethodNeed = lst.AuthorAuthentication;
 					}
@@ -165,9 +165,9 @@ namespace Belririo.AML.Engine
 			if (denied.Count > 0)
 			{
 				if (bForceUseCertificate)
-					Transmitter.NewReport(Transmitter.ReportType.HasToBeSignedByCryptoCertificate, Message.Sender.MainEmailAddress, this, denied, oMethodNeed);
+					Transmitter.NewReport(Transmitter.ReportType.PostingAuthenticationNotReached, Message.Sender.MainEmailAddress, this, denied, oMethodNeed);
 				else 
-					Transmitter.NewReport(Transmitter.ReportType.HasToBeSigned, Message.Sender.MainEmailAddress, this, denied, oMethodNeed);
+					Transmitter.NewReport(Transmitter.ReportType.PostingAuthenticationResendCode, Message.Sender.MainEmailAddress, this, denied, oMethodNeed);
 				return false;
 			}
 
@@ -179,7 +179,7 @@ namespace Belririo.AML.Engine
 			if (Message.Sender.SelfModerationRequired)
 			{
 				SetState(States.WaitingForSelfModeration);
-				Transmitter.NewReport (Transmitter.ReportType.WaitingForSelfMobration, Message.Sender.MainEmailAddress, this);
+				Transmitter.NewReport (Transmitter.ReportType.SelfModerationRequired, Message.Sender.MainEmailAddress, this);
 			}
 			else
 			{

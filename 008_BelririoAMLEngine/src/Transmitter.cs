@@ -731,6 +731,88 @@ namespace Belririo.AML.Engine
         }
         #endregion
 
+        #region Sending a grouping
+        /// <summary>
+        /// Builds the grouping's mail for its subscribe mode and sends it to the recipient: to the
+        /// main address first, then to the member's other addresses in their order until one
+        /// accepts it. nThreadIndex is the pool slot whose state follows the work, or -1 for a send
+        /// outside the pool, which leaves the grouping's state as it is. It returns true when the
+        /// mail was sent or the grouping holds no waybills; a grouping that failed in the pool is
+        /// set for a later try.
+        /// </summary>
+        internal static bool SendMessages(Grouping oGrouping, int nThreadIndex)
+        {
+            if (nThreadIndex > -1)
+                SetThreadState(nThreadIndex, ProcessState.Building);
+
+            try
+            {
+                MemberWaybill[] aWaybills = oGrouping.GetWaybills();
+                if (aWaybills.Length == 0)
+                    return true;
+
+                Member oRecipient = oGrouping.Recipient;
+                ArrayList aEmails = new ArrayList();
+                Hashtable oSeen = new Hashtable();
+                if (!Tools.IsEmpty(oRecipient.MainEmailAddress))
+                {
+                    aEmails.Add(oRecipient.MainEmailAddress);
+                    oSeen[oRecipient.MainEmailAddress.ToLower()] = 1;
+                }
+                foreach (Member.MembersEmailInfo oInfo in oRecipient.GetMembersEmails())
+                    if (!Tools.IsEmpty(oInfo.Email) && oSeen[oInfo.Email.ToLower()] == null)
+                    {
+                        aEmails.Add(oInfo.Email);
+                        oSeen[oInfo.Email.ToLower()] = 1;
+                    }
+
+                // Like signing: an adaptive mail of several waybills follows the server's mode,
+                // any other mail the mode of its first list.
+                EncryptingModes eEncrypt = oGrouping.SubscribeMode == SubscribeMethod.Adaptive && aWaybills.Length > 1
+                    ? AML.Instance.EncryptingMode
+                    : aWaybills[0].FirstList.Encrypting;
+                PKCS12 oSigningKey = AML.GetSigningKey();
+
+                foreach (string strEmail in aEmails)
+                {
+                    bool bSign;
+                    Mail oMail;
+                    switch (oGrouping.SubscribeMode)
+                    {
+                        case SubscribeMethod.Digest:
+                            oMail = GetSourceForDigestAdaptiveMode(oGrouping, false, strEmail, out bSign);
+                            break;
+                        case SubscribeMethod.Adaptive:
+                            oMail = GetSourceForDigestAdaptiveMode(oGrouping, true, strEmail, out bSign);
+                            break;
+                        default:
+                            oMail = GetSourceForDirectMode(oGrouping, strEmail, out bSign);
+                            break;
+                    }
+
+                    if (nThreadIndex > -1)
+                        SetThreadState(nThreadIndex, ProcessState.Sending);
+
+                    if (SendMessage(strEmail, oMail, oSigningKey, eEncrypt, oRecipient, bSign, null))
+                    {
+                        if (nThreadIndex > -1)
+                            SetThreadState(nThreadIndex, ProcessState.Sent);
+                        return true;
+                    }
+                }
+            }
+            catch (Exception theException)
+            {
+                Logger.Logger.LogMessage(Belririo.Logger.LogLevel.Warning,
+                    "Transmitter: The grouping with ID " + oGrouping.ID + " was not sent: " + theException.Message);
+            }
+
+            if (nThreadIndex > -1)
+                oGrouping.SendingFailed();
+            return false;
+        }
+        #endregion
+
         #region Building the reports
         /// <summary>
         /// Sends one mail over SMTP, blocking until done. It returns true only if solmenixSmtp accepted
@@ -880,7 +962,8 @@ namespace Belririo.AML.Engine
             PostingAuthenticationResendCode,
             SubscriptionWelcome,
             UnsubscriptionGoodbye,
-            SendDownloadURL
+            SendDownloadURL,
+            ResendEmailWrongGroupOrGroupingIsExpired
         }
 
         /// <summary>
@@ -1085,7 +1168,7 @@ namespace Belririo.AML.Engine
                 case ReportType.SubscriptionApproving:
                 case ReportType.UnsubscriptionApproving:
 				{
-					if( aParams[2] is Member )
+					if( aParams.Length > 2 && aParams[2] is Member )
 					{
                         // Result of command made by another user
 						oContext["MessageAuthor"] = aParams[2] as Member;

@@ -27,10 +27,10 @@ namespace Belririo.AML.Web
 		{
 			switch((int)nPerm)
 			{
-				case (int)Belririo.AML.Engine.ListPermission.Denied: return "Forbidden";
-				case (int)Belririo.AML.Engine.ListPermission.Ignore: return "Allways moderated";
-				case (int)Belririo.AML.Engine.ListPermission.Moderate: return "Never moderated";
-				case (int)Belririo.AML.Engine.ListPermission.Supervise: return "Moderator";
+				case (int)Belririo.AML.Engine.ListPermission.Forbidden: return "Forbidden";
+				case (int)Belririo.AML.Engine.ListPermission.AlwaysModerated: return "Allways moderated";
+				case (int)Belririo.AML.Engine.ListPermission.NeverModerated: return "Never moderated";
+				case (int)Belririo.AML.Engine.ListPermission.Moderator: return "Moderator";
 				default: return "May Post";		// Default is OK to show in case the Code changes.
 			}
 		}
@@ -41,7 +41,7 @@ namespace Belririo.AML.Web
 			{
 				case Belririo.AML.Engine.SubscribeMethod.Adaptive: return "Adaptive";
 				case Belririo.AML.Engine.SubscribeMethod.Digest: return "Digest";
-				case Belririo.AML.Engine.SubscribeMethod.Pause: return "Pause";
+				case Belririo.AML.Engine.SubscribeMethod.NoMails: return "Pause";
 				default: return "Direct";
 			}
 		}
@@ -55,13 +55,13 @@ namespace Belririo.AML.Web
 		{
 			switch((Belririo.AML.Engine.DigestFrequency)DF)
 			{
-				case Belririo.AML.Engine.DigestFrequency.Weekdays: return "weekdays";
+				case Belririo.AML.Engine.DigestFrequency.OnWeekdays: return "weekdays";
 				case Belririo.AML.Engine.DigestFrequency.Monday: return "Monday";
-				case Belririo.AML.Engine.DigestFrequency.TuesDay: return "Tuesday";
+				case Belririo.AML.Engine.DigestFrequency.Tuesday: return "Tuesday";
 				case Belririo.AML.Engine.DigestFrequency.Wednesday: return "Wednesday";
 				case Belririo.AML.Engine.DigestFrequency.Thursday: return "Thursday";
 				case Belririo.AML.Engine.DigestFrequency.Friday: return "Friday";
-				case Belririo.AML.Engine.DigestFrequency.Satruday: return "Satruday";
+				case Belririo.AML.Engine.DigestFrequency.Saturday: return "Satruday";
 				case Belririo.AML.Engine.DigestFrequency.Sunday: return "Sunday";
 				default: return "daily";
 			}
@@ -78,7 +78,7 @@ namespace Belririo.AML.Web
 			{
 				case Belririo.AML.Engine.SubscribeMethod.Adaptive: return 1;
 				case Belririo.AML.Engine.SubscribeMethod.Digest: return 2;
-				case Belririo.AML.Engine.SubscribeMethod.Pause: return 3;
+				case Belririo.AML.Engine.SubscribeMethod.NoMails: return 3;
 				default: return 0;
 			}
 		}
@@ -90,7 +90,7 @@ namespace Belririo.AML.Web
 			{
 				case 1: MS.SubscriptionMethod = Belririo.AML.Engine.SubscribeMethod.Adaptive; break;
 				case 2: MS.SubscriptionMethod = Belririo.AML.Engine.SubscribeMethod.Digest; break;
-				case 3: MS.SubscriptionMethod = Belririo.AML.Engine.SubscribeMethod.Pause; break;
+				case 3: MS.SubscriptionMethod = Belririo.AML.Engine.SubscribeMethod.NoMails; break;
 				default: MS.SubscriptionMethod = Belririo.AML.Engine.SubscribeMethod.Direct; break;
 			}
 		}
@@ -99,13 +99,13 @@ namespace Belririo.AML.Web
 			Belririo.AML.Engine.MemberListSettings MS = MLS;
 			switch((sender as DropDownList).SelectedIndex)
 			{
-				case 1: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency) (int)Belririo.AML.Engine.DigestFrequency.Weekdays;break;
+				case 1: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency) (int)Belririo.AML.Engine.DigestFrequency.OnWeekdays;break;
 				case 2: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency)(int)Belririo.AML.Engine.DigestFrequency.Monday;break;
-				case 3: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency)(int)Belririo.AML.Engine.DigestFrequency.TuesDay; break;
+				case 3: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency)(int)Belririo.AML.Engine.DigestFrequency.Tuesday; break;
 				case 4: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency)(int)Belririo.AML.Engine.DigestFrequency.Wednesday; break;
 				case 5: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency)(int)Belririo.AML.Engine.DigestFrequency.Thursday; break;
 				case 6: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency)(int)Belririo.AML.Engine.DigestFrequency.Friday; break;
-				case 7: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency)(int)Belririo.AML.Engine.DigestFrequency.Satruday; break;
+				case 7: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency)(int)Belririo.AML.Engine.DigestFrequency.Saturday; break;
 				case 8: MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency)(int)Belririo.AML.Engine.DigestFrequency.Sunday; break;
 				default : MS.DigestFrequency = (Belririo.AML.Engine.DigestFrequency)(int)Belririo.AML.Engine.DigestFrequency.Daily; break;
 			}
@@ -121,15 +121,15 @@ namespace Belririo.AML.Web
 		{		
 			Belririo.AML.Engine.MemberListSettings MS = MLS;
 			Belririo.AML.Engine.ListPermission nPerm = MLS.Permission;
-			Belririo.AML.Engine.ListPermission nPermission = Belririo.AML.Engine.ListPermission.Denied;
+			Belririo.AML.Engine.ListPermission nPermission = Belririo.AML.Engine.ListPermission.Forbidden;
 			switch((sender as DropDownList).SelectedIndex)
 			{
-				case 0: nPermission = Belririo.AML.Engine.ListPermission.Denied; break;
-				case 1: nPermission = Belririo.AML.Engine.ListPermission.Ignore; break;
-				case 2: nPermission = Belririo.AML.Engine.ListPermission.Post; break;
-				case 3: nPermission = Belririo.AML.Engine.ListPermission.Moderate; break;
-				case 4: nPermission = Belririo.AML.Engine.ListPermission.Supervise; break;
-				default: nPermission = Belririo.AML.Engine.ListPermission.Denied; break;
+				case 0: nPermission = Belririo.AML.Engine.ListPermission.Forbidden; break;
+				case 1: nPermission = Belririo.AML.Engine.ListPermission.AlwaysModerated; break;
+				case 2: nPermission = Belririo.AML.Engine.ListPermission.Regular; break;
+				case 3: nPermission = Belririo.AML.Engine.ListPermission.NeverModerated; break;
+				case 4: nPermission = Belririo.AML.Engine.ListPermission.Moderator; break;
+				default: nPermission = Belririo.AML.Engine.ListPermission.Forbidden; break;
 			}
 			MS.Permission = nPermission;
 		}
@@ -146,13 +146,13 @@ namespace Belririo.AML.Web
 		{
 			switch((Belririo.AML.Engine.DigestFrequency)DF)
 			{
-				case Belririo.AML.Engine.DigestFrequency.Weekdays: return 1;
+				case Belririo.AML.Engine.DigestFrequency.OnWeekdays: return 1;
 				case Belririo.AML.Engine.DigestFrequency.Monday: return 2;
-				case Belririo.AML.Engine.DigestFrequency.TuesDay: return 3;
+				case Belririo.AML.Engine.DigestFrequency.Tuesday: return 3;
 				case Belririo.AML.Engine.DigestFrequency.Wednesday: return 4;
 				case Belririo.AML.Engine.DigestFrequency.Thursday: return 5;
 				case Belririo.AML.Engine.DigestFrequency.Friday: return 6;
-				case Belririo.AML.Engine.DigestFrequency.Satruday: return 7;
+				case Belririo.AML.Engine.DigestFrequency.Saturday: return 7;
 				case Belririo.AML.Engine.DigestFrequency.Sunday: return 8;
 				default: return 0;
 			}
@@ -162,11 +162,11 @@ namespace Belririo.AML.Web
 		{
 			switch((int)Perm)
 			{
-				case (int)Belririo.AML.Engine.ListPermission.Denied: return 0;
-				case (int)Belririo.AML.Engine.ListPermission.Ignore: return 1;
-                case (int)Belririo.AML.Engine.ListPermission.Post: return 2;
-				case (int)Belririo.AML.Engine.ListPermission.Moderate: return 3;
-				case (int)Belririo.AML.Engine.ListPermission.Supervise: return 4;
+				case (int)Belririo.AML.Engine.ListPermission.Forbidden: return 0;
+				case (int)Belririo.AML.Engine.ListPermission.AlwaysModerated: return 1;
+                case (int)Belririo.AML.Engine.ListPermission.Regular: return 2;
+				case (int)Belririo.AML.Engine.ListPermission.NeverModerated: return 3;
+				case (int)Belririo.AML.Engine.ListPermission.Moderator: return 4;
 				default: return 0;		// Default is OK to show in case the Code changes.
 			}		
 		}

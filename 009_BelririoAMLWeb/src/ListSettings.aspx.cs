@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Belririo.Web.UI.WebControls;
-using Belririo.Web.UI.HtmlControls;
 using System.Collections.Generic;
 using Belririo.AML.Engine;
 
@@ -180,11 +179,11 @@ namespace Belririo.AML.Web
 
 					switch(list.MessageSource)
 					{
-						case List.MessageSources.FromMemberPOP3Account : MessageSource.SelectedIndex = 0;
+						case List.MessageSources.IIS : MessageSource.SelectedIndex = 0;
 							break;
-						case List.MessageSources.FromListPOP3Account   : MessageSource.SelectedIndex = 1;
+						case List.MessageSources.POP3                  : MessageSource.SelectedIndex = 1;
 							break;
-						case List.MessageSources.None                  : MessageSource.SelectedIndex = 2;
+						case List.MessageSources.UIOnly                : MessageSource.SelectedIndex = 2;
 							break;
 						default                                        : MessageSource.SelectedIndex = 2;
 							break;
@@ -205,11 +204,11 @@ namespace Belririo.AML.Web
 
 					switch(list.FromField)
 					{
-						case List.FromFields.UseMemberFromField : FromField.SelectedIndex = 1;
+						case List.FromFields.Sender : FromField.SelectedIndex = 1;
 							break;
-						case List.FromFields.UseListFromField   : FromField.SelectedIndex = 0;
+						case List.FromFields.List               : FromField.SelectedIndex = 0;
 							break;
-						case List.FromFields.Anonymous          : FromField.SelectedIndex = 2;
+						case List.FromFields.System             : FromField.SelectedIndex = 2;
 							break;
 						default                                 : FromField.SelectedIndex = 2;
 							break;
@@ -217,11 +216,11 @@ namespace Belririo.AML.Web
 
                     switch (list.ReplyToField)
                     {
-                        case List.ReplyToFields.ReplyToList: ReplyToField.SelectedIndex = 0;
+                        case List.ReplyToFields.List: ReplyToField.SelectedIndex = 0;
                             break;
-                        case List.ReplyToFields.UseMemberReplyToField: ReplyToField.SelectedIndex = 1;
+                        case List.ReplyToFields.Sender: ReplyToField.SelectedIndex = 1;
                             break;
-                        case List.ReplyToFields.UseListReplyToField   : ReplyToField.SelectedIndex = 1;
+                        case List.ReplyToFields.NotSet: ReplyToField.SelectedIndex = 1;
                             break;                       
                         default: ReplyToField.SelectedIndex = 1;
                             break;
@@ -229,11 +228,11 @@ namespace Belririo.AML.Web
 
 					switch(list.Signing)
 					{
-						case SigningModes.NoSigning               : Signing.SelectedIndex = 0;
+						case SigningModes.Never               : Signing.SelectedIndex = 0;
 							break;
-						case SigningModes.SignIfOriginalSigned    : Signing.SelectedIndex = 1;
+						case SigningModes.IfSignedBySender    : Signing.SelectedIndex = 1;
 							break;
-						case SigningModes.OverrideOriginalSigning : Signing.SelectedIndex = 2;
+						case SigningModes.IfPossible : Signing.SelectedIndex = 2;
 							break;
 						default                                   : Signing.SelectedIndex = 0;
 							break;
@@ -241,11 +240,11 @@ namespace Belririo.AML.Web
 
 					switch(list.Encrypting)
 					{
-						case EncryptingModes.NoEncrypting               : Encrypting.SelectedIndex = 0;
+						case EncryptingModes.Never               : Encrypting.SelectedIndex = 0;
 							break;
-						case EncryptingModes.ForceEncrypting            : Encrypting.SelectedIndex = 1;
+						case EncryptingModes.Always            : Encrypting.SelectedIndex = 1;
 							break;
-						case EncryptingModes.ForceEncryptingIfPublicKey : Encrypting.SelectedIndex = 2;
+						case EncryptingModes.IfPossible : Encrypting.SelectedIndex = 2;
 							break;
 						default                                         : Encrypting.SelectedIndex = 0;
 							break;
@@ -259,11 +258,11 @@ namespace Belririo.AML.Web
 
 					switch(list.ModerationMode)
 					{
-						case List.ModerationModes.SubscribersCannotPost : ModerationMode.SelectedIndex = 1;
+						case List.ModerationModes.Moderated : ModerationMode.SelectedIndex = 1;
 							break;
-						case List.ModerationModes.AllCanPost            : ModerationMode.SelectedIndex = 0;
+						case List.ModerationModes.NotModerated            : ModerationMode.SelectedIndex = 0;
 							break;
-						case List.ModerationModes.ModeratorsApprove     : ModerationMode.SelectedIndex = 2;
+						case List.ModerationModes.FirstMessages     : ModerationMode.SelectedIndex = 2;
 							break;
 						default                                         : ModerationMode.SelectedIndex = 2;
 							break;
@@ -274,9 +273,9 @@ namespace Belririo.AML.Web
 
 					switch(list.ModeratedMessagesRegion)
 					{
-						case List.ModeratedMessagesRegionModes.FirstMessages : ModeratedMessagesFrom.SelectedIndex = 0;
+						case List.ModeratedMessagesRegionModes.List : ModeratedMessagesFrom.SelectedIndex = 0;
 							break;
-						case List.ModeratedMessagesRegionModes.LastMessages  : ModeratedMessagesFrom.SelectedIndex = 1;
+						case List.ModeratedMessagesRegionModes.System  : ModeratedMessagesFrom.SelectedIndex = 1;
 							break;
 					}
 
@@ -284,9 +283,9 @@ namespace Belririo.AML.Web
 					{
 						case AuthenticationMethod.EmailAddress : ModerationAuthenticationRequired.SelectedIndex = 0;
 							break;
-						case AuthenticationMethod.PGP          : ModerationAuthenticationRequired.SelectedIndex = 1;
+						case AuthenticationMethod.ResentCode          : ModerationAuthenticationRequired.SelectedIndex = 1;
 							break;
-						case AuthenticationMethod.SMIME        : ModerationAuthenticationRequired.SelectedIndex = 2;
+						case AuthenticationMethod.SMIMESignature        : ModerationAuthenticationRequired.SelectedIndex = 2;
 							break;
 						default                                : ModerationAuthenticationRequired.SelectedIndex = 1;
 							break;
@@ -403,13 +402,13 @@ namespace Belririo.AML.Web
 				index = MessageSource.SelectedIndex;
 				switch(index)
 				{
-					case 0 : list.MessageSource = List.MessageSources.FromMemberPOP3Account;
+					case 0 : list.MessageSource = List.MessageSources.IIS;
 						break;
 						
-					case 1 : list.MessageSource = List.MessageSources.FromListPOP3Account;
+					case 1 : list.MessageSource = List.MessageSources.POP3;
 						break;
 
-					case 2 : list.MessageSource = List.MessageSources.None;
+					case 2 : list.MessageSource = List.MessageSources.UIOnly;
 						break;
 
 				}
@@ -424,7 +423,7 @@ namespace Belririo.AML.Web
 					{
 						List source = (listID == -1) ? RemoteController.Remote.GetList(0) : list;
 
-						if (source != null && source.POP3 != null && source.POP3.Password != null)
+						if (source != null && source.POP3.Password != null)
 							pop3Pass = source.POP3.Password;
 					}
 
@@ -435,13 +434,13 @@ namespace Belririo.AML.Web
 				index = FromField.SelectedIndex;
 				switch(index)
 				{
-					case 1 : list.FromField = List.FromFields.UseMemberFromField;
+					case 1 : list.FromField = List.FromFields.Sender;
 						break;
 						
-					case 0 : list.FromField = List.FromFields.UseListFromField;
+					case 0 : list.FromField = List.FromFields.List;
 						break;
 
-					case 2 : list.FromField = List.FromFields.UseListFromField;
+					case 2 : list.FromField = List.FromFields.List;
 						break;
 
 				}
@@ -450,9 +449,9 @@ namespace Belririo.AML.Web
 				switch (index)
 				{
 
-					case 0: list.ReplyToField = List.ReplyToFields.ReplyToList;
+					case 0: list.ReplyToField = List.ReplyToFields.List;
 					    break;
-                    case 1: list.ReplyToField = List.ReplyToFields.UseListReplyToField;
+                    case 1: list.ReplyToField = List.ReplyToFields.NotSet;
 					    break;
 				}
 
@@ -461,29 +460,29 @@ namespace Belririo.AML.Web
 				index = Signing.SelectedIndex;
 				switch(index)
 				{
-					case 0 : list.Signing = SigningModes.NoSigning;
+					case 0 : list.Signing = SigningModes.Never;
 						break;
 						
-					case 1 : list.Signing = SigningModes.SignIfOriginalSigned;
+					case 1 : list.Signing = SigningModes.IfSignedBySender;
 						break;
 
-					case 2 : list.Signing = SigningModes.OverrideOriginalSigning;
+					case 2 : list.Signing = SigningModes.IfPossible;
 						break;
 
-					case 3 : list.Signing = SigningModes.ForceSigning;
+					case 3 : list.Signing = SigningModes.Always;
 						break;
 				}
 
 				index = Encrypting.SelectedIndex;
 				switch(index)
 				{
-					case 0 : list.Encrypting = EncryptingModes.NoEncrypting;
+					case 0 : list.Encrypting = EncryptingModes.Never;
 						break;
 						
-					case 1 : list.Encrypting = EncryptingModes.ForceEncrypting;
+					case 1 : list.Encrypting = EncryptingModes.Always;
 						break;
 
-					case 2 : list.Encrypting = EncryptingModes.ForceEncryptingIfPublicKey;
+					case 2 : list.Encrypting = EncryptingModes.IfPossible;
 						break;
 				}
 
@@ -495,13 +494,13 @@ namespace Belririo.AML.Web
 				index = ModerationMode.SelectedIndex;
 				switch(index)
 				{
-					case 1 : list.ModerationMode = List.ModerationModes.SubscribersCannotPost;
+					case 1 : list.ModerationMode = List.ModerationModes.Moderated;
 						break;
 						
-					case 0 : list.ModerationMode = List.ModerationModes.AllCanPost;
+					case 0 : list.ModerationMode = List.ModerationModes.NotModerated;
 						break;
 
-					case 2 : list.ModerationMode = List.ModerationModes.ModeratorsApprove;
+					case 2 : list.ModerationMode = List.ModerationModes.FirstMessages;
 						break;
 
 				}
@@ -511,10 +510,10 @@ namespace Belririo.AML.Web
 				index = ModeratedMessagesFrom.SelectedIndex;
 				switch(index)
 				{
-					case 0 : list.ModeratedMessagesRegion = List.ModeratedMessagesRegionModes.FirstMessages;
+					case 0 : list.ModeratedMessagesRegion = List.ModeratedMessagesRegionModes.List;
 						break;
 						
-					case 1 : list.ModeratedMessagesRegion = List.ModeratedMessagesRegionModes.LastMessages;
+					case 1 : list.ModeratedMessagesRegion = List.ModeratedMessagesRegionModes.System;
 						break;
 					
 				}					
@@ -525,10 +524,10 @@ namespace Belririo.AML.Web
 					case 0 : list.ModerationAuthenticationRequired = AuthenticationMethod.EmailAddress;
 						break;
 
-					case 1 : list.ModerationAuthenticationRequired = AuthenticationMethod.PGP;
+					case 1 : list.ModerationAuthenticationRequired = AuthenticationMethod.ResentCode;
 						break;
 
-					case 2 : list.ModerationAuthenticationRequired = AuthenticationMethod.SMIME;
+					case 2 : list.ModerationAuthenticationRequired = AuthenticationMethod.SMIMESignature;
 						break;
 				}
 

@@ -353,27 +353,27 @@ namespace Belririo.AML.Web
 			{
 				if (list != null)
 				{
-					// AllowToCommand to index: Nobody 0, List 1, World 2, None 3. Any other value
-					// also shows as 3, which Save_Click writes back as None.
+					// AllowToCommand to index: Supervisor 0, WithApproval 1, Anybody 2, Moderators 3.
+					// Any other value also shows as 3, which Save_Click writes back as Moderators.
 					List.AllowToCommand allowToSubscribe=list.AllowToSubscribe;
 					switch (allowToSubscribe)
 					{
-						case List.AllowToCommand.Nobody:
+						case List.AllowToCommand.Supervisor:
 						{
 							this.AllowToSubscribe.SelectedIndex=0;
 							break;
 						}
-						case List.AllowToCommand.List:
+						case List.AllowToCommand.WithApproval:
 						{
 							this.AllowToSubscribe.SelectedIndex=1;
 							break;
 						}
-						case List.AllowToCommand.World:
+						case List.AllowToCommand.Anybody:
 						{
 							this.AllowToSubscribe.SelectedIndex=2;
 							break;
 						}
-						case List.AllowToCommand.None:
+						case List.AllowToCommand.Moderators:
 						{
 							this.AllowToSubscribe.SelectedIndex=3;
 							break;
@@ -384,24 +384,25 @@ namespace Belririo.AML.Web
 							break;
 						}
 					}
-					// Password shows as 0, Confirm as 2. Mail and the combined Password | Mail
-					// both show as 1, as does any unknown value. Save_Click stores index 1 as Mail
-					// alone, so a stored Password | Mail becomes Mail after a save.
+					// SMIMESignature shows as 0, ResentCode as 2. EmailAddress and the combined
+					// SMIMESignature | EmailAddress both show as 1, as does any unknown value.
+					// Save_Click stores index 1 as EmailAddress alone, so a stored
+					// SMIMESignature | EmailAddress becomes EmailAddress after a save.
 					AuthenticationMethod subscriptionAuthorizationRequired=list.SubscriptionAuthorizationRequired;
 					switch (subscriptionAuthorizationRequired)
 					{
-						case AuthenticationMethod.Password:
+						case AuthenticationMethod.SMIMESignature:
 						{
 							this.SubscriptionAuthorizationRequired.SelectedIndex=0;
 							break;
 						}
-						case AuthenticationMethod.Mail:
-						case AuthenticationMethod.Password | AuthenticationMethod.Mail:
+						case AuthenticationMethod.EmailAddress:
+						case AuthenticationMethod.SMIMESignature | AuthenticationMethod.EmailAddress:
 						{
 							this.SubscriptionAuthorizationRequired.SelectedIndex=1;
 							break;
 						}
-						case AuthenticationMethod.Confirm:
+						case AuthenticationMethod.ResentCode:
 						{
 							this.SubscriptionAuthorizationRequired.SelectedIndex=2;
 							break;
@@ -412,14 +413,13 @@ namespace Belririo.AML.Web
 							break;
 						}
 					}
-					// Any mode other than Long or Short shows as Long (index 0), and a save then
-					// stores Long.
+					// Always shows as index 0, Never as index 1.
 					List.WelcomeModes welcomeModes=list.WelcomeMode;
-					if (welcomeModes == List.WelcomeModes.Long)
+					if (welcomeModes == List.WelcomeModes.Always)
 					{
 						this.WelcomeMode.SelectedIndex=0;
 					}
-					else if (welcomeModes == List.WelcomeModes.Short)
+					else if (welcomeModes == List.WelcomeModes.Never)
 					{
 						this.WelcomeMode.SelectedIndex=1;
 					}
@@ -430,22 +430,22 @@ namespace Belririo.AML.Web
 					allowToSubscribe=list.AllowToChangeSubscription;
 					switch (allowToSubscribe)
 					{
-						case List.AllowToCommand.Nobody:
+						case List.AllowToCommand.Supervisor:
 						{
 							this.AllowToChangeSubscription.SelectedIndex=0;
 							break;
 						}
-						case List.AllowToCommand.List:
+						case List.AllowToCommand.WithApproval:
 						{
 							this.AllowToChangeSubscription.SelectedIndex=1;
 							break;
 						}
-						case List.AllowToCommand.World:
+						case List.AllowToCommand.Anybody:
 						{
 							this.AllowToChangeSubscription.SelectedIndex=2;
 							break;
 						}
-						case List.AllowToCommand.None:
+						case List.AllowToCommand.Moderators:
 						{
 							this.AllowToChangeSubscription.SelectedIndex=3;
 							break;
@@ -456,23 +456,23 @@ namespace Belririo.AML.Web
 							break;
 						}
 					}
-					// Same index mapping as the subscription method, including folding Password |
-					// Mail into index 1.
+					// Same index mapping as the subscription method, including folding
+					// SMIMESignature | EmailAddress into index 1.
 					subscriptionAuthorizationRequired=list.ChangeSubscriptionAuthorizationRequired;
 					switch (subscriptionAuthorizationRequired)
 					{
-						case AuthenticationMethod.Password:
+						case AuthenticationMethod.SMIMESignature:
 						{
 							this.ChangeSubscriptionAuthorizationRequired.SelectedIndex=0;
 							break;
 						}
-						case AuthenticationMethod.Mail:
-						case AuthenticationMethod.Password | AuthenticationMethod.Mail:
+						case AuthenticationMethod.EmailAddress:
+						case AuthenticationMethod.SMIMESignature | AuthenticationMethod.EmailAddress:
 						{
 							this.ChangeSubscriptionAuthorizationRequired.SelectedIndex=1;
 							break;
 						}
-						case AuthenticationMethod.Confirm:
+						case AuthenticationMethod.ResentCode:
 						{
 							this.ChangeSubscriptionAuthorizationRequired.SelectedIndex=2;
 							break;
@@ -483,13 +483,13 @@ namespace Belririo.AML.Web
 							break;
 						}
 					}
-					// Unknown report modes show as Long (0).
+					// Always shows as 0, Never as 1.
 					List.ReportChangesModes reportChangesModes=list.ReportChangesMode;
-					if (reportChangesModes == List.ReportChangesModes.Long)
+					if (reportChangesModes == List.ReportChangesModes.Always)
 					{
 						this.ReportChangesMode.SelectedIndex=0;
 					}
-					else if (reportChangesModes == List.ReportChangesModes.Short)
+					else if (reportChangesModes == List.ReportChangesModes.Never)
 					{
 						this.ReportChangesMode.SelectedIndex=1;
 					}
@@ -500,22 +500,22 @@ namespace Belririo.AML.Web
 					allowToSubscribe=list.AllowToUnsubscribe;
 					switch (allowToSubscribe)
 					{
-						case List.AllowToCommand.Nobody:
+						case List.AllowToCommand.Supervisor:
 						{
 							this.AllowToUnsubscribe.SelectedIndex=0;
 							break;
 						}
-						case List.AllowToCommand.List:
+						case List.AllowToCommand.WithApproval:
 						{
 							this.AllowToUnsubscribe.SelectedIndex=1;
 							break;
 						}
-						case List.AllowToCommand.World:
+						case List.AllowToCommand.Anybody:
 						{
 							this.AllowToUnsubscribe.SelectedIndex=2;
 							break;
 						}
-						case List.AllowToCommand.None:
+						case List.AllowToCommand.Moderators:
 						{
 							this.AllowToUnsubscribe.SelectedIndex=3;
 							break;
@@ -530,18 +530,18 @@ namespace Belririo.AML.Web
 					subscriptionAuthorizationRequired=list.UnsubscriptionAuthorizationRequired;
 					switch (subscriptionAuthorizationRequired)
 					{
-						case AuthenticationMethod.Password:
+						case AuthenticationMethod.SMIMESignature:
 						{
 							this.UnsubscriptionAuthorizationRequired.SelectedIndex=0;
 							break;
 						}
-						case AuthenticationMethod.Mail:
-						case AuthenticationMethod.Password | AuthenticationMethod.Mail:
+						case AuthenticationMethod.EmailAddress:
+						case AuthenticationMethod.SMIMESignature | AuthenticationMethod.EmailAddress:
 						{
 							this.UnsubscriptionAuthorizationRequired.SelectedIndex=1;
 							break;
 						}
-						case AuthenticationMethod.Confirm:
+						case AuthenticationMethod.ResentCode:
 						{
 							this.UnsubscriptionAuthorizationRequired.SelectedIndex=2;
 							break;
@@ -552,13 +552,13 @@ namespace Belririo.AML.Web
 							break;
 						}
 					}
-					// Unknown goodbye modes show as Long (0).
+					// Always shows as 0, Never as 1.
 					List.GoodbyeModes goodbyeModes=list.GoodbyeMode;
-					if (goodbyeModes == List.GoodbyeModes.Long)
+					if (goodbyeModes == List.GoodbyeModes.Always)
 					{
 						this.GoodbyeMode.SelectedIndex=0;
 					}
-					else if (goodbyeModes == List.GoodbyeModes.Short)
+					else if (goodbyeModes == List.GoodbyeModes.Never)
 					{
 						this.GoodbyeMode.SelectedIndex=1;
 					}
@@ -567,22 +567,22 @@ namespace Belririo.AML.Web
 						this.GoodbyeMode.SelectedIndex=0;
 					}
 					this.Public.Checked=list.Public;
-					// Nobody 0, Moderators 1, Members 2. Every other value, including Poster and
-					// Author, shows as 3, and Save_Click writes index 3 as Poster. So an archive
-					// setting of Author becomes Poster after a save.
+					// Admin 0, Moderator 1, Subscriber 2. Every other value, including Anyone and
+					// Supervisor, shows as 3, and Save_Click writes index 3 as Anyone. So an
+					// archive setting of Supervisor becomes Anyone after a save.
 					switch (list.CanReadArchive)
 					{
-						case ListMembersHierarchy.Nobody:
+						case ListMembersHierarchy.Admin:
 						{
 							this.CanReadArchive.SelectedIndex=0;
 							break;
 						}
-						case ListMembersHierarchy.Moderators:
+						case ListMembersHierarchy.Moderator:
 						{
 							this.CanReadArchive.SelectedIndex=1;
 							break;
 						}
-						case ListMembersHierarchy.Members:
+						case ListMembersHierarchy.Subscriber:
 						{
 							this.CanReadArchive.SelectedIndex=2;
 							break;
@@ -594,31 +594,31 @@ namespace Belririo.AML.Web
 						}
 					}
 					this.ShowSendersEmail.Checked=list.ShowSendersEmail;
-					// Nobody 0, Moderators 1, Members 2, Poster 3, Author 4. Any other value shows
-					// as Nobody (0), and a save then stores Nobody.
+					// Admin 0, Moderator 1, Subscriber 2, Anyone 3, Supervisor 4. Any other value
+					// shows as Admin (0), and a save then stores Admin.
 					switch (list.CanAccessSubscribers)
 					{
-						case ListMembersHierarchy.Nobody:
+						case ListMembersHierarchy.Admin:
 						{
 							this.CanAccessSubscribers.SelectedIndex=0;
 							break;
 						}
-						case ListMembersHierarchy.Moderators:
+						case ListMembersHierarchy.Moderator:
 						{
 							this.CanAccessSubscribers.SelectedIndex=1;
 							break;
 						}
-						case ListMembersHierarchy.Members:
+						case ListMembersHierarchy.Subscriber:
 						{
 							this.CanAccessSubscribers.SelectedIndex=2;
 							break;
 						}
-						case ListMembersHierarchy.Poster:
+						case ListMembersHierarchy.Anyone:
 						{
 							this.CanAccessSubscribers.SelectedIndex=3;
 							break;
 						}
-						case ListMembersHierarchy.Author:
+						case ListMembersHierarchy.Supervisor:
 						{
 							this.CanAccessSubscribers.SelectedIndex=4;
 							break;
@@ -629,16 +629,16 @@ namespace Belririo.AML.Web
 							break;
 						}
 					}
-					// Only Nobody and Moderators have their own entries. Every other value shows
-					// as 2, which Save_Click stores as Members.
+					// Only Admin and Moderator have their own entries. Every other value shows
+					// as 2, which Save_Click stores as Subscriber.
 					switch (list.CanPost)
 					{
-						case ListMembersHierarchy.Nobody:
+						case ListMembersHierarchy.Admin:
 						{
 							this.CanPost.SelectedIndex=0;
 							break;
 						}
-						case ListMembersHierarchy.Moderators:
+						case ListMembersHierarchy.Moderator:
 						{
 							this.CanPost.SelectedIndex=1;
 							break;
@@ -649,28 +649,28 @@ namespace Belririo.AML.Web
 							break;
 						}
 					}
-					// Moderator 0, Password 1, Mail 2, Confirm 3. This order differs from the
-					// subscription lists, where Password is 0. Unknown values show as Password
-					// (1).
+					// None 0, SMIMESignature 1, EmailAddress 2, ResentCode 3. This order differs
+					// from the subscription lists, where SMIMESignature is 0. Unknown values show
+					// as SMIMESignature (1).
 					subscriptionAuthorizationRequired=list.AuthorAuthentication;
 					switch (subscriptionAuthorizationRequired)
 					{
-						case AuthenticationMethod.Moderator:
+						case AuthenticationMethod.None:
 						{
 							this.AuthorAuthentication.SelectedIndex=0;
 							break;
 						}
-						case AuthenticationMethod.Password:
+						case AuthenticationMethod.SMIMESignature:
 						{
 							this.AuthorAuthentication.SelectedIndex=1;
 							break;
 						}
-						case AuthenticationMethod.Mail:
+						case AuthenticationMethod.EmailAddress:
 						{
 							this.AuthorAuthentication.SelectedIndex=2;
 							break;
 						}
-						case AuthenticationMethod.Confirm:
+						case AuthenticationMethod.ResentCode:
 						{
 							this.AuthorAuthentication.SelectedIndex=3;
 							break;
@@ -734,22 +734,22 @@ namespace Belririo.AML.Web
 			{
 				case 0:
 				{
-					list.AllowToSubscribe=List.AllowToCommand.Nobody;
+					list.AllowToSubscribe=List.AllowToCommand.Supervisor;
 					break;
 				}
 				case 1:
 				{
-					list.AllowToSubscribe=List.AllowToCommand.List;
+					list.AllowToSubscribe=List.AllowToCommand.WithApproval;
 					break;
 				}
 				case 2:
 				{
-					list.AllowToSubscribe=List.AllowToCommand.World;
+					list.AllowToSubscribe=List.AllowToCommand.Anybody;
 					break;
 				}
 				case 3:
 				{
-					list.AllowToSubscribe=List.AllowToCommand.None;
+					list.AllowToSubscribe=List.AllowToCommand.Moderators;
 					break;
 				}
 				default:
@@ -757,23 +757,23 @@ namespace Belririo.AML.Web
 					break;
 				}
 			}
-			// Index 1 stores Mail alone, never the combined Password | Mail that Page_Load also
-			// shows as 1.
+			// Index 1 stores EmailAddress alone, never the combined SMIMESignature |
+			// EmailAddress that Page_Load also shows as 1.
 			switch (this.SubscriptionAuthorizationRequired.SelectedIndex)
 			{
 				case 0:
 				{
-					list.SubscriptionAuthorizationRequired=AuthenticationMethod.Password;
+					list.SubscriptionAuthorizationRequired=AuthenticationMethod.SMIMESignature;
 					break;
 				}
 				case 1:
 				{
-					list.SubscriptionAuthorizationRequired=AuthenticationMethod.Mail;
+					list.SubscriptionAuthorizationRequired=AuthenticationMethod.EmailAddress;
 					break;
 				}
 				case 2:
 				{
-					list.SubscriptionAuthorizationRequired=AuthenticationMethod.Confirm;
+					list.SubscriptionAuthorizationRequired=AuthenticationMethod.ResentCode;
 					break;
 				}
 				default:
@@ -785,12 +785,12 @@ namespace Belririo.AML.Web
 			{
 				case 0:
 				{
-					list.WelcomeMode=List.WelcomeModes.Long;
+					list.WelcomeMode=List.WelcomeModes.Always;
 					break;
 				}
 				case 1:
 				{
-					list.WelcomeMode=List.WelcomeModes.Short;
+					list.WelcomeMode=List.WelcomeModes.Never;
 					break;
 				}
 				default:
@@ -802,22 +802,22 @@ namespace Belririo.AML.Web
 			{
 				case 0:
 				{
-					list.AllowToChangeSubscription=List.AllowToCommand.Nobody;
+					list.AllowToChangeSubscription=List.AllowToCommand.Supervisor;
 					break;
 				}
 				case 1:
 				{
-					list.AllowToChangeSubscription=List.AllowToCommand.List;
+					list.AllowToChangeSubscription=List.AllowToCommand.WithApproval;
 					break;
 				}
 				case 2:
 				{
-					list.AllowToChangeSubscription=List.AllowToCommand.World;
+					list.AllowToChangeSubscription=List.AllowToCommand.Anybody;
 					break;
 				}
 				case 3:
 				{
-					list.AllowToChangeSubscription=List.AllowToCommand.None;
+					list.AllowToChangeSubscription=List.AllowToCommand.Moderators;
 					break;
 				}
 				default:
@@ -829,17 +829,17 @@ namespace Belririo.AML.Web
 			{
 				case 0:
 				{
-					list.ChangeSubscriptionAuthorizationRequired=AuthenticationMethod.Password;
+					list.ChangeSubscriptionAuthorizationRequired=AuthenticationMethod.SMIMESignature;
 					break;
 				}
 				case 1:
 				{
-					list.ChangeSubscriptionAuthorizationRequired=AuthenticationMethod.Mail;
+					list.ChangeSubscriptionAuthorizationRequired=AuthenticationMethod.EmailAddress;
 					break;
 				}
 				case 2:
 				{
-					list.ChangeSubscriptionAuthorizationRequired=AuthenticationMethod.Confirm;
+					list.ChangeSubscriptionAuthorizationRequired=AuthenticationMethod.ResentCode;
 					break;
 				}
 				default:
@@ -851,12 +851,12 @@ namespace Belririo.AML.Web
 			{
 				case 0:
 				{
-					list.ReportChangesMode=List.ReportChangesModes.Long;
+					list.ReportChangesMode=List.ReportChangesModes.Always;
 					break;
 				}
 				case 1:
 				{
-					list.ReportChangesMode=List.ReportChangesModes.Short;
+					list.ReportChangesMode=List.ReportChangesModes.Never;
 					break;
 				}
 				default:
@@ -868,22 +868,22 @@ namespace Belririo.AML.Web
 			{
 				case 0:
 				{
-					list.AllowToUnsubscribe=List.AllowToCommand.Nobody;
+					list.AllowToUnsubscribe=List.AllowToCommand.Supervisor;
 					break;
 				}
 				case 1:
 				{
-					list.AllowToUnsubscribe=List.AllowToCommand.List;
+					list.AllowToUnsubscribe=List.AllowToCommand.WithApproval;
 					break;
 				}
 				case 2:
 				{
-					list.AllowToUnsubscribe=List.AllowToCommand.World;
+					list.AllowToUnsubscribe=List.AllowToCommand.Anybody;
 					break;
 				}
 				case 3:
 				{
-					list.AllowToUnsubscribe=List.AllowToCommand.None;
+					list.AllowToUnsubscribe=List.AllowToCommand.Moderators;
 					break;
 				}
 				default:
@@ -895,17 +895,17 @@ namespace Belririo.AML.Web
 			{
 				case 0:
 				{
-					list.UnsubscriptionAuthorizationRequired=AuthenticationMethod.Password;
+					list.UnsubscriptionAuthorizationRequired=AuthenticationMethod.SMIMESignature;
 					break;
 				}
 				case 1:
 				{
-					list.UnsubscriptionAuthorizationRequired=AuthenticationMethod.Mail;
+					list.UnsubscriptionAuthorizationRequired=AuthenticationMethod.EmailAddress;
 					break;
 				}
 				case 2:
 				{
-					list.UnsubscriptionAuthorizationRequired=AuthenticationMethod.Confirm;
+					list.UnsubscriptionAuthorizationRequired=AuthenticationMethod.ResentCode;
 					break;
 				}
 				default:
@@ -917,12 +917,12 @@ namespace Belririo.AML.Web
 			{
 				case 0:
 				{
-					list.GoodbyeMode=List.GoodbyeModes.Long;
+					list.GoodbyeMode=List.GoodbyeModes.Always;
 					break;
 				}
 				case 1:
 				{
-					list.GoodbyeMode=List.GoodbyeModes.Short;
+					list.GoodbyeMode=List.GoodbyeModes.Never;
 					break;
 				}
 				default:
@@ -931,28 +931,28 @@ namespace Belririo.AML.Web
 				}
 			}
 			list.Public=this.Public.Checked;
-			// Index 3 stores Poster. Page_Load puts every value other than Nobody, Moderators and
-			// Members on index 3.
+			// Index 3 stores Anyone. Page_Load puts every value other than Admin, Moderator and
+			// Subscriber on index 3.
 			switch (this.CanReadArchive.SelectedIndex)
 			{
 				case 0:
 				{
-					list.CanReadArchive=ListMembersHierarchy.Nobody;
+					list.CanReadArchive=ListMembersHierarchy.Admin;
 					break;
 				}
 				case 1:
 				{
-					list.CanReadArchive=ListMembersHierarchy.Moderators;
+					list.CanReadArchive=ListMembersHierarchy.Moderator;
 					break;
 				}
 				case 2:
 				{
-					list.CanReadArchive=ListMembersHierarchy.Members;
+					list.CanReadArchive=ListMembersHierarchy.Subscriber;
 					break;
 				}
 				case 3:
 				{
-					list.CanReadArchive=ListMembersHierarchy.Poster;
+					list.CanReadArchive=ListMembersHierarchy.Anyone;
 					break;
 				}
 				default:
@@ -965,27 +965,27 @@ namespace Belririo.AML.Web
 			{
 				case 0:
 				{
-					list.CanAccessSubscribers=ListMembersHierarchy.Nobody;
+					list.CanAccessSubscribers=ListMembersHierarchy.Admin;
 					break;
 				}
 				case 1:
 				{
-					list.CanAccessSubscribers=ListMembersHierarchy.Moderators;
+					list.CanAccessSubscribers=ListMembersHierarchy.Moderator;
 					break;
 				}
 				case 2:
 				{
-					list.CanAccessSubscribers=ListMembersHierarchy.Members;
+					list.CanAccessSubscribers=ListMembersHierarchy.Subscriber;
 					break;
 				}
 				case 3:
 				{
-					list.CanAccessSubscribers=ListMembersHierarchy.Poster;
+					list.CanAccessSubscribers=ListMembersHierarchy.Anyone;
 					break;
 				}
 				case 4:
 				{
-					list.CanAccessSubscribers=ListMembersHierarchy.Author;
+					list.CanAccessSubscribers=ListMembersHierarchy.Supervisor;
 					break;
 				}
 				default:
@@ -993,23 +993,23 @@ namespace Belririo.AML.Web
 					break;
 				}
 			}
-			// Index 2 stores Members. Page_Load shows every value other than Nobody and Moderators
-			// as 2.
+			// Index 2 stores Subscriber. Page_Load shows every value other than Admin and
+			// Moderator as 2.
 			switch (this.CanPost.SelectedIndex)
 			{
 				case 0:
 				{
-					list.CanPost=ListMembersHierarchy.Nobody;
+					list.CanPost=ListMembersHierarchy.Admin;
 					break;
 				}
 				case 1:
 				{
-					list.CanPost=ListMembersHierarchy.Moderators;
+					list.CanPost=ListMembersHierarchy.Moderator;
 					break;
 				}
 				case 2:
 				{
-					list.CanPost=ListMembersHierarchy.Members;
+					list.CanPost=ListMembersHierarchy.Subscriber;
 					break;
 				}
 				default:
@@ -1017,28 +1017,28 @@ namespace Belririo.AML.Web
 					break;
 				}
 			}
-			// The index order here starts with Moderator, unlike the other authentication lists,
+			// The index order here starts with None, unlike the other authentication lists,
 			// and must match the AuthorAuthentication items in the markup.
 			switch (this.AuthorAuthentication.SelectedIndex)
 			{
 				case 0:
 				{
-					list.AuthorAuthentication=AuthenticationMethod.Moderator;
+					list.AuthorAuthentication=AuthenticationMethod.None;
 					break;
 				}
 				case 1:
 				{
-					list.AuthorAuthentication=AuthenticationMethod.Password;
+					list.AuthorAuthentication=AuthenticationMethod.SMIMESignature;
 					break;
 				}
 				case 2:
 				{
-					list.AuthorAuthentication=AuthenticationMethod.Mail;
+					list.AuthorAuthentication=AuthenticationMethod.EmailAddress;
 					break;
 				}
 				case 3:
 				{
-					list.AuthorAuthentication=AuthenticationMethod.Confirm;
+					list.AuthorAuthentication=AuthenticationMethod.ResentCode;
 					break;
 				}
 				default:

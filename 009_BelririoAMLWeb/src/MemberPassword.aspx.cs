@@ -3,10 +3,7 @@ using System.ComponentModel;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Belririo.AML.Data;
 using Belririo.AML.Engine;
-using Belririo.AML.Engine.Rules;
-using Belririo.Data;
 
 namespace Belririo.AML.Web
 {

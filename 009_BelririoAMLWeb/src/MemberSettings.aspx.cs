@@ -235,9 +235,9 @@ namespace Belririo.AML.Web
 
 				switch (member.MessageAggregationMethod)
 				{
-					case Belririo.AML.Engine.Member.MessageAggregationMethods.Never	: MsgAggrMod.SelectedIndex = 0;break;
-					case Belririo.AML.Engine.Member.MessageAggregationMethods.SameThreadOnly	:MsgAggrMod.SelectedIndex = 1;break;
-					case Belririo.AML.Engine.Member.MessageAggregationMethods.SameEmail		:MsgAggrMod.SelectedIndex = 2;break;
+					case Belririo.AML.Engine.Member.MessageAggregationMethods.ContinuosText	: MsgAggrMod.SelectedIndex = 0;break;
+					case Belririo.AML.Engine.Member.MessageAggregationMethods.MIMEMultiPart	:MsgAggrMod.SelectedIndex = 1;break;
+					case Belririo.AML.Engine.Member.MessageAggregationMethods.Both		:MsgAggrMod.SelectedIndex = 2;break;
 				}
 				switch (member.AdaptiveFrequency)
 				{
@@ -265,16 +265,16 @@ namespace Belririo.AML.Web
 
 				switch (member.SendFormat)
 				{
-					case Belririo.AML.Engine.Member.SendFormats.Default	: SendFormat.SelectedIndex = 2;break;;
-					case Belririo.AML.Engine.Member.SendFormats.Text	: SendFormat.SelectedIndex = 0;break;;
+					case Belririo.AML.Engine.Member.SendFormats.Alternative	: SendFormat.SelectedIndex = 2;break;;
+					case Belririo.AML.Engine.Member.SendFormats.TXT	: SendFormat.SelectedIndex = 0;break;;
 					case Belririo.AML.Engine.Member.SendFormats.HTML	: SendFormat.SelectedIndex = 1;break;;
 				}
 				switch (member.SendImageOption)
 				{
-					case Belririo.AML.Engine.Member.SendImageOptions.ImagesOnly : SendImageOption.SelectedIndex = 0;break;
-					case Belririo.AML.Engine.Member.SendImageOptions.NoImages	: SendImageOption.SelectedIndex = 1;break;
-					case Belririo.AML.Engine.Member.SendImageOptions.TextOnly	: SendImageOption.SelectedIndex = 2;break;
-					case Belririo.AML.Engine.Member.SendImageOptions.Default	: SendImageOption.SelectedIndex = 3;break;
+					case Belririo.AML.Engine.Member.SendImageOptions.Embed : SendImageOption.SelectedIndex = 0;break;
+					case Belririo.AML.Engine.Member.SendImageOptions.None	: SendImageOption.SelectedIndex = 1;break;
+					case Belririo.AML.Engine.Member.SendImageOptions.Links	: SendImageOption.SelectedIndex = 2;break;
+					case Belririo.AML.Engine.Member.SendImageOptions.Any	: SendImageOption.SelectedIndex = 3;break;
 				};
 
 			}
@@ -344,9 +344,9 @@ namespace Belririo.AML.Web
 				member.FullName = FullName.Text;
 				switch (MsgAggrMod.SelectedIndex)
 				{
-					case 0	:	member.MessageAggregationMethod = Belririo.AML.Engine.Member.MessageAggregationMethods.Never;break;
-					case 1	:	member.MessageAggregationMethod = Belririo.AML.Engine.Member.MessageAggregationMethods.SameThreadOnly;break;
-					case 2	:	member.MessageAggregationMethod = Belririo.AML.Engine.Member.MessageAggregationMethods.SameEmail;break;
+					case 0	:	member.MessageAggregationMethod = Belririo.AML.Engine.Member.MessageAggregationMethods.ContinuosText;break;
+					case 1	:	member.MessageAggregationMethod = Belririo.AML.Engine.Member.MessageAggregationMethods.MIMEMultiPart;break;
+					case 2	:	member.MessageAggregationMethod = Belririo.AML.Engine.Member.MessageAggregationMethods.Both;break;
 				}
 				switch (AdaptiveFrequency.SelectedIndex)
 				{
@@ -370,16 +370,16 @@ namespace Belririo.AML.Web
 				member.SelfModerationRequired = RequiredSelfModeratedMessages.Checked;
 				switch (SendFormat.SelectedIndex)
 				{
-					case 2	: member.SendFormat = Belririo.AML.Engine.Member.SendFormats.Default;break;
-					case 0	: member.SendFormat = Belririo.AML.Engine.Member.SendFormats.Text;break;
+					case 2	: member.SendFormat = Belririo.AML.Engine.Member.SendFormats.Alternative;break;
+					case 0	: member.SendFormat = Belririo.AML.Engine.Member.SendFormats.TXT;break;
 					case 1	: member.SendFormat = Belririo.AML.Engine.Member.SendFormats.HTML;break;
 				}
 				switch (SendImageOption.SelectedIndex )
 				{
-					case 0	: member.SendImageOption = Belririo.AML.Engine.Member.SendImageOptions.ImagesOnly;break;
-					case 1	: member.SendImageOption = Belririo.AML.Engine.Member.SendImageOptions.NoImages;break;
-					case 2	: member.SendImageOption = Belririo.AML.Engine.Member.SendImageOptions.TextOnly;break;
-					case 3	: member.SendImageOption = Belririo.AML.Engine.Member.SendImageOptions.Default;break;
+					case 0	: member.SendImageOption = Belririo.AML.Engine.Member.SendImageOptions.Embed;break;
+					case 1	: member.SendImageOption = Belririo.AML.Engine.Member.SendImageOptions.None;break;
+					case 2	: member.SendImageOption = Belririo.AML.Engine.Member.SendImageOptions.Links;break;
+					case 3	: member.SendImageOption = Belririo.AML.Engine.Member.SendImageOptions.Any;break;
 				}
 			}
 		}

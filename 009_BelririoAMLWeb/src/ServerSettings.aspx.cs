@@ -72,7 +72,7 @@ namespace Belririo.AML.Web
 		{
 			switch(BD)
 			{
-				case Belririo.AML.Engine.AML.BackupDays.Everyday: return 1;
+				case Belririo.AML.Engine.AML.BackupDays.Daily: return 1;
 				case Belririo.AML.Engine.AML.BackupDays.Monday: return 2;
 				case Belririo.AML.Engine.AML.BackupDays.Tuesday: return 3;
 				case Belririo.AML.Engine.AML.BackupDays.Wednesday: return 4;
@@ -87,7 +87,7 @@ namespace Belririo.AML.Web
 		{
 			switch(RemoteController.Remote.AML.BackupDaysSelection)
 			{
-				case Belririo.AML.Engine.AML.BackupDays.Everyday: return 1;
+				case Belririo.AML.Engine.AML.BackupDays.Daily: return 1;
 				case Belririo.AML.Engine.AML.BackupDays.Monday: return 2;
 				case Belririo.AML.Engine.AML.BackupDays.Tuesday: return 3;
 				case Belririo.AML.Engine.AML.BackupDays.Wednesday: return 4;
@@ -108,7 +108,7 @@ namespace Belririo.AML.Web
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			User administrator = Global.AuthenticatedUser(Context);
+			Member administrator = Global.AuthenticatedUser(Context);
 			if(administrator.ID != RemoteController.Remote.AML.Admin.ID)
 			{
 				Response.Redirect("AuthorizationFailed.aspx", true);
@@ -150,7 +150,7 @@ namespace Belririo.AML.Web
 				}
 
 				Belririo.AML.Engine.SigningModes SMO = RemoteController.Remote.AML.SigningMode;
-				if(SMO == Belririo.AML.Engine.SigningModes.Sign)
+				if(SMO == Belririo.AML.Engine.SigningModes.Always)
 				{
 					this.SigningOutgoingMessages.SelectedIndex = 0;
 				}
@@ -161,10 +161,10 @@ namespace Belririo.AML.Web
 
 				switch(RemoteController.Remote.AML.EncryptingMode)
 				{
-					case Belririo.AML.Engine.EncryptingModes.EncryptAndSign:
+					case Belririo.AML.Engine.EncryptingModes.Always:
 						this.EncryptOutgoingMessages.SelectedIndex = 2;
 						break;
-					case Belririo.AML.Engine.EncryptingModes.Encrypt:
+					case Belririo.AML.Engine.EncryptingModes.IfPossible:
 						this.EncryptOutgoingMessages.SelectedIndex = 1;
 						break;
 					default:
@@ -196,13 +196,13 @@ namespace Belririo.AML.Web
 
 				switch(RemoteController.Remote.AML.RememberLoginState)
 				{
-					case Belririo.AML.Engine.AML.RememberLoginStates.Allow:
+					case Belririo.AML.Engine.AML.RememberLoginStates.RememberEmail:
 						this.AllowRemeberLogin.SelectedIndex = 0;
 						break;
-					case Belririo.AML.Engine.AML.RememberLoginStates.Always:
+					case Belririo.AML.Engine.AML.RememberLoginStates.RememberEmailAndPassword:
 						this.AllowRemeberLogin.SelectedIndex = 1;
 						break;
-					case Belririo.AML.Engine.AML.RememberLoginStates.Never:
+					case Belririo.AML.Engine.AML.RememberLoginStates.DoNotAllow:
 						this.AllowRemeberLogin.SelectedIndex = 2;
 						break;
 				}
@@ -264,8 +264,8 @@ namespace Belririo.AML.Web
 		{
 			switch(SL)
 			{
-				default: return Belririo.AML.Engine.AML.BackupDays.None;
-				case 1: return Belririo.AML.Engine.AML.BackupDays.Everyday;
+				default: return Belririo.AML.Engine.AML.BackupDays.Never;
+				case 1: return Belririo.AML.Engine.AML.BackupDays.Daily;
 				case 2: return Belririo.AML.Engine.AML.BackupDays.Monday;
 				case 3: return Belririo.AML.Engine.AML.BackupDays.Tuesday;
 				case 4: return Belririo.AML.Engine.AML.BackupDays.Wednesday;
@@ -308,7 +308,7 @@ namespace Belririo.AML.Web
 
 		private void Save_Click(object sender, System.EventArgs e)
 		{
-			User administrator = Global.AuthenticatedUser(Context);
+			Member administrator = Global.AuthenticatedUser(Context);
 			if(administrator.ID != RemoteController.Remote.AML.Admin.ID)
 			{
 				Response.Redirect("AuthorizationFailed.aspx", true);
@@ -339,23 +339,23 @@ namespace Belririo.AML.Web
 			int SelIndex = SigningOutgoingMessages.SelectedIndex;
 			if(SelIndex == 0)
 			{
-				RemoteController.Remote.AML.SigningMode = Belririo.AML.Engine.SigningModes.Sign;
+				RemoteController.Remote.AML.SigningMode = Belririo.AML.Engine.SigningModes.Always;
 			}
 			else
 			{
-				RemoteController.Remote.AML.SigningMode = Belririo.AML.Engine.SigningModes.None;
+				RemoteController.Remote.AML.SigningMode = Belririo.AML.Engine.SigningModes.Never;
 			}
 
 			switch(this.EncryptOutgoingMessages.SelectedIndex)
 			{
 				case 2:
-					RemoteController.Remote.AML.EncryptingMode = Belririo.AML.Engine.EncryptingModes.EncryptAndSign;
+					RemoteController.Remote.AML.EncryptingMode = Belririo.AML.Engine.EncryptingModes.Always;
 					break;
 				case 1:
-					RemoteController.Remote.AML.EncryptingMode = Belririo.AML.Engine.EncryptingModes.Encrypt;
+					RemoteController.Remote.AML.EncryptingMode = Belririo.AML.Engine.EncryptingModes.IfPossible;
 					break;
 				default:
-					RemoteController.Remote.AML.EncryptingMode = Belririo.AML.Engine.EncryptingModes.None;
+					RemoteController.Remote.AML.EncryptingMode = Belririo.AML.Engine.EncryptingModes.Never;
 					break;
 			}
 			RemoteController.Remote.AML.DirectAccessFromInternet = this.DirectAccess.Checked;
@@ -372,13 +372,13 @@ namespace Belririo.AML.Web
 			switch(this.AllowRemeberLogin.SelectedIndex)
 			{
 				case 0:
-					RemoteController.Remote.AML.RememberLoginState = Belririo.AML.Engine.AML.RememberLoginStates.Allow;
+					RemoteController.Remote.AML.RememberLoginState = Belririo.AML.Engine.AML.RememberLoginStates.RememberEmail;
 					break;
 				case 1:
-					RemoteController.Remote.AML.RememberLoginState = Belririo.AML.Engine.AML.RememberLoginStates.Always;
+					RemoteController.Remote.AML.RememberLoginState = Belririo.AML.Engine.AML.RememberLoginStates.RememberEmailAndPassword;
 					break;
 				case 2:
-					RemoteController.Remote.AML.RememberLoginState = Belririo.AML.Engine.AML.RememberLoginStates.Never;
+					RemoteController.Remote.AML.RememberLoginState = Belririo.AML.Engine.AML.RememberLoginStates.DoNotAllow;
 					break;
 			}
 

@@ -76,8 +76,8 @@ namespace Belririo.AML.Web
 			switch(SM)
 			{
 				case SubscribeMethod.Adaptive: return 1;
-				case SubscribeMethod.MimeDigest: return 2;
-				case SubscribeMethod.Paused: return 3;
+				case SubscribeMethod.Digest: return 2;
+				case SubscribeMethod.NoMails: return 3;
 				default: return 0;
 			}
 		}
@@ -86,8 +86,8 @@ namespace Belririo.AML.Web
 			switch(SM)
 			{
 				case SubscribeMethod.Adaptive: return "Adaptive";
-				case SubscribeMethod.MimeDigest: return "Digest";
-				case SubscribeMethod.Paused: return "Pause";
+				case SubscribeMethod.Digest: return "Digest";
+				case SubscribeMethod.NoMails: return "Pause";
 				default: return "Direct";
 			}
 		}
@@ -95,7 +95,7 @@ namespace Belririo.AML.Web
 		{
 			switch(DF)
 			{
-				case DigestFrequency.WeekDay: return 1;
+				case DigestFrequency.OnWeekdays: return 1;
 				case DigestFrequency.Monday: return 2;
 				case DigestFrequency.Tuesday: return 3;
 				case DigestFrequency.Wednesday: return 4;
@@ -115,7 +115,7 @@ namespace Belririo.AML.Web
 		{
 			switch(DF)
 			{
-				case DigestFrequency.WeekDay: return "weekdays";
+				case DigestFrequency.OnWeekdays: return "weekdays";
 				case DigestFrequency.Monday: return "Monday";
 				case DigestFrequency.Tuesday: return "Tuesday";
 				case DigestFrequency.Wednesday: return "Wednesday";
@@ -157,9 +157,9 @@ namespace Belririo.AML.Web
 			switch(nPerm)
 			{
 				case ListPermission.Forbidden: return "Forbidden";
-				case ListPermission.AlwaysMapped: return "Allways moderated";
-				case ListPermission.NeverMapped: return "Never moderated";
-				case ListPermission.Owner: return "Moderator";
+				case ListPermission.AlwaysModerated: return "Allways moderated";
+				case ListPermission.NeverModerated: return "Never moderated";
+				case ListPermission.Moderator: return "Moderator";
 				default: return "May Post";
 			}
 		}
@@ -168,8 +168,8 @@ namespace Belririo.AML.Web
 			switch((sender as DropDownList).SelectedIndex)
 			{
 				case 1: MLS.SubscriptionMethod = SubscribeMethod.Adaptive; break;
-				case 2: MLS.SubscriptionMethod = SubscribeMethod.MimeDigest; break;
-				case 3: MLS.SubscriptionMethod = SubscribeMethod.Paused; break;
+				case 2: MLS.SubscriptionMethod = SubscribeMethod.Digest; break;
+				case 3: MLS.SubscriptionMethod = SubscribeMethod.NoMails; break;
 				default: MLS.SubscriptionMethod = SubscribeMethod.Direct; break;
 			}
 		}
@@ -177,7 +177,7 @@ namespace Belririo.AML.Web
 		{
 			switch((sender as DropDownList).SelectedIndex)
 			{
-				case 1: MLS.DigestFrequency = DigestFrequency.WeekDay; break;
+				case 1: MLS.DigestFrequency = DigestFrequency.OnWeekdays; break;
 				case 2: MLS.DigestFrequency = DigestFrequency.Monday; break;
 				case 3: MLS.DigestFrequency = DigestFrequency.Tuesday; break;
 				case 4: MLS.DigestFrequency = DigestFrequency.Wednesday; break;
@@ -185,7 +185,7 @@ namespace Belririo.AML.Web
 				case 6: MLS.DigestFrequency = DigestFrequency.Friday; break;
 				case 7: MLS.DigestFrequency = DigestFrequency.Saturday; break;
 				case 8: MLS.DigestFrequency = DigestFrequency.Sunday; break;
-				default: MLS.DigestFrequency = DigestFrequency.None; break;
+				default: MLS.DigestFrequency = DigestFrequency.Daily; break;
 			}
 		}
 		

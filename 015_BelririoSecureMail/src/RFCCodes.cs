@@ -252,7 +252,7 @@ namespace Belririo.SecureMail
 			// A limit below 1 gives base64 as one unbroken line.
 			if(MaxLineLength < 1)
 				return System.Text.Encoding.ASCII.GetBytes(System.Convert.ToBase64String(ToEncode));
-			return System.Text.Encoding.ASCII.GetBytes(Belririo.SecureMail.Convert.SplitString(System.Convert.ToBase64String(ToEncode), MaxLineLength));
+			return System.Text.Encoding.ASCII.GetBytes(Belririo.Convert.SplitString(System.Convert.ToBase64String(ToEncode), MaxLineLength));
 		}
 	}
 }

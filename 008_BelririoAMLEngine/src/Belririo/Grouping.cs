@@ -111,7 +111,7 @@ namespace Belririo
 								Thread.Sleep(1000);
 							}
 
-							ReaderWriterLock oLock = Belririo.AML.AML.m_oStopProcess;
+							ReaderWriterLock oLock = AML.m_oStopProcess;
 							oLock.AcquireReaderLock(Timeout.Infinite);
 							try 
 							{

@@ -189,9 +189,9 @@ namespace Belririo
 					if (oIncomleteCommand != null)
 					{
 						if (eIncomleteAuthMethod == AuthenticationMethod.ResentCode)
-							Transmitter.NewReport(Transmitter.ReportType.CodeWrong, Sender.MainEmailAddress, oIncomleteCommand, eIncomleteAuthMethod, oCommands, this);
+							Transmitter.NewReport(Transmitter.ReportType.CommandAuthenticationByResendCodeRequired, Sender.MainEmailAddress, oIncomleteCommand, eIncomleteAuthMethod, oCommands, this);
 						else
-							Transmitter.NewReport(Transmitter.ReportType.CommandWrong, Sender.MainEmailAddress, oIncomleteCommand, eIncomleteAuthMethod, oCommands, this);
+							Transmitter.NewReport(Transmitter.ReportType.CommandAuthenticationFailed, Sender.MainEmailAddress, oIncomleteCommand, eIncomleteAuthMethod, oCommands, this);
 					}
 					else
 					{

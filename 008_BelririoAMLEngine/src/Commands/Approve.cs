@@ -23,7 +23,7 @@ namespace Belririo.AML.Engine.Commands
 
                     if (Positions[i] < ListMembersHierarchy.Moderator)
                     {
-Transmitter.NewReport(Transmitter.ReportType.NotEnoughPrivilegesToApproveMessage, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.WeakListPositionForCommand, Sender.MainEmailAddress,
 this, Lists[i], Positions[i]);
                         eRequiredMethod = AuthenticationMethod.None;
                         return false;
@@ -38,14 +38,14 @@ this, Lists[i], Positions[i]);
                         }
                         catch
                         {
-Transmitter.NewReport(Transmitter.ReportType.ApproveParameterIsIncorrect, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress,
 this, Parameters[j]);
                             eRequiredMethod = AuthenticationMethod.None;
                             return false;
                         }
                         if (ListWaybill.GetWaybill(nID, Lists[i].ID) == null)
                         {
-Transmitter.NewReport(Transmitter.ReportType.ApprovedMessageInThisListNotExist, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.MessageNotFoundInList, Sender.MainEmailAddress,
 this, Lists[i], nID);
                             eRequiredMethod = AuthenticationMethod.None;
                             return false;
@@ -75,7 +75,7 @@ this, Lists[i], nID);
                     }
 
                 if (failedMessages.Count > 0)
-Transmitter.NewReport(Transmitter.ReportType.CannotMarkMessagesInListAsApproved, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.CallingApproveOnDisapproved, Sender.MainEmailAddress,
 this, failedMessages);
             }
             else

@@ -20,7 +20,7 @@ namespace Belririo.AML.Engine.Commands
             }
             catch
             {
-Transmitter.NewReport(Transmitter.ReportType.ApproveParameterIsIncorrect, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress,
 this, Parameters[0]);
                 return false;
             }
@@ -30,14 +30,14 @@ this, Parameters[0]);
                 if ((Lists[i].AllowToChangeSubscription == List.AllowToCommand.Supervisor && Positions[i] < ListMembersHierarchy.Supervisor) ||
                     (Lists[i].AllowToChangeSubscription == List.AllowToCommand.Moderators && Positions[i] < ListMembersHierarchy.Moderator))
                 {
-Transmitter.NewReport(Transmitter.ReportType.NotEnoughPrivilegesToApproveMessage, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.WeakListPositionForCommand, Sender.MainEmailAddress,
 this, Lists[i]);
                     return false;
                 }
 
                 if (EffectiveMember.GetSubsriptionSettings(Lists[i]) == null)
                 {
-Transmitter.NewReport(Transmitter.ReportType.ChangeEmailNotSubscribedInList, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.MemberIsNotSubscribed, Sender.MainEmailAddress,
 this, Lists[i]);
                     return false;
                 }
@@ -53,7 +53,7 @@ this, Lists[i]);
             {
                 if (Lists[i].AllowToChangeSubscription == List.AllowToCommand.WithApproval)
                 {
-Transmitter.NewReport(Transmitter.ReportType.PowerChangeSubscription, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.ChangeModeApproving, Sender.MainEmailAddress,
 this, Lists[i]);
                 }
                 else

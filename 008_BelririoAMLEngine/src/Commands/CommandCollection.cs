@@ -46,7 +46,7 @@ namespace Belririo.AML.Engine.Commands
             {
                 if ((i < oOriginMatches.Count) && !oOriginMatches[i].Value.Equals(oMatches[i].Value))
                 {
-Transmitter.NewReport(Transmitter.ReportType.CommandSyntax, oMessage.Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.InvalidCommandFormat, oMessage.Sender.MainEmailAddress,
 oMessage, aLists, oMatches[i].Value);
                     return new CommandCollection();
                 }
@@ -62,7 +62,7 @@ oMessage, aLists, oMatches[i].Value);
                     }
                     catch
                     {
-Transmitter.NewReport(Transmitter.ReportType.ConfirmParameterError, oMessage.Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.InvalidMemberToConfirm, oMessage.Sender.MainEmailAddress,
 oMatches[i].Value);
                         return new CommandCollection();
                     }
@@ -76,7 +76,7 @@ oMatches[i].Value);
             {
                 if (!oMessage.Sender.CheckAuthenticity(oCheckedText.ToString(), strIdCode))
                 {
-Transmitter.NewReport(Transmitter.ReportType.AuthenticityCannotBeConfirmed, oMessage.Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.AuthenticationByResentCodeFailed, oMessage.Sender.MainEmailAddress,
 oMessage, aLists, oCheckedText.ToString());
                     return new CommandCollection();
                 }
@@ -123,7 +123,7 @@ oMessage, aLists, oCheckedText.ToString());
                     case "noop":
                         oCommands.Add(new NoOp()); break;
                     default:
-Transmitter.NewReport(Transmitter.ReportType.InvalidCommand, oMessage.Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.UnknownCommand, oMessage.Sender.MainEmailAddress,
 MessageWaybill.GetWaybill(oMessage.ID), aLists, oMatches[i].Value);
                         return null;
                 }

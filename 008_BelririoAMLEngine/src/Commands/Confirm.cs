@@ -16,7 +16,7 @@ namespace Belririo.AML.Engine.Commands
 
                 if (Positions[i] < ListMembersHierarchy.Moderator)
                 {
-Transmitter.NewReport(Transmitter.ReportType.MemberMustBeModerator, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.ConfirmationNotAllowed, Sender.MainEmailAddress,
 this);
                     return false;
                 }

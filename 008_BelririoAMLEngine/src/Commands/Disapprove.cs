@@ -20,7 +20,7 @@ namespace Belririo.AML.Engine.Commands
                 }
 
             if (failedMessages.Count > 0)
-Transmitter.NewReport(Transmitter.ReportType.CannotMarkMessagesInListAsDisapproved, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.CallingDisapproveOnApproved, Sender.MainEmailAddress,
 this, failedMessages);
         }
     }

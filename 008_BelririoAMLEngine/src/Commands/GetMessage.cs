@@ -16,7 +16,7 @@ namespace Belririo.AML.Engine.Commands
             }
             catch
             {
-Transmitter.NewReport(Transmitter.ReportType.MessageCannotBeSent, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.SenderHasNoRightToGetMessage, Sender.MainEmailAddress,
 this);
                 return false;
             }
@@ -37,7 +37,7 @@ this);
             }
             if (!bResult && (eRequiredMethod == AuthenticationMethod.None))
             {
-Transmitter.NewReport(Transmitter.ReportType.MessageCannotBeSent, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.SenderHasNoRightToGetMessage, Sender.MainEmailAddress,
 this);
                 return false;
             }
@@ -56,7 +56,7 @@ this);
                     if (Lists[i].Public || EffectiveMember.GetSubsriptionSettings(Lists[i]) != null)
                         if (Lists[i].Public || (Lists[i].AuthorAuthentication <= Authenticated))
                         {
-Transmitter.NewReport(Transmitter.ReportType.PowerGetMessage, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.SendRequiredMessage, Sender.MainEmailAddress,
 this, oMail, Lists[i]);
                             return;
                         }

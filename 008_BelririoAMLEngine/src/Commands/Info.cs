@@ -16,7 +16,7 @@ namespace Belririo.AML.Engine.Commands
 
         internal override void DoIt()
         {
-Transmitter.NewReport(Transmitter.ReportType.Info, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.SendMemberInfo, Sender.MainEmailAddress,
 EffectiveMember);
         }
     }

@@ -20,7 +20,7 @@ namespace Belririo.AML.Engine.Commands
 
             EffectiveMember.SetPassword(strPassword);
 
-Transmitter.NewReport(Transmitter.ReportType.Password, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.SendPassword, Sender.MainEmailAddress,
 EffectiveMember, strPassword);
         }
     }

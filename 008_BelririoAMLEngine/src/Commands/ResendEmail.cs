@@ -20,7 +20,7 @@ namespace Belririo.AML.Engine.Commands
 
             if (Parameters.Length != 1) 
             {
-Transmitter.NewReport(Transmitter.ReportType.ApproveParameterIsIncorrect, Sender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress,
 this);
                 return false;
             }

@@ -38,7 +38,7 @@ namespace Belririo.AML.Engine.Commands
                     {
                         if (oCommand == null)
                             throw new Exception("Forbidden");
-Transmitter.NewReport(Transmitter.ReportType.SubscribeCannotBePerformed, oSender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.SubscriptionForbidden, oSender.MainEmailAddress,
 oCommand, Lists[i]);
                         return false;
                     }
@@ -48,7 +48,7 @@ oCommand, Lists[i]);
                 {
                     if (aPositions[i] < ListMembersHierarchy.Supervisor)
                     {
-Transmitter.NewReport(Transmitter.ReportType.SubscribeParameterInsteadSenderCannotBePerformed, oSender.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.SubscribingOthersForbidden, oSender.MainEmailAddress,
 oCommand, Lists[i]);
                         return false;
                     }
@@ -114,10 +114,10 @@ oCommand, Lists[i]);
                                 foreach (Member oModer in Lists[i].GetModerators())
                                 {
                                     if (oCommand != null)
-Transmitter.NewReport(Transmitter.ReportType.PowerSubscribe, oModer.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.SubscriptionApproving, oModer.MainEmailAddress,
 oCommand, Lists[i]);
                                     else
-Transmitter.NewReport(Transmitter.ReportType.PowerSubscribe, oModer.MainEmailAddress,
+Transmitter.NewReport(Transmitter.ReportType.SubscriptionApproving, oModer.MainEmailAddress,
 "{Subscribe:}", Lists[i], oSender);
                                 }
                                 break;

@@ -27,9 +27,9 @@ namespace Belririo.AML.Engine.Commands
                 Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress, this);
                 return false;
             }
-            if (Positions[0] < ListMembersHierarchy.Administrator)
+            if (Positions[0] < ListMembersHierarchy.Admin)
             {
-                Transmitter.NewReport(Transmitter.ReportType.InsufficientRights, Sender.MainEmailAddress, this, Lists[0]);
+                Transmitter.NewReport(Transmitter.ReportType.TemplateTestingForbidden, Sender.MainEmailAddress, this, Lists[0]);
                 return false;
             }
 

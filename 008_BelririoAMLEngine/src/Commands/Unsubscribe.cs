@@ -41,24 +41,24 @@ namespace Belririo.AML.Engine.Commands
             for (int i = 0; i < Lists.Length; i++)
             {
                 // On lists where leaving is restricted to the supervisor, or to moderators when
-                // the sender is one, members at AlwaysSelf or higher cannot leave by e-mail.
+                // the sender is one, members at Supervisor or higher cannot leave by e-mail.
                 // Without a command object this throws instead of reporting.
                 if (Lists[i].AllowToUnsubscribe == List.AllowToCommand.Supervisor || (Lists[i].AllowToUnsubscribe == List.AllowToCommand.Moderators && (Positions[i] >= ListMembersHierarchy.Moderator)))
-                    if (Positions[i] >= ListMembersHierarchy.AlwaysSelf)
+                    if (Positions[i] >= ListMembersHierarchy.Supervisor)
                     {
                         if (oCommand == null)
                             throw new Exception("Forbidden");
-                        Transmitter.NewReport(Transmitter.ReportType.ObliteratnByEmail, oSender.MainEmailAddress, oCommand, Lists[i]);
+                        Transmitter.NewReport(Transmitter.ReportType.UnsubscriptionForbidden, oSender.MainEmailAddress, oCommand, Lists[i]);
                         return false;
                     }
 
                 if (HasParameters)
                 {
-                    // Removing other addresses needs at least AlwaysSelf rank and an S/MIME
+                    // Removing other addresses needs at least Supervisor rank and an S/MIME
                     // signature.
-                    if (Positions[i] < ListMembersHierarchy.AlwaysSelf)
+                    if (Positions[i] < ListMembersHierarchy.Supervisor)
                     {
-                        Transmitter.NewReport(Transmitter.ReportType.ByeByeByEmail, oSender.MainEmailAddress, oCommand, Lists[i]);
+                        Transmitter.NewReport(Transmitter.ReportType.UnsubscribingOthersForbidden, oSender.MainEmailAddress, oCommand, Lists[i]);
                         return false;
                     }
 
@@ -127,9 +127,9 @@ namespace Belririo.AML.Engine.Commands
                     switch (Lists[i].AllowToUnsubscribe)
                     {
                         case List.AllowToCommand.WithApproval:
-                            // Members at Self or higher leave at once. Anyone else only triggers
+                            // Members at Moderator or higher leave at once. Anyone else only triggers
                             // approval requests to every moderator.
-                            if (Positions[i] >= ListMembersHierarchy.Self)
+                            if (Positions[i] >= ListMembersHierarchy.Moderator)
                             {
                                 EffectiveMember.DropSubscription(Lists[i], Lists[i].GoodbyeMode == List.GoodbyeModes.Always);
                             }
@@ -139,7 +139,7 @@ namespace Belririo.AML.Engine.Commands
                                     if (oCommand != null)
                                     {
                                         Transmitter.NewReport(
-                                            Transmitter.ReportType.ApprovalRequest,
+                                            Transmitter.ReportType.UnsubscriptionApproving,
                                             moderator.MainEmailAddress,
                                             oCommand,
                                             Lists[i]);
@@ -149,7 +149,7 @@ namespace Belririo.AML.Engine.Commands
                                         // Without a command object, the request carries a
                                         // synthetic unsubscribe command, the list and the sender.
                                         Transmitter.NewReport(
-                                            Transmitter.ReportType.ApprovalRequest,
+                                            Transmitter.ReportType.UnsubscriptionApproving,
                                             moderator.MainEmailAddress,
                                             new object[3] {"{Unsubscribe:}", Lists[i], oSender});
 

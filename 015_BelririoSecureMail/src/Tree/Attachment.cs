@@ -19,7 +19,7 @@ namespace Belririo.SecureMail.Tree
 		{
 			Charset = null;
 			ContentType = null;
-			Encoding = Tree.TransferEncodings.Base64;
+			Encoding = TransferEncodings.Base64;
 			FileName = null;
 			Inline = false;
 		}
@@ -250,7 +250,7 @@ namespace Belririo.SecureMail.Tree
 
 		protected virtual String GetBodyInString(Encoding Charset)
 		{
-			if(Charset == null) return Convert.ByteArray2String(GetAttachmentData());
+			if(Charset == null) return Belririo.Convert.ByteArray2String(GetAttachmentData());
 			return Charset.GetString(GetAttachmentData());
 		}
 
@@ -277,7 +277,7 @@ namespace Belririo.SecureMail.Tree
 		public virtual void SetBodyFromString(String Body, Encoding Charset)
 		{
 			if(Charset == null)
-				SetAttachmentData(Convert.String2ByteArray(Body));  
+				SetAttachmentData(Belririo.Convert.String2ByteArray(Body));  
 			else
 				SetAttachmentData(Charset.GetBytes(Body));
 			

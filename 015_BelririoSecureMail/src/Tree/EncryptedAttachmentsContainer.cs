@@ -88,7 +88,7 @@ namespace Belririo.SecureMail.Tree
 			}
 			else
 			{
-				throw new CertificateNotFoundException(Belririo.Security.Cryptography.Operation.Encryption, "The recipient's certificate for encryption didn't find.");
+				throw new CertificateNotFoundException(Belririo.Security.Cryptography.Operation.Encrypt, "The recipient's certificate for encryption didn't find.");
 			}
 
 			All.Add((new SMIME()).EncryptMessage(RecipientsCertificate,

@@ -29,12 +29,12 @@ namespace Belririo.SecureMail.Tree
 			byte[] Result = null;
 			// Any status other than Ok is marked Invalid, but a returned content is still parsed
 			// into the son.
-			SMIMEMessageStatus verifyStatus = (new SMIME()).VerifyMessage(MailSource, out Result);
-			m_oSigningCertificate = (new SMIME()).ExtractCertificate(MailSource);
+			SignState verifyStatus = (new SMIME()).VerifyMessage(MailSource, ref Result);
+			m_oSigningCertificate = (new SMIME()).GetCertificateOfSign(MailSource);
 
 			switch (verifyStatus)
 			{
-				case SMIMEMessageStatus.Ok:
+				case SignState.OK:
 					{
 						m_eState = StateOfSignature.OK;
 						break;
@@ -98,7 +98,7 @@ namespace Belririo.SecureMail.Tree
 				// Only authenticated keys are accepted; a null value throws here before it can be
 				// stored.
 				if (!value.IsAuthenticated)
-					throw new InvalidPasswordException(Operation.Signing, "The signing key is not authenticated by password!");
+					throw new InvalidPasswordException(Operation.Sign, "The signing key is not authenticated by password!");
 				m_oSigningKey = value;
 				this.m_oSigningCertificate = m_oSigningKey.Certificate;
 			}

@@ -31,7 +31,7 @@ namespace Belririo.SecureMail.Tree
 				try
 				{
 					byte[] Result = null;
-					(new SMIME()).VerifyMessage(PartForParsing.GetBytes(), out Result);
+					(new SMIME()).VerifyMessage(PartForParsing.GetBytes(), ref Result);
 					return AttachmentsTreeNode.CanParseResult.IParseIt;
 				}
 				catch

@@ -9,6 +9,8 @@ using System.Globalization;
 
 namespace Belririo.Security.Cryptography
 {
+	using Logger = Belririo.Logger.Logger;
+
 	/// <summary>
 	/// Certificate store backed by files under a SecureMail folder beside the executable, with
 	/// every crypto operation run through the bundled OpenSSL.exe. Stored, trusted and key files
@@ -131,12 +133,12 @@ namespace Belririo.Security.Cryptography
 
 				int nEndOfNumber = strErrorOutput.IndexOf(':', nCurrent + 1);
 				int nNumber = int.Parse(strErrorOutput.Substring(nCurrent + 1, nEndOfNumber - nCurrent - 1));
-				Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Parsing For Error Nuber found number: " + nNumber);
+				Logger.LogMessage(LogLevel.METHOD, "SecureMail: Parsing For Error Nuber found number: " + nNumber);
 				return nNumber;
 			}
 			catch (Exception)
 			{
-				Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Parsing For Error Nuber didn't find number");
+				Logger.LogMessage(LogLevel.METHOD, "SecureMail: Parsing For Error Nuber didn't find number");
 				throw new StorageException();
 			}
 		}
@@ -160,8 +162,8 @@ namespace Belririo.Security.Cryptography
 				case 0:																// OK
 					break;
 				default:															 //Not in PEM format
-					Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: X509 source error (" + nResult + ")");
-					Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Stderr: " + strErr);
+					Logger.LogMessage(LogLevel.METHOD, "SecureMail: X509 source error (" + nResult + ")");
+					Logger.LogMessage(LogLevel.METHOD, "SecureMail: Stderr: " + strErr);
 					throw new StorageException(strErr);
 			}
 
@@ -237,8 +239,8 @@ namespace Belririo.Security.Cryptography
 					case 0:																// OK
 						break;
 					default:
-						Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: GetCertificateIDFromSource(" + nResult + ")");
-						Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Stderr: " + strErr);		 //Not a X509
+						Logger.LogMessage(LogLevel.METHOD, "SecureMail: GetCertificateIDFromSource(" + nResult + ")");
+						Logger.LogMessage(LogLevel.METHOD, "SecureMail: Stderr: " + strErr);		 //Not a X509
 						throw new StorageException(strErr);
 				}
 
@@ -328,13 +330,13 @@ namespace Belririo.Security.Cryptography
 				nStart += ("\nerror ").Length;
 				int nEnd = strOut.IndexOf("at", nStart) - 1;
 				VerifyErrors eError = (VerifyErrors)int.Parse(strOut.Substring(nStart, nEnd - nStart));
-				Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Verify error parser(" + eError + ")");
+				Logger.LogMessage(LogLevel.METHOD, "SecureMail: Verify error parser(" + eError + ")");
 				return eError;
 
 			}
 			catch (Exception)
 			{
-				Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Verify error parser didn't find error ID (" + strOut + ")");
+				Logger.LogMessage(LogLevel.METHOD, "SecureMail: Verify error parser didn't find error ID (" + strOut + ")");
 				throw new StorageException();
 			}
 		}
@@ -402,7 +404,7 @@ namespace Belririo.Security.Cryptography
 
 		void ICertificateStorage.StoreTrustedCertificate(X509Certificate oCert)
 		{
-			Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Certificate (" + oCert.GetName() + ") becomes to be trusted CA");
+			Logger.LogMessage(LogLevel.METHOD, "SecureMail: Certificate (" + oCert.GetName() + ") becomes to be trusted CA");
 			if (!((ICertificateStorage)this).IsStoredCertificate(oCert)) ((ICertificateStorage)this).StoreCertificate(oCert);
 			// The certificate is stored first because -trustout reads its input from the stored
 			// copy.
@@ -421,7 +423,7 @@ namespace Belririo.Security.Cryptography
 				default:															//Not handled error
 					throw new StorageException(strErr);
 			}
-			Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Certificate (" + oCert.GetName() + ") became to be trusted CA");
+			Logger.LogMessage(LogLevel.METHOD, "SecureMail: Certificate (" + oCert.GetName() + ") became to be trusted CA");
 		}
 
 		bool ICertificateStorage.IsTrustedCertificate(X509Certificate oCert)
@@ -434,7 +436,7 @@ namespace Belririo.Security.Cryptography
 			if(((ICertificateStorage)this).IsTrustedCertificate(oCert))
 				File.Delete(TRUSTED_CERTS_DIR + Path.DirectorySeparatorChar + oCert.strCertificateID);
 
-			Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Certificate (" + oCert.GetName() + ") removed from trusted CA");
+			Logger.LogMessage(LogLevel.METHOD, "SecureMail: Certificate (" + oCert.GetName() + ") removed from trusted CA");
 		}
 
 		X509CertificateCollection ICertificateStorage.GetAllTrustedCertificates()
@@ -492,8 +494,8 @@ namespace Belririo.Security.Cryptography
 				case 0:
 					break;
 				default:
-					Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: GetCertificateCRLPoints(" + nResult + ")");
-					Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Stderr: " + strErr);
+					Logger.LogMessage(LogLevel.METHOD, "SecureMail: GetCertificateCRLPoints(" + nResult + ")");
+					Logger.LogMessage(LogLevel.METHOD, "SecureMail: Stderr: " + strErr);
 					throw new CRLNotFoundException(strErr);
 			}
 
@@ -602,16 +604,16 @@ namespace Belririo.Security.Cryptography
 				case 1:
 					break;
 				default:
-					Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: GetRevokedCerificateInCRL (" + nResult + ")");
-					Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Stderr: " + strErr);
+					Logger.LogMessage(LogLevel.METHOD, "SecureMail: GetRevokedCerificateInCRL (" + nResult + ")");
+					Logger.LogMessage(LogLevel.METHOD, "SecureMail: Stderr: " + strErr);
 					throw new StorageException(strErr);
 			}
 
 			//the CRL signature must have been verified against a trusted CA
 			if (strErr == null || strErr.IndexOf("verify OK") == -1)
 			{
-				Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: GetRevokedCerificateInCRL CRL signature not verified");
-				Logger.LogMessage(LogLevel.METHOD_CALLED, "SecureMail: Stderr: " + strErr);
+				Logger.LogMessage(LogLevel.METHOD, "SecureMail: GetRevokedCerificateInCRL CRL signature not verified");
+				Logger.LogMessage(LogLevel.METHOD, "SecureMail: Stderr: " + strErr);
 				throw new StorageException(strErr);
 			}
 

@@ -22,13 +22,13 @@ namespace Belririo.AML.Engine.Templates.CommandElements
 		public override void Process (Hashtable oContext, StringBuilder oOutput)
 		{
             // The context key is spelled DynamicParamters here, unlike the other elements.
-            if (oContext["DynamicParamters"] == null)
+            if (oContext["DynamicParameters"] == null)
             {
                 oOutput.Append(" Context doesnot contain the data for the element '" + this.Name + "' ");
                 return;
             }
             bool bFalg = true;
-            foreach (string strMessage in ((oContext["DynamicParamters"] as object[])[2] as Hashtable).Keys)
+            foreach (string strMessage in ((oContext["DynamicParameters"] as object[])[2] as Hashtable).Keys)
             {
                 if (!bFalg) oOutput.Append(m_strSeparator);
                 else bFalg = false;

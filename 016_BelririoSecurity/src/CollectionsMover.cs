@@ -1,0 +1,4 @@
+// IAuthorizable.cs imports this namespace; none of its types are used in this part.
+namespace Belririo.Collections.Mover
+{
+}
