@@ -14,7 +14,6 @@ namespace WebSvrASP
         void set_Key([Optional] object Index, string outValue);
     }
 
-    [CoClass(typeof(ItemClass))]
     public interface Item : IItem
     {
     }
@@ -33,7 +32,6 @@ namespace WebSvrASP
     /// <summary>
     /// The server's own properties besides the methods of IServer.
     /// </summary>
-    [CoClass(typeof(ServerClass))]
     public interface Server : IServer, DServer_events_Event
     {
         int Port { get; set; }
@@ -57,7 +55,6 @@ namespace WebSvrASP
         bool Pct2Png(object Pict);
     }
 
-    [CoClass(typeof(PNGCapturerClass))]
     public interface PNGCapturer : IPNGCapturer
     {
     }
@@ -68,7 +65,6 @@ namespace WebSvrASP
         string MapPath(string InPath);
     }
 
-    [CoClass(typeof(RequestClass))]
     public interface Request : IRequest
     {
     }
@@ -93,12 +89,10 @@ namespace WebSvrASP
         void ReserveSpace(int ResponseSpace);
     }
 
-    [CoClass(typeof(ResponseClass))]
     public interface Response : IResponse
     {
     }
 
-    [CoClass(typeof(TextParserClass))]
     public interface TextParser : ITextParser, DTextParser_events_Event
     {
     }

@@ -103,7 +103,12 @@ namespace WebSvrASP
 			m_strKeyFile = PrivateKeyFile;
 			m_strCertificateFile = CertificateFile;
 			m_strKeyPassword = PrivatePassword;
-			return File.Exists(PrivateKeyFile) && File.Exists(CertificateFile);
+			if (File.Exists(PrivateKeyFile) == false || File.Exists(CertificateFile) == false)
+			{
+				m_strLastError = "The SSL key or certificate file does not exist: " + PrivateKeyFile + ", " + CertificateFile;
+				return false;
+			}
+			return true;
 		}
 
 		public bool StartServer()
@@ -154,14 +159,14 @@ namespace WebSvrASP
 
 		/// <summary>
 		/// SslStream needs the key and the certificate together: openssl joins the PEM key and the
-		/// certificate into a PKCS#12 file, which X509Certificate2 reads.
+		/// certificate into a PKCS#12 file, with the older ciphers that Mono's X509Certificate2 reads.
 		/// </summary>
 		private X509Certificate2 LoadCertificate()
 		{
 			string strPfx = Path.GetTempFileName();
 			try
 			{
-				ProcessStartInfo oInfo = new ProcessStartInfo("openssl", "pkcs12 -export -inkey \"" + m_strKeyFile + "\" -in \"" + m_strCertificateFile + "\" -passin env:WEBSVR_KEYPASS -passout env:WEBSVR_KEYPASS -out \"" + strPfx + "\"");
+				ProcessStartInfo oInfo = new ProcessStartInfo("openssl", "pkcs12 -export -inkey \"" + m_strKeyFile + "\" -in \"" + m_strCertificateFile + "\" -passin env:WEBSVR_KEYPASS -passout env:WEBSVR_KEYPASS -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -out \"" + strPfx + "\"");
 				oInfo.UseShellExecute = false;
 				oInfo.RedirectStandardError = true;
 				oInfo.EnvironmentVariables["WEBSVR_KEYPASS"] = m_strKeyPassword == null ? "" : m_strKeyPassword;
