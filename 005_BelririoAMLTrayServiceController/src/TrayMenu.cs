@@ -56,6 +56,12 @@ namespace Belririo.AML.TrayServiceController
 		{
 			if( disposing )
 			{
+				// The refresh timer is stopped first, so no tick reaches the icon once it is gone.
+				if (m_oTimer != null)
+				{
+					m_oTimer.Dispose();
+					m_oTimer = null;
+				}
 				if (notifyIcon1 != null)
 				{
 					notifyIcon1.Dispose();
@@ -232,7 +238,9 @@ namespace Belririo.AML.TrayServiceController
 
 				// NotifyIcon and the shell calls need a single-threaded apartment, matching the
 				// STAThread attribute.
-				Thread.CurrentThread.ApartmentState = ApartmentState.STA;
+				// Mono refuses any apartment change on a started thread, even to the state it already has.
+				if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA)
+					Thread.CurrentThread.ApartmentState = ApartmentState.STA;
 	
 				TrayMenu	trayMenu = new TrayMenu();
 		

@@ -140,7 +140,7 @@ namespace Belririo.AML.Engine
 			}
 
 	        // check Encryption and Signature in each list
-			if (message.EncryptionState == Belririo.SecureMail.StateOfEncryption.Missing)
+			if (message.EncryptionState == Belririo.SecureMail.StateOfEncryption.Encrypted)
 			{
 				Transmitter.NewReport(Transmitter.ReportType.MessageEncrypted, Message.Sender.MainEmailAddress, this);
 				return false;

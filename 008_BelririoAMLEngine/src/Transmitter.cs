@@ -827,7 +827,7 @@ namespace Belririo.AML.Engine
                 (AML.Instance.License as Belririo.LicenceManager.LicenceManager).DemoMode)
             {
                 Attachment oDemoAttachment = new Attachment( "text/html",
-				        TransferEncodings.EightBit, 
+				        TransferEncodings.Bit8, 
 				        System.Text.Encoding.UTF8,
 				        "<a href=\"http://www.belririo.example/AML\"><img src=\"http://www.belririo.example/images/LogoAML.gif\" border=\"0\"></a><br>"+
                         "This email was sent using an unlicensed copy of <a href=\"http://www.belririo.example/AML\">Adaptive Mailing List</a> software." );

@@ -26,8 +26,8 @@ namespace Belririo.AML.Engine
 			new WebMessageSource(this, strSubject, strBody);
 
 			this.SetAuthenticationMethod(AuthenticationMethod.ResentCode);
-			this.SetEncryptionState(StateOfEncryption.ReceivingEnabled);
-			this.SetSMIMESignatureState(StateOfSignature.SendingEnabled);
+			this.SetEncryptionState(StateOfEncryption.NotEncrypted);
+			this.SetSMIMESignatureState(StateOfSignature.None);
 			// Size is a character count of body plus subject, not a byte count; a 10-character
 			// subject and 90-character body give 100.
 			this.SetSize(strBody.Length + strSubject.Length);

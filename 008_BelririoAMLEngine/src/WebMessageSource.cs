@@ -28,13 +28,13 @@ namespace Belririo.AML.Engine
 			
 			//Sending version
 			Attachment oSendingAttachment = new Attachment(
-				"text/plain", TransferEncodings.None, Encoding.UTF8, strBody);
+				"text/plain", TransferEncodings.Bit8, Encoding.UTF8, strBody);
 
 			// The sending form is a single text/plain part in UTF-8 with no transfer encoding,
 			// built from the body only; the subject is not part of it.
-			string strNarrowSource = oSendingAttachment.BuildSource(new BuildStruct()).Join();
+			byte[] aNarrowSource = oSendingAttachment.BuildSource(new BuildStruct()).Join();
 			
-			this.SetSourceForSending(strNarrowSource);
+			this.SetSourceForSending(aNarrowSource);
 		}
 		//***********************************************************************
 		internal WebMessageSource(int nID) : base(nID, true){}

@@ -43,7 +43,7 @@ namespace Belririo
 					SetEncryptionState(oSource.Mail.StateOfWholeEmailEncryption());
 					SetSMIMESignatureState(oSource.Mail.StateOfWholeEmailSignature());
 
-					if (SMIMESignatureState == StateOfSignature.Valid)
+					if (SMIMESignatureState == StateOfSignature.OK)
 					{
 						SetAuthenticationMethod(AuthenticationMethod.SMIMESignature | AuthenticationMethod.EmailAddress);
 					}

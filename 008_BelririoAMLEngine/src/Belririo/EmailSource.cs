@@ -117,7 +117,7 @@ namespace Belririo
 
 					foreach (Attachment oPart in Mail.GetAttachments())
 					{
-						if (oPart.Encoding == TransferEncodings.EightBit)
+						if (oPart.Encoding == TransferEncodings.Bit8)
 						{
 							oPart.Encoding = TransferEncodings.Base64;
 						}

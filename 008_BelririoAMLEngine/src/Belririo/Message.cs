@@ -19,10 +19,10 @@ namespace Belririo
 			{
 				private int m_nID = -1;
 				private AuthenticationMethod m_eAuthenticationMethods = AuthenticationMethod.None;
-				private StateOfEncryption m_eEncryptionState = StateOfEncryption.NotInformed;
+				private StateOfEncryption m_eEncryptionState = StateOfEncryption.NotParsed;
 				private int m_nSender = -1;
 				private MessageType m_eType = MessageType.NotSet;
-				private StateOfSignature m_eSMIMESignatureState = StateOfSignature.NotInformed;
+				private StateOfSignature m_eSMIMESignatureState = StateOfSignature.NotParsed;
 				private DateTime m_dCreated = DateTime.MinValue;
 				private int m_nSize = -1;
 				private string m_strSubject = null;

@@ -83,7 +83,7 @@ oMessage, aLists, oCheckedText.ToString());
                 eMethod |= AuthenticationMethod.ResentCode;
             }
 
-            if (oMessage.SMIMESignatureState == Belririo.SecureMail.StateOfSignature.Positive)
+            if (oMessage.SMIMESignatureState == Belririo.SecureMail.StateOfSignature.OK)
                 eMethod |= AuthenticationMethod.SMIMESignature;
 
             if (oTarget == null)

@@ -46,7 +46,8 @@ namespace Belririo.SecureMail.Tree
 			int BodyEnd = Source.IndexOf(End, EndOfPartHeader);
 			if (BodyEnd == -1) BodyEnd = Source.Length;
 
-			int FirstBegin = Source.IndexOf(Begin, EndOfPartHeader);
+			// The CRLF that ends the header also opens a first boundary written with no preamble.
+			int FirstBegin = Source.IndexOf(Begin, EndOfPartHeader - 2);
 
 			// With no first boundary the container stays empty; any preamble before it is skipped.
 			if (FirstBegin < 0) return;

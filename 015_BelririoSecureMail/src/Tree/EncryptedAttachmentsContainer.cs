@@ -16,9 +16,8 @@ namespace Belririo.SecureMail.Tree
 		{
 			byte[] MailSource = Source.GetBytes();
 			PKCS12 DecryptingKey = null;
-			// The loop runs again only from the catch, and only when a default key is set and the
-			// attempt with it failed; that key is set again every time, so the same key is tried
-			// again on each pass.
+			// The loop runs again only from the catch, when the default key failed; the next pass
+			// asks the callback instead.
 			while(true)
 			{
 				try
@@ -48,6 +47,7 @@ namespace Belririo.SecureMail.Tree
 					{
 						if(ParsingParameters.DefaultDecryptingKey != null)
 						{
+							ParsingParameters.DefaultDecryptingKey = null;
 							continue; // Try again
 						}
 					}

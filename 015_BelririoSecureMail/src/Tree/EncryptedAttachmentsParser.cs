@@ -22,13 +22,13 @@ namespace Belririo.SecureMail.Tree
 			if (HeaderFields.Find("content-type") == null) return AttachmentsTreeNode.CanParseResult.ICannotParseIt;
 			ContentTypeMailHeaderField ct = new ContentTypeMailHeaderField(HeaderFields.Find("content-type"));
 
-			// The "signed-data" check runs on the bare content type, which is always one of two
-			// fixed strings here, so this parser never returns ICanParseIt.
+			// A pkcs7-mime part that is not signed-data (see its smime-type) is encrypted. It has to
+			// be IParseIt, because the plain attachment parser claims every part with ICanParseIt.
 			if (ct.MailPartContentType.ToLower().Equals("application/x-pkcs7-mime") || 
 				ct.MailPartContentType.ToLower().Equals("application/pkcs7-mime"))
 			{
-				if (ct.MailPartContentType.ToLower().IndexOf("signed-data") != -1)
-					return AttachmentsTreeNode.CanParseResult.ICanParseIt;
+				if (ct.Body.ToLower().IndexOf("signed-data") == -1)
+					return AttachmentsTreeNode.CanParseResult.IParseIt;
 
 			}
 

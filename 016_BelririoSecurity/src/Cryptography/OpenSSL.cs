@@ -64,6 +64,7 @@ namespace Belririo.Security.Cryptography
 
 			string strOut = oOpenSSLProcess.StandardOutput.ReadToEnd();
 			string strErr = oOpenSSLProcess.StandardError.ReadToEnd();
+			oOpenSSLProcess.WaitForExit();
 			int nResult = oOpenSSLProcess.ExitCode;
 			oOpenSSLProcess.Dispose();
 
@@ -116,18 +117,16 @@ namespace Belririo.Security.Cryptography
 		}
 
 		/// <summary>
-		/// Skips lines until one whose second character is a digit. It then takes the number
-		/// between the 7th and 8th colons on that line. Any parse failure, including running past
-		/// the end, becomes a StorageException.
+		/// Finds the first error record, the first line holding ":error:" (thread:error:code:
+		/// library:function:reason:file:line:), and takes the number between its 7th and 8th
+		/// colons, the source line that raised it. Any parse failure becomes a StorageException.
 		/// </summary>
 		static public int ParseForErrorNumber(string strErrorOutput)
 		{
 			int nCurrent = 0;
 			try
 			{
-				//first row was generaly space char.
-				while (strErrorOutput[nCurrent + 1] > '9' || strErrorOutput[nCurrent + 1] < '0')
-					nCurrent = strErrorOutput.IndexOf('\n', nCurrent + 1);
+				nCurrent = strErrorOutput.LastIndexOf('\n', strErrorOutput.IndexOf(":error:"));
 				for (int n = 0; n < 7; n++)
 					nCurrent = strErrorOutput.IndexOf(':', nCurrent + 1);
 
@@ -154,6 +153,7 @@ namespace Belririo.Security.Cryptography
 			Process oOpenSSLProcess = StartOpenSSL("x509 -in \"" + STORED_CERTS_DIR + Path.DirectorySeparatorChar + strCertID + "\"");
 			string strOut = oOpenSSLProcess.StandardOutput.ReadToEnd();
 			string strErr = oOpenSSLProcess.StandardError.ReadToEnd();
+			oOpenSSLProcess.WaitForExit();
 			int nResult = oOpenSSLProcess.ExitCode;
 			oOpenSSLProcess.Dispose();
 
@@ -193,6 +193,7 @@ namespace Belririo.Security.Cryptography
 					Process oOpenSSLProcess = StartOpenSSL("x509 -email -noout -in \"" + strCert + "\"");
 					string strOut = oOpenSSLProcess.StandardOutput.ReadToEnd();
 					string strErr = oOpenSSLProcess.StandardError.ReadToEnd();
+					oOpenSSLProcess.WaitForExit();
 					int nResult = oOpenSSLProcess.ExitCode;
 					oOpenSSLProcess.Dispose();
 
@@ -231,6 +232,7 @@ namespace Belririo.Security.Cryptography
 				oOpenSSLProcess.StandardInput.Close();
 				strID = oOpenSSLProcess.StandardOutput.ReadToEnd();
 				string strErr = oOpenSSLProcess.StandardError.ReadToEnd();
+				oOpenSSLProcess.WaitForExit();
 				int nResult = oOpenSSLProcess.ExitCode;
 				oOpenSSLProcess.Dispose();
 
@@ -344,7 +346,7 @@ namespace Belririo.Security.Cryptography
 		CertificateState ICertificateStorage.VerifyChainOfCerts(X509Certificate oCert)
 		{
 			// Only certificates in the trusted directory count as anchors. The result is read from
-			// stdout, not from the exit code.
+			// the printed output (openssl 3 prints the errors on stderr), not from the exit code.
 			Process oOpenSSLProcess = StartOpenSSL("verify -CApath \"" + TRUSTED_CERTS_DIR + "\"");
 			oOpenSSLProcess.StandardInput.Write(oCert.GetInPEMFormat());
 			oOpenSSLProcess.StandardInput.Close();
@@ -356,7 +358,7 @@ namespace Belririo.Security.Cryptography
 			oOpenSSLProcess.WaitForExit();
 			oOpenSSLProcess.Dispose();
 
-			VerifyErrors eError = this.ParseVerificationError(strOut);
+			VerifyErrors eError = this.ParseVerificationError(strOut + strErr);
 			switch (eError)
 			{
 				case VerifyErrors.OK:
@@ -413,6 +415,7 @@ namespace Belririo.Security.Cryptography
 			Process oOpenSSLProcess = StartOpenSSL("x509 -trustout -in \"" + STORED_CERTS_DIR + Path.DirectorySeparatorChar + oCert.strCertificateID +
 																							"\" -out \"" + TRUSTED_CERTS_DIR + Path.DirectorySeparatorChar + oCert.strCertificateID + "\"");
 			string strErr = oOpenSSLProcess.StandardError.ReadToEnd();
+			oOpenSSLProcess.WaitForExit();
 			int nResult = oOpenSSLProcess.ExitCode;
 			oOpenSSLProcess.Dispose();
 
@@ -486,6 +489,7 @@ namespace Belririo.Security.Cryptography
 
 			string strOut = oOpenSSLProcess.StandardOutput.ReadToEnd();
 			string strErr = oOpenSSLProcess.StandardError.ReadToEnd();
+			oOpenSSLProcess.WaitForExit();
 			int nResult = oOpenSSLProcess.ExitCode;
 			oOpenSSLProcess.Dispose();
 
@@ -596,6 +600,7 @@ namespace Belririo.Security.Cryptography
 
 			string strOut = oOpenSSLProcess.StandardOutput.ReadToEnd();
 			string strErr = oOpenSSLProcess.StandardError.ReadToEnd();
+			oOpenSSLProcess.WaitForExit();
 			int nResult = oOpenSSLProcess.ExitCode;
 			oOpenSSLProcess.Dispose();
 

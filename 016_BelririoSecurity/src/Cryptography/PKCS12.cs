@@ -31,9 +31,15 @@ namespace Belririo.Security.Cryptography
 			m_bOwnFiles = true;
 
 			string strIn = "pkcs12 -in \"" + strPFXFile + "\" -passin pass:\"" + strPassword + "\"";
-			RunOpenSSL(strIn + " -clcerts -nokeys -out \"" + m_strCertificateFileName + "\"", strPFXFile);
-			RunOpenSSL(strIn + " -nocerts " + (String.IsNullOrEmpty(strPassword) ? "-nodes" : "-passout pass:\"" + strPassword + "\"") +
-				" -out \"" + m_strKeyFileName + "\"", strPFXFile);
+			string strCert = RunOpenSSL(strIn + " -clcerts -nokeys", strPFXFile);
+			string strKey = RunOpenSSL(strIn + " -nocerts " + (String.IsNullOrEmpty(strPassword) ? "-nodes" : "-passout pass:\"" + strPassword + "\""), strPFXFile);
+
+			// Only the PEM blocks are written: readers of these files expect the BEGIN line first,
+			// not the "Bag Attributes" lines openssl prints before it.
+			if (strCert.IndexOf("-----BEGIN") > -1)
+				File.WriteAllText(m_strCertificateFileName, strCert.Substring(strCert.IndexOf("-----BEGIN")));
+			if (strKey.IndexOf("-----BEGIN") > -1)
+				File.WriteAllText(m_strKeyFileName, strKey.Substring(strKey.IndexOf("-----BEGIN")));
 
 			Authenticate();
 		}

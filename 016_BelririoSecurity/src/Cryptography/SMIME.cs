@@ -242,7 +242,9 @@ namespace Belririo.Security.Cryptography
 
 			if (iExitCode == 0)
 			{
-				return arrSigned;
+				// openssl ends its own lines with LF only outside Windows; mail needs CRLF, as in
+				// the string form above.
+				return Belririo.Convert.String2ByteArray(Belririo.Convert.ByteArray2String(arrSigned).Replace("\r\n","\n").Replace("\n", "\r\n"));
 			}
 			else
 			{
@@ -390,8 +392,10 @@ namespace Belririo.Security.Cryptography
 					case 0:
 						return SignState.OK;
 					case 213:
+					case 292:	// the same error in Debian's OpenSSL 3.0
 						return SignState.NotTrustedCA;
 					case 808:
+					case 1101:	// the same error in Debian's OpenSSL 3.0
 						return SignState.WrongSign;
 					default:
 						Logger.LogMessage(LogLevel.ERROR, "SMIME: VerifyMessage 2 ("+iExitCode+")");
@@ -539,8 +543,10 @@ namespace Belririo.Security.Cryptography
 					case 0:
 						return SignState.OK;
 					case 213:
+					case 292:	// the same error in Debian's OpenSSL 3.0
 						return SignState.NotTrustedCA;
 					case 808:
+					case 1101:	// the same error in Debian's OpenSSL 3.0
 						return SignState.WrongSign;
 					default:
 						Logger.LogMessage(LogLevel.ERROR, "SMIME: VerifyMessage 2 ("+iExitCode+")");
