@@ -93,7 +93,7 @@ namespace Belririo.Security.Cryptography
 				}
 			}
 
-			string strTmpMessageFile = Environment.GetEnvironmentVariable("TMP") + Path.DirectorySeparatorChar + Thread.CurrentThread.GetHashCode().ToString() + m_oRandom.Next() + ".msg";
+			string strTmpMessageFile = Path.GetTempPath() + Thread.CurrentThread.GetHashCode().ToString() + m_oRandom.Next() + ".msg";
 			StreamWriter oWriter = File.CreateText(strTmpMessageFile);
 			oWriter.Write(strMessage);
 			oWriter.Close();
@@ -208,8 +208,8 @@ namespace Belririo.Security.Cryptography
 			}
 
 
-			string strTmpMessageFile = Environment.GetEnvironmentVariable("TMP") + Path.DirectorySeparatorChar + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".msg";
-			string strTmpOutFile = Environment.GetEnvironmentVariable("TMP") + Path.DirectorySeparatorChar + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".out";
+			string strTmpMessageFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".msg";
+			string strTmpOutFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".out";
 
 			FileStream oTmpMessageFileStream = File.Create(strTmpMessageFile);
 			oTmpMessageFileStream.Write(Message, 0, Message.Length);
@@ -495,8 +495,8 @@ namespace Belririo.Security.Cryptography
 				}
 
 
-				string strTmpOutFile = Environment.GetEnvironmentVariable("TMP") + Path.DirectorySeparatorChar + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".out";
-				string strTmpInFile = Environment.GetEnvironmentVariable("TMP") + Path.DirectorySeparatorChar + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".in";
+				string strTmpOutFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".out";
+				string strTmpInFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".in";
 				FileStream oTmpInFile = File.Create(strTmpInFile);
 				oTmpInFile.Write(MimeMessage, 0, MimeMessage.Length);
 				oTmpInFile.Close();
