@@ -469,8 +469,8 @@ namespace Belririo.AML.Engine
 			Hashtable oSettings = IOTools.ReadConfigFile(CONFIG_FILE);
 
 			m_strDBDirectory				= (string)oSettings["databasedirectory"];
-			m_aWebServerPorts				= Convert.IntsFromCSV((string)oSettings["webserverports"]);
-			m_aWebServerSSLPorts			= Convert.IntsFromCSV((string)oSettings["webserversslports"]);
+			m_aWebServerPorts				= Belririo.Convert.IntsFromCSV((string)oSettings["webserverports"]);
+			m_aWebServerSSLPorts			= Belririo.Convert.IntsFromCSV((string)oSettings["webserversslports"]);
 		}
 
 		/// <summary>
@@ -487,8 +487,8 @@ namespace Belririo.AML.Engine
 			oWriter.WriteLine("# Before you change the values in this file, you must stop AML engine. Otherwise the changes will be overriden!");
 
 			oWriter.WriteLine("DatabaseDirectory="		+ m_strDBDirectory);
-			oWriter.WriteLine("WebServerPorts="			+ Convert.ToCSV(m_aWebServerPorts));
-			oWriter.WriteLine("WebServerSSLPorts="		+ Convert.ToCSV(m_aWebServerSSLPorts));
+			oWriter.WriteLine("WebServerPorts="			+ Belririo.Convert.ToCSV(m_aWebServerPorts));
+			oWriter.WriteLine("WebServerSSLPorts="		+ Belririo.Convert.ToCSV(m_aWebServerSSLPorts));
 
 			oWriter.Close();
 		}

@@ -430,9 +430,9 @@ namespace Belririo.AML.Engine
 			m_oForbiddenExtensions.Clear();
 			// Extensions are kept as a CSV string in one column and split back into the collection
 			// here. Clearing first lets Init be repeated without piling up duplicates.
-			m_oForbiddenExtensions.AddRange(Convert.StringsFromCSV((string)oMembers["FORBIDENAT"]));
+			m_oForbiddenExtensions.AddRange(Belririo.Convert.StringsFromCSV((string)oMembers["FORBIDENAT"]));
 			m_oSafeExtensions.Clear();
-			m_oSafeExtensions.AddRange(Convert.StringsFromCSV((string)oMembers["SAFEATTACH"]));
+			m_oSafeExtensions.AddRange(Belririo.Convert.StringsFromCSV((string)oMembers["SAFEATTACH"]));
 
 			m_nModeratedMessages	= (int)oMembers["MODSUCCMES"];
 			m_eModeratedMessagesRegion
@@ -1301,7 +1301,7 @@ namespace Belririo.AML.Engine
 		public string[] SafeExtensions							{ set {if(value == null)
 															value = new string[0];
 			lock(this){
-			AML.Database.ChangeMember(Tables.List, ID, "SafeAttach"	, Convert.ToCSV(value));
+			AML.Database.ChangeMember(Tables.List, ID, "SafeAttach"	, Belririo.Convert.ToCSV(value));
 			m_oSafeExtensions.Clear();
 			m_oSafeExtensions.AddRange(value);}}				
 
@@ -1322,7 +1322,7 @@ namespace Belririo.AML.Engine
 		public string[] ForbiddenExtensions						{ set {if(value == null)
 															value = new string[0];
 			lock(this){
-			AML.Database.ChangeMember(Tables.List, ID, "ForbidenAt"	, Convert.ToCSV(value));
+			AML.Database.ChangeMember(Tables.List, ID, "ForbidenAt"	, Belririo.Convert.ToCSV(value));
 			m_oForbiddenExtensions.Clear();
 			m_oForbiddenExtensions.AddRange(value);}}					
 
