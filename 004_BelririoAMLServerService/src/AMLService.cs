@@ -42,6 +42,7 @@ namespace Belririo.AML.ServerService
 			this.components = new System.ComponentModel.Container();
 
             this.ServiceName = Engine.AML.ServiceName;
+            this.CanPauseAndContinue = true;
 		}
 
 		/// <summary>
@@ -67,8 +68,8 @@ namespace Belririo.AML.ServerService
             {
                 // The file name carries the start time, so each start writes a new log in the
                 // install folder instead of appending to an earlier one.
-                Belririo.Logger.Logger.SetFileLogTo(AppDomain.CurrentDomain.BaseDirectory 
-                    + "Service_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".log", 
+                Belririo.Logger.Logger.SetFileLogTo(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, 
+                    "Service_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".log"), 
                     Belririo.Logger.LogLevel.All);
                 // Cleanup is anchored at 04:00 on the start day and repeats every day, removing
                 // logs more than one day old. For example, a start at 10:15 anchors cleanup at

@@ -532,7 +532,7 @@ namespace Belririo.AML.Engine
 					strPassword = (string)key.GetValue("SSLKeyPass");
 					// The key pair is built only to check that it loads with the stored password;
 					// the object is discarded.
-					new PKCS12(AppDomain.CurrentDomain.BaseDirectory + "ServerCert.cer", AppDomain.CurrentDomain.BaseDirectory + "ServerKey.pem", strPassword);
+					new PKCS12(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerCert.cer"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerKey.pem"), strPassword);
 					return true;
 				}
 				catch
