@@ -33,7 +33,9 @@ namespace Catonet
 				myRegistry.SetValue("", "{" + myguid.ToString().ToUpper() + "}");
 
 				//defines the exe file path for the server
-				myRegistry = Registry.ClassesRoot.OpenSubKey("CLSID", true);
+				// CreateSubKey opens CLSID for writing, or creates it where the registry has none
+				// yet (Mono's).
+				myRegistry = Registry.ClassesRoot.CreateSubKey("CLSID");
 				// The CLSID key must match the braced, upper-cased guid written under the ProgID,
 				// or the ProgID will not resolve to this server.
 				myRegistry = myRegistry.CreateSubKey("{" + myguid.ToString().ToUpper() + "}");
