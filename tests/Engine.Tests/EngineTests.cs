@@ -12,7 +12,7 @@ namespace Engine.Tests
         [Fact]
         public void TablesKeepAListAndAMemberAcrossReopening()
         {
-            string strData = EngineRun.NewFolder() + "Data";
+            string strData = Path.Combine(Path.GetTempPath(), "aml-" + Guid.NewGuid().ToString("N"), "Data");
             Directory.CreateDirectory(strData);
             Database oDatabase = new Database(strData);
             int nList = (int)oDatabase.CreateList("news@lists.test")["ID"];
