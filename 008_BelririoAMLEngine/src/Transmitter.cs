@@ -69,6 +69,16 @@ namespace Belririo.AML.Engine
         #endregion
 
 	    private Transmitter() {}
+
+	    /// <summary>
+	    /// Starts the pool of transmitting threads and the checker (Touch invokes this).
+	    /// </summary>
+	    static Transmitter()
+	    {
+		    m_aThreads = new ThreadInfo[0];
+		    ChangeNumberOfThreads();
+		    m_oChecker = new Timer( new TimerCallback( CheckerFunction ), null, m_dThreadCheckingInterval, m_dThreadCheckingInterval );
+	    }
 	    
 	    /// <summary>
 	    /// This resizes the pool to AML.Instance.TransmitterThreads, with at least one worker.
@@ -515,9 +525,8 @@ namespace Belririo.AML.Engine
 
             if (!bAdaptive)
             {
-                // The result of this call is not stored, so only the general template is used
-                // below.
-                Template.GetTemplate(oList.ID + Path.DirectorySeparatorChar +
+                // The list's own template is tried first; the general one is used when it has none.
+                oGeneralTemplate = Template.GetTemplate(oList.ID + Path.DirectorySeparatorChar +
                                                 strTemplate,
                                                 false /* Existing only*/ );
 
@@ -867,7 +876,8 @@ namespace Belririo.AML.Engine
             // Now let's send it
             try
             {
-                byte[] oSource = oMail.BuildSource();
+                // The recipient's address picks the certificate that an encrypted mail is built for.
+                byte[] oSource = oMail.BuildSource(strTo);
 
                 QuaviTia.solmenixSmtpComClass oMailSender = new
                     QuaviTia.solmenixSmtpComClass();
@@ -1070,7 +1080,6 @@ namespace Belririo.AML.Engine
 					else 
 					{
 						oContext["Lists"] = (aParams[0] as Commands.Command).Lists;
-						oContext["List"] = ((aParams[0] as Commands.Command).Lists)[0];
 						
 						// Authentication failed by the not direct commands - second case
 						oContext["CommandToCheck"] = 
@@ -1120,7 +1129,6 @@ namespace Belririo.AML.Engine
 					else 
 					{
 						oContext["Lists"] = (aParams[0] as Commands.Command).Lists;
-						oContext["List"] = ((aParams[0] as Commands.Command).Lists)[0];
                         		
 						// Authentication failed by the not direct commands - second case
 						oContext["CommandToCheck"] = 
@@ -1190,8 +1198,7 @@ namespace Belririo.AML.Engine
         /// </summary>
         public static bool NewReport( ReportType eReportType, string strSendTo, params object[] aParams )
         {
-            // Despite the name, this only tracks whether any copy was sent. The method returns
-            // false on every path.
+            // Despite the name, this only tracks whether any copy was sent.
             bool bSubscriptionMade = false;
 
 			PKCS12 oSigningKey = AML.GetSigningKey();
@@ -1237,6 +1244,8 @@ namespace Belririo.AML.Engine
                     if( nCurrentIndex > -1 )
                     {
                         strCurrentRecepient = aMemberEmails[ nCurrentIndex ].Email;
+                        if (strCurrentRecepient.Equals(EmailAddressTuple.Parse(strSendTo).EmailAddress, StringComparison.OrdinalIgnoreCase))
+                            continue;
                     }
 
 
@@ -1417,7 +1426,7 @@ namespace Belririo.AML.Engine
 				NewReport(ReportType.CannotEncryptSystemMessage, strSendTo, (object)eReportType);
 			}
 
-            return false;
+            return bSubscriptionMade;
         }
         #endregion
 
