@@ -79,7 +79,8 @@ namespace Belririo.AML.Engine
                         Process proc = null;
                         try
                         {
-                            ProcessStartInfo procInfo = new System.Diagnostics.ProcessStartInfo(POST_BACKUP_BATCH);
+                            // Outside Windows a .bat is no program of its own: the shell runs it.
+                            ProcessStartInfo procInfo = Path.DirectorySeparatorChar == '\\' ? new System.Diagnostics.ProcessStartInfo(POST_BACKUP_BATCH) : new System.Diagnostics.ProcessStartInfo("/bin/sh", "\"" + Path.GetFullPath(POST_BACKUP_BATCH) + "\"");
                             procInfo.CreateNoWindow = true;
                             procInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
                             // CreateNoWindow only takes effect when UseShellExecute is false.

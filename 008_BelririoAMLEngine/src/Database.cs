@@ -4238,7 +4238,7 @@ namespace Belririo.AML.Engine
                                     ChangeMember(Tables.Grouping, (int)oNewGrouping["ID"], "Recipient", nMID);
                                     ChangeMember(Tables.Grouping, (int)oNewGrouping["ID"], "State", 1);
 									// remove member from cache - it is needed to calculate right adaptive freq
-									Cached.RemoveFromCache("Member", oNewGrouping["ID"].ToString());
+									Cached.RemoveFromCache("Member", nMID.ToString());
                                     //Fill Next Adaptive time from Adapt Frequency (days).
                                     try
                                     {

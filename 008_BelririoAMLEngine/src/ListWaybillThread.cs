@@ -31,6 +31,18 @@ namespace Belririo.AML.Engine
 		}
 
 		/// <summary>
+		/// Стартует поток проверки таймаутов раз в минуту
+		/// </summary>
+		static ListWaybillThread()
+		{
+			m_oInterval = new TimeSpan(0, 1, 0);
+			m_oThread = new Thread(new ThreadStart(Start));
+			m_oThread.IsBackground = true;
+			m_oThread.Name = "Checking of moderation timeouts";
+			m_oThread.Start();
+		}
+
+		/// <summary>
 		/// Стартует поток, который проверяет сообщения по таймауту
 		/// </summary>
 		static private void Start()

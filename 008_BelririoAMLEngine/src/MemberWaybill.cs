@@ -61,9 +61,9 @@ namespace Belririo.AML.Engine
 
 				Hashtable oData = AML.Database.CreateMemberWaybill (nRealListID, nMessageID, nMemberID, eSubscriptionMethod);
 				Init (oData);
-				// Only adaptive subscribers get a grouping here, and only when the caller asks for
-				// one.
-				if (bCreateGrouping && (eSubscriptionMethod == SubscribeMethod.Adaptive))
+				// Only direct subscribers get a grouping here, and only when the caller asks for
+				// one; digests and adaptives are grouped by MemberWaybillThread on their schedule.
+				if (bCreateGrouping && (eSubscriptionMethod == SubscribeMethod.Direct))
 				{
 					Grouping oGrouping = new Grouping();
 					SetGrouping (oGrouping.ID);

@@ -10,6 +10,18 @@ namespace Belririo.AML.Engine
 		private MemberWaybillThread() { }
 
 		/// <summary>
+		/// Starts the thread that builds the due digests and adaptives once a minute.
+		/// </summary>
+		static MemberWaybillThread()
+		{
+			m_oInterval = new TimeSpan(0, 1, 0);
+			m_oThread = new Thread(new ThreadStart(Start));
+			m_oThread.IsBackground = true;
+			m_oThread.Name = "Building of digests and adaptives";
+			m_oThread.Start();
+		}
+
+		/// <summary>
 		/// Runs until m_bCancel is set, pausing m_oInterval between passes.
 		/// </summary>
 		private static void Start()

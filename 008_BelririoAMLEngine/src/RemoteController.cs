@@ -103,7 +103,8 @@ namespace Belririo.AML.Engine
 			}
 		}
 
-		public Member GetMember(int nID){ return Member.GetMember(nID); }
+		// The pages take null for an ID that names no member (Member.GetMember throws there).
+		public Member GetMember(int nID){ return AML.Database.GetMemberInfo(nID) == null ? null : Member.GetMember(nID); }
 
 		public Member[] GetMembers(){ return Member.GetMembers(); }
 

@@ -74,7 +74,7 @@ namespace Belririo.AML.Web
 						}
 					}
 					else if(bIsAdmin && (sFileName == "membersettings.aspx" || 
-						(sFileName == "membersubs.aspx" || 
+						(sFileName == "usersubs.aspx" || 
 						(sFileName == "memberpassword.aspx" && Request["ID"] != null && Request["ID"] != ""))))
 					{							
 						if(Request["ID"] != null || Request["email"] != null)
@@ -167,7 +167,7 @@ namespace Belririo.AML.Web
 		{
 			System.Web.Security.FormsAuthentication.SignOut();
 			Session.Remove(Context.User.Identity.Name);
-			Response.Redirect("/Login.aspx?ReturnUrl=MemberSubs.aspx", true);
+			Response.Redirect("/Login.aspx?ReturnUrl=UserSubs.aspx", true);
 		}
 	}
 }

@@ -101,7 +101,7 @@ namespace Belririo.AML.Web
 			string dir="";
 			while (Fname.Length>0)
 			{
-				dir += Fname.Substring(0,2) + @"\";
+				dir += Fname.Substring(0,2) + "/";
 				Fname = Fname.Remove(0,2);
 			}
 			return dir;
@@ -216,7 +216,7 @@ namespace Belririo.AML.Web
 					}
 				}
 				FullName.Text = member.FullName;
-				string path = GetFileName(member.ID) + @"\" + member.Photo +"_photo.jpg";
+				string path = GetFileName(member.ID) + member.Photo +"_photo.jpg";
 				if (System.IO.File.Exists(Context.Request.PhysicalApplicationPath + @"\" + @"photos" + @"\" + path))
 				{
 					MembersPicture.ImageUrl = "photos/" + path;
@@ -224,7 +224,7 @@ namespace Belririo.AML.Web
 				}
 				else
 					MembersPictureExist.Visible = false;
-				path = GetFileName(member.ID)+ @"\" + member.Photo +"_sign.jpg";
+				path = GetFileName(member.ID) + member.Photo +"_sign.jpg";
 				if (System.IO.File.Exists(Context.Request.PhysicalApplicationPath + @"\" + @"photos" + @"\" + path))
 				{
 					MembersSignature.ImageUrl = "photos/" + path;

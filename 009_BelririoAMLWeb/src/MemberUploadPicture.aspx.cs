@@ -78,10 +78,10 @@ namespace Belririo.AML.Web
 
 			if(IsIntorel)
 			{
-				if (!IsPostBack)
+				if (IsPostBack)
 				{
 					string strFileName = PictureFileName;
-					if(!Tools.IsEmpty(strFileName))
+					if(System.IO.File.Exists(strFileName))
 						Save_Picture(strFileName);
 				}
 			}
@@ -145,7 +145,7 @@ namespace Belririo.AML.Web
 
 			while (str.Length>0)
 			{
-				strFNM = strFNM + str.Substring(0,2) + "\\";
+				strFNM = strFNM + str.Substring(0,2) + System.IO.Path.DirectorySeparatorChar;
 				str=str.Remove(0,2);
 			}
 

@@ -53,7 +53,7 @@ namespace Belririo.AML.Web
 				{
 					case 1: AdaptiveFrequency.SelectedIndex = 0; break;
 					case 2: AdaptiveFrequency.SelectedIndex = 1; break;
-					case 3: AdaptiveFrequency.SelectedIndex = 2; break;
+					case 5: AdaptiveFrequency.SelectedIndex = 2; break;
 					case 10: AdaptiveFrequency.SelectedIndex = 3; break;
 					case 20: AdaptiveFrequency.SelectedIndex = 4; break;
 					case 60: AdaptiveFrequency.SelectedIndex = 5; break;
@@ -280,21 +280,21 @@ namespace Belririo.AML.Web
 		{
 			switch(AdaptiveFrequency.SelectedIndex)
 			{
-				case 1:DisplayMember.AdaptiveFrequency = 1;break;
-				case 2:DisplayMember.AdaptiveFrequency = 2;break;
-				case 3:DisplayMember.AdaptiveFrequency = 5;break;
-				case 4:DisplayMember.AdaptiveFrequency = 10;break;
-				case 5:DisplayMember.AdaptiveFrequency = 20;break;
-				case 6:DisplayMember.AdaptiveFrequency = 60;break;
-				case 7:DisplayMember.AdaptiveFrequency = 120;break;
-				case 8:DisplayMember.AdaptiveFrequency = 360;break;
-				case 9:DisplayMember.AdaptiveFrequency =720;break;
-				case 10:DisplayMember.AdaptiveFrequency =1440;break;
-				case 11:DisplayMember.AdaptiveFrequency =2880;break;
-				case 12:DisplayMember.AdaptiveFrequency =4320;break;
-				case 13:DisplayMember.AdaptiveFrequency =5760;break;
-				case 14:DisplayMember.AdaptiveFrequency =10080;break;
-				case 15:DisplayMember.AdaptiveFrequency =20160;break;
+				case 0:DisplayMember.AdaptiveFrequency = 1;break;
+				case 1:DisplayMember.AdaptiveFrequency = 2;break;
+				case 2:DisplayMember.AdaptiveFrequency = 5;break;
+				case 3:DisplayMember.AdaptiveFrequency = 10;break;
+				case 4:DisplayMember.AdaptiveFrequency = 20;break;
+				case 5:DisplayMember.AdaptiveFrequency = 60;break;
+				case 6:DisplayMember.AdaptiveFrequency = 120;break;
+				case 7:DisplayMember.AdaptiveFrequency = 360;break;
+				case 8:DisplayMember.AdaptiveFrequency =720;break;
+				case 9:DisplayMember.AdaptiveFrequency =1440;break;
+				case 10:DisplayMember.AdaptiveFrequency =2880;break;
+				case 11:DisplayMember.AdaptiveFrequency =4320;break;
+				case 12:DisplayMember.AdaptiveFrequency =5760;break;
+				case 13:DisplayMember.AdaptiveFrequency =10080;break;
+				case 14:DisplayMember.AdaptiveFrequency =20160;break;
 			}
 		}
 		#region Web Form Designer generated code

@@ -119,7 +119,7 @@ namespace AML
 			// Determine selected item
 			if(e.CommandName.ToLower().Equals("info"))
 			{
-				Response.Redirect("MemberSettings.aspx?ID=" + HttpUtility.UrlEncode(e.Item.Cells[FindIDColumn()].Text), true);
+				Response.Redirect("~/MemberSettings.aspx?ID=" + HttpUtility.UrlEncode(e.Item.Cells[FindIDColumn()].Text), true);
 			}
 		}
 	}
