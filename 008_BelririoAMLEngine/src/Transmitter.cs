@@ -656,7 +656,8 @@ namespace Belririo.AML.Engine
       
 
             //----------------------------------
-            bSign = oList.Signing == SigningModes.IfPossible || oList.Signing == SigningModes.Always;
+            bSign = oList.Signing == SigningModes.IfPossible || oList.Signing == SigningModes.Always ||
+                (oList.Signing == SigningModes.IfSignedBySender && (oTable["Message"] as MemberWaybill).Message.SMIMESignatureState == StateOfSignature.OK);
 
             Mail oMail = new Mail();
             
@@ -1160,6 +1161,11 @@ namespace Belririo.AML.Engine
                     break;
 
 				#endregion
+
+				// The message asked for is the one attached, not the command mail.
+				case ReportType.SendRequiredMessage:
+					oContext["Message"] = aParams[1];
+					break;
 
 				#region Unknown command
 				case ReportType.UnknownCommand:

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="false" Inherits="Belririo.AML.Web.ListSettings" %>
+<%@ Page Language="C#" AutoEventWireup="false" EnableEventValidation="false" Inherits="Belririo.AML.Web.ListSettings" %>
 <%@ Register TagPrefix="aml" TagName="Header" Src="~/Header.ascx" %>
 <%@ Register TagPrefix="aml" TagName="Footer" Src="~/Footer.ascx" %>
 <%@ Register TagPrefix="bel" Namespace="Belririo.Web.UI.WebControls" Assembly="Belririo.Web.UI.WebControls" %>

@@ -234,6 +234,8 @@ namespace Belririo.AML.Web
 							break;
 						case SigningModes.IfPossible : Signing.SelectedIndex = 2;
 							break;
+						case SigningModes.Always : Signing.SelectedIndex = 3;
+							break;
 						default                                   : Signing.SelectedIndex = 0;
 							break;
 					}
@@ -440,7 +442,7 @@ namespace Belririo.AML.Web
 					case 0 : list.FromField = List.FromFields.List;
 						break;
 
-					case 2 : list.FromField = List.FromFields.List;
+					case 2 : list.FromField = List.FromFields.System;
 						break;
 
 				}

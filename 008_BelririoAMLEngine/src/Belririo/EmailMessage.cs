@@ -70,6 +70,8 @@ namespace Belririo
 					AddToCache();
 				}
 
+				private static object m_oBuildLock = new object();
+
 				public static EmailMessage Build(byte[] aMessageSource)
 				{
 					MailHeaderFieldCollection oRetHeader = MailHeaderFieldCollection.ParseHeader(new MailPart(aMessageSource));
@@ -83,6 +85,9 @@ namespace Belririo
 
 					EmailMessage oMessage = null;
 
+					// One at a time: a new message holds a blank MID until SetMID, and the MID index is unique.
+					lock (m_oBuildLock)
+					{
 					if (!Tools.IsEmpty(strMID))
 					{
 						oMessage = (EmailMessage)Message.FindMessageByMID(strMID);					
@@ -91,6 +96,7 @@ namespace Belririo
 					if (oMessage == null)
 					{
 						oMessage = new EmailMessage(aMessageSource);
+					}
 					}
 				
 					return oMessage;

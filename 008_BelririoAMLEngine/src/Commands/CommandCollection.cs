@@ -124,7 +124,7 @@ oMessage, aLists, oCheckedText.ToString());
                         oCommands.Add(new NoOp()); break;
                     default:
 Transmitter.NewReport(Transmitter.ReportType.UnknownCommand, oMessage.Sender.MainEmailAddress,
-MessageWaybill.GetWaybill(oMessage.ID), aLists, oMatches[i].Value);
+oMessage, aLists, oMatches[i].Value);
                         return null;
                 }
                 oCommands[i].Init(oMatches[i], oMessage, aLists, eMethod, oTarget);

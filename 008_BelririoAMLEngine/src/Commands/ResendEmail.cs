@@ -14,7 +14,7 @@ namespace Belririo.AML.Engine.Commands
             eRequiredMethod = AuthenticationMethod.None;
             if (Authenticated < List.GetDefaultList().ChangeSubscriptionAuthorizationRequired)
             {
-                eRequiredMethod = AuthenticationMethod.SMIMESignature;
+                eRequiredMethod = List.GetDefaultList().ChangeSubscriptionAuthorizationRequired;
                 return false;
             }
 

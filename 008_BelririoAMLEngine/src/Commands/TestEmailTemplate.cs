@@ -55,7 +55,7 @@ namespace Belririo.AML.Engine.Commands
                             // Direct accepts at most one message ID; two or more IDs are rejected.
                             if (Parameters.Length > 2)
                             {
-                                Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress);
+                                Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress, this);
                                 return false;
                             }
                             break;
@@ -68,7 +68,7 @@ namespace Belririo.AML.Engine.Commands
                             m_oGrouping = Grouping.GetGrouping(-3);
                             break;
                         default:
-                            Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress);
+                            Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress, this);
                             return false;
                     }
                 }
@@ -88,7 +88,7 @@ namespace Belririo.AML.Engine.Commands
                 }
                 catch (Exception)
                 {
-                    Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress);
+                    Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress, this);
                     return false;
                 }
             }
@@ -99,7 +99,7 @@ namespace Belririo.AML.Engine.Commands
             // already exist.
             if (m_oGrouping == null && !m_bUpdate)
             {
-                Transmitter.NewReport(Transmitter.ReportType.GroupingForTestingNotExists, Sender.MainEmailAddress);
+                Transmitter.NewReport(Transmitter.ReportType.GroupingForTestingNotExists, Sender.MainEmailAddress, this);
                 return false;
             }
             return true;
@@ -127,7 +127,7 @@ namespace Belririo.AML.Engine.Commands
                             m_oGrouping = new Grouping(-3L);
                             break;
                         default:
-                            Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress);
+                            Transmitter.NewReport(Transmitter.ReportType.InvalidParameter, Sender.MainEmailAddress, this);
                             return;
                     }
                 }

@@ -478,7 +478,7 @@ namespace Belririo.AML.Engine.Templates
 		static Template()
 		{
 			// Templates live in an EmailTemplates folder under the application base directory.
-			m_strTemplatesFolder = AppDomain.CurrentDomain.BaseDirectory + "EmailTemplates";
+			m_strTemplatesFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EmailTemplates");
 			ParsingReg = new Regex(REGULAR_EXP, RegexOptions.Compiled);
 		}
 		#endregion Init methods

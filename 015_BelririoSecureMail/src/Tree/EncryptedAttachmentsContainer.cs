@@ -62,12 +62,19 @@ namespace Belririo.SecureMail.Tree
 		}
         public override ByteArrayCollection BuildSource(BuildStruct BuildingParameters)
         {
-			// An undecrypted node has no plaintext son to encrypt again, so building it is
-			// refused.
-			if (m_eState != StateOfEncryption.Decrypted)
-				throw new InvalidOperationException("The mail cannot be encrypted.");
-
             ByteArrayCollection All = new ByteArrayCollection();
+
+			// An undecrypted node has no plaintext son to encrypt again, so building it is
+			// refused; without S/MIME layers its kept encrypted part is written as it came.
+			if (m_eState != StateOfEncryption.Decrypted)
+			{
+				if (BuildingParameters.IgnoreSMIMENodes && m_oEncryptedData != null)
+				{
+					All.Add(m_oEncryptedData.GetBytes());
+					return All;
+				}
+				throw new InvalidOperationException("The mail cannot be encrypted.");
+			}
 
             if (EncryptedNode == null) return All;
 

@@ -39,9 +39,9 @@ namespace Belririo.Security.Cryptography
 		{
 			string strBaseDirectory;
 
-			// If Application.StartupPath throws, the current directory is used as the base
-			// instead.
-			try { strBaseDirectory = Application.StartupPath + Path.DirectorySeparatorChar + @"SecureMail" + Path.DirectorySeparatorChar; }
+			// The folder of this assembly is the install folder (under mono-service the entry
+			// program is mono-service itself); if that throws, the current directory is used.
+			try { strBaseDirectory = Path.GetDirectoryName(typeof(OpenSSL).Assembly.Location) + Path.DirectorySeparatorChar + @"SecureMail" + Path.DirectorySeparatorChar; }
 			catch { strBaseDirectory = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar + @"SecureMail" + Path.DirectorySeparatorChar; }
 
 			OPENSSL_EXE = strBaseDirectory + @"OpenSSL.exe";

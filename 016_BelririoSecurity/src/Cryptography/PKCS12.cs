@@ -30,7 +30,8 @@ namespace Belririo.Security.Cryptography
 			m_strKeyFileName = strBase + ".pem";
 			m_bOwnFiles = true;
 
-			string strIn = "pkcs12 -in \"" + strPFXFile + "\" -passin pass:\"" + strPassword + "\"";
+			// openssl gets the path with this system's separators (callers build paths with backslashes).
+			string strIn = "pkcs12 -in \"" + strPFXFile.Replace('\\', Path.DirectorySeparatorChar) + "\" -passin pass:\"" + strPassword + "\"";
 			string strCert = RunOpenSSL(strIn + " -clcerts -nokeys", strPFXFile);
 			string strKey = RunOpenSSL(strIn + " -nocerts " + (String.IsNullOrEmpty(strPassword) ? "-nodes" : "-passout pass:\"" + strPassword + "\""), strPFXFile);
 
