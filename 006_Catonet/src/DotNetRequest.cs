@@ -434,8 +434,8 @@ namespace Catonet
 			TMPVAL = (string)m_request.GetType().InvokeMember("Body", BindingFlags.GetProperty, null, m_request, null);
 			if( m_debugOn )
 				TTrace("::GetPreloadedEntityBody::" + TMPVAL);
-			// ASCII encoding turns every character above 127 into '?'.
-			ret = System.Text.Encoding.ASCII.GetBytes(TMPVAL);
+			// The body comes as one character a byte (Latin-1), so every byte is given back as it came.
+			ret = System.Text.Encoding.GetEncoding(28591).GetBytes(TMPVAL);
 			return ret;
 		}
 
