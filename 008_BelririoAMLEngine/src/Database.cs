@@ -2203,6 +2203,10 @@ namespace Belririo.AML.Engine
 			oTable.blank();
 			CodeBase.Field4 oField = new CodeBase.Field4(oTable, "ID");
 			oField.assignInt(nNewID);
+			// MID_IDX is unique: until SetMID, and for good when the mail has no Message-ID, the
+			// MID is the bracketed ID, which no parsed Message-ID (brackets stripped) can match.
+			oField = new CodeBase.Field4(oTable, "MID");
+			oField.assign("<" + nNewID + ">");
 			oField = new CodeBase.Field4(oTable, "Authentic");
 			oField.assignInt(0);
 			oField = new CodeBase.Field4(oTable, "SMIMESig");

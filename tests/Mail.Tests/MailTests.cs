@@ -16,13 +16,13 @@ namespace Mail.Tests
 		}
 
 		/// <summary>Drops a mail into the pickup folder, lets the engine pick it up (one scan at a time) and returns the file name.</summary>
-		internal static string Drop(string strFrom, string strTo, string strSubject, string strBody)
+		internal static string Drop(string strFrom, string strTo, string strSubject, string strBody, string strHeaders = null)
 		{
 			string strFolder = EngineRun.Folder + "Pickup";
 			Directory.CreateDirectory(strFolder);
 			string strName = Guid.NewGuid().ToString("N") + ".eml";
 			File.WriteAllText(Path.Combine(strFolder, strName), "x-sender: " + strFrom + "\r\nx-receiver: " + strTo + "\r\nFrom: " + strFrom
-				+ "\r\nTo: " + strTo + "\r\nSubject: " + strSubject + "\r\nMessage-ID: <" + strName + "@mail.test>\r\nContent-Type: text/plain\r\n\r\n" + strBody + "\r\n");
+				+ "\r\nTo: " + strTo + "\r\nSubject: " + strSubject + "\r\n" + (strHeaders ?? "Message-ID: <" + strName + "@mail.test>\r\nContent-Type: text/plain\r\n") + "\r\n" + strBody + "\r\n");
 			lock (EngineRun.Sink)
 				AML.GetNewMessagesFromFolder(strFolder);
 			Assert.True(File.Exists(Path.Combine(strFolder, "Processed", strName)));
@@ -45,6 +45,20 @@ namespace Mail.Tests
 			Drop("ann@post.test", "post@lists.test", "Hello", "Distinctive post body");
 			Assert.NotNull(EngineRun.Sink.WaitFor("ann@post.test", "Distinctive post body"));
 			Assert.NotNull(EngineRun.Sink.WaitFor("bob@post.test", "Distinctive post body"));
+		}
+
+		[Fact]
+		public void PostsWithoutMessageIdOrContentTypeKeepTheirText()
+		{
+			List oList = NewList("bare@lists.test", "ann@bare.test", "bob@bare.test");
+			oList.ModerationMode = List.ModerationModes.NotModerated;
+			Drop("ann@bare.test", "bare@lists.test", "One", "First bare body", "");
+			Drop("ann@bare.test", "bare@lists.test", "Two", "Second bare body", "");
+			foreach (string strText in new string[] { "First web body", "Second web body" })
+				AML.Instance.ProcessWebMessage(new IncomingWebMessageTuple(new RemoteController().FindMemberByEmail("ann@bare.test"), new List[] { oList }, "Web", strText));
+			Assert.NotNull(EngineRun.Sink.WaitFor("bob@bare.test", "Second web body"));
+			Assert.NotNull(EngineRun.Sink.WaitFor("bob@bare.test", "First bare body"));
+			Assert.NotNull(EngineRun.Sink.WaitFor("bob@bare.test", "Second bare body"));
 		}
 
 		[Fact]

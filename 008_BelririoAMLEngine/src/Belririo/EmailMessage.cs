@@ -62,7 +62,7 @@ namespace Belririo
 					{
 						SetSubject(oSource.Mail.Subject);
 					}
-					if (oSource.Mail.MessageID != null)
+					if (!Tools.IsEmpty(oSource.Mail.MessageID))
 					{
 						SetMID(oSource.Mail.MessageID);
 					}
@@ -85,7 +85,7 @@ namespace Belririo
 
 					EmailMessage oMessage = null;
 
-					// One at a time: a new message holds a blank MID until SetMID, and the MID index is unique.
+					// One at a time: two copies of one Message-ID must not both be stored, and the MID index is unique.
 					lock (m_oBuildLock)
 					{
 					if (!Tools.IsEmpty(strMID))

@@ -85,6 +85,8 @@ namespace Belririo.SecureMail.Tree
 					: ParsingParameters.DefaultCharSet;
 				ContentType = ctheader.MailPartContentType;
 			}
+			// RFC 2045: no Content-Type means text/plain; us-ascii (the Charset default).
+			else ContentType = "text/plain";
 
 			if(MailHeaders.Find("Content-Disposition") != null)
 			{
