@@ -144,7 +144,7 @@ namespace LorroLix
                             }
                             else
                             {
-                                PKCS12 oPKCS12 = new PKCS12(AppDomain.CurrentDomain.BaseDirectory + "ServerKey.cer", AppDomain.CurrentDomain.BaseDirectory + "ServerKey.pem", strKeyFile);
+                                PKCS12 oPKCS12 = new PKCS12(AppDomain.CurrentDomain.BaseDirectory + "ServerCert.cer", AppDomain.CurrentDomain.BaseDirectory + "ServerKey.pem", strKeyFile);
                             }
                         }
                         catch (Exception e)
