@@ -86,12 +86,13 @@ namespace WebSvrASP
 		#region Starting and stopping
 
 		/// <summary>
-		/// The stand-in has no licensing of its own: the key is kept and accepted.
+		/// The stand-in cannot check the component's licence key: the key is kept and never
+		/// reported valid (LorroLix does not read the answer).
 		/// </summary>
 		public bool InitComponent(string LicenseKey)
 		{
 			m_strLicenseKey = LicenseKey;
-			return true;
+			return false;
 		}
 
 		/// <summary>
