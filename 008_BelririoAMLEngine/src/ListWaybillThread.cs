@@ -31,7 +31,7 @@ namespace Belririo.AML.Engine
 		}
 
 		/// <summary>
-		/// Стартует поток проверки таймаутов раз в минуту
+		/// Starts the thread that checks the moderation timeouts once a minute.
 		/// </summary>
 		static ListWaybillThread()
 		{

@@ -1,13 +1,11 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Belririo.Dictionary;
 using Belririo.POP3.Client;
 using Belririo.Win32;
 using Microsoft.Win32;
+using Tests.Shared;
 using Xunit;
 
 namespace Libraries.Tests
@@ -37,16 +35,11 @@ namespace Libraries.Tests
         public void POP3ClientCountsRetrievesAndDeletes()
         {
             const string strMail = "Subject: hi\r\n\r\nbody";
-            TcpListener oListener = new TcpListener(IPAddress.Loopback, 0);
-            oListener.Start();
-            int nPort = ((IPEndPoint)oListener.LocalEndpoint).Port;
-            Thread oPeer = new Thread(() => ServePOP3(oListener, strMail, 2));
-            oPeer.IsBackground = true;
-            oPeer.Start();
+            Pop3Peer oPeer = new Pop3Peer(0, "secret", strMail + "\r\n");
 
             POP3Structure sPOP3 = new POP3Structure();
             sPOP3.Server = "127.0.0.1";
-            sPOP3.Port = nPort;
+            sPOP3.Port = oPeer.Port;
             sPOP3.Login = "list";
             sPOP3.Password = "secret";
             POPClient oClient = new POPClient();
@@ -59,32 +52,6 @@ namespace Libraries.Tests
 
             sPOP3.Password = "wrong";
             Assert.Equal(POPClient.ConnectStatus.InvalidPassword, new POPClient().Connect(sPOP3));
-            oListener.Stop();
-        }
-
-        private static void ServePOP3(TcpListener oListener, string strMail, int nSessions)
-        {
-            for (int i = 0; i < nSessions; i++)
-            {
-                using (TcpClient oClient = oListener.AcceptTcpClient())
-                {
-                    StreamReader oIn = new StreamReader(oClient.GetStream(), Encoding.ASCII);
-                    StreamWriter oOut = new StreamWriter(oClient.GetStream(), Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
-                    oOut.WriteLine("+OK ready");
-                    string strLine;
-                    while ((strLine = oIn.ReadLine()) != null)
-                    {
-                        string strCommand = strLine.Split(' ')[0].ToUpper();
-                        if (strCommand == "PASS" && strLine != "PASS secret") { oOut.WriteLine("-ERR denied"); break; }
-                        else if (strCommand == "STAT") oOut.WriteLine("+OK 1 " + strMail.Length);
-                        else if (strCommand == "UIDL") oOut.Write("+OK\r\n1 uid-1\r\n.\r\n");
-                        else if (strCommand == "LIST") oOut.Write("+OK\r\n1 " + strMail.Length + "\r\n.\r\n");
-                        else if (strCommand == "RETR") oOut.Write("+OK\r\n" + strMail + "\r\n.\r\n");
-                        else oOut.WriteLine("+OK");
-                        if (strCommand == "QUIT") break;
-                    }
-                }
-            }
         }
     }
 }
