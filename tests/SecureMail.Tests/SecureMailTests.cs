@@ -13,8 +13,9 @@ namespace SecureMail.Tests
     {
         static readonly string s_strDir = Setup();
 
-        // A CA (made trusted), a user certificate it signs in user.pfx (password "secret"), and an
-        // unrelated self-signed pair in other.pfx; the store folders live beside them.
+        // A CA (made trusted), a user certificate it signs in user.pfx (password "secret"), one for
+        // web servers only that it signs in web.pfx, and an unrelated self-signed pair in
+        // other.pfx; the store folders live beside them.
         static string Setup()
         {
             string strDir = Path.Combine(Path.GetTempPath(), "securemail-" + Guid.NewGuid().ToString("N"));
@@ -31,6 +32,9 @@ namespace SecureMail.Tests
             Run(strDir, "req -newkey rsa:2048 -nodes -keyout user.key -out user.csr -subj /CN=User/emailAddress=user@example.com");
             Run(strDir, "x509 -req -in user.csr -CA ca.pem -CAkey ca.key -CAcreateserial -out user.pem -days 30");
             Run(strDir, "pkcs12 -export -in user.pem -inkey user.key -out user.pfx -passout pass:secret");
+            Run(strDir, "req -newkey rsa:2048 -nodes -keyout web.key -out web.csr -subj /CN=Web -addext extendedKeyUsage=serverAuth");
+            Run(strDir, "x509 -req -in web.csr -copy_extensions copy -CA ca.pem -CAkey ca.key -CAcreateserial -out web.pem -days 30");
+            Run(strDir, "pkcs12 -export -in web.pem -inkey web.key -out web.pfx -passout pass:secret");
             Run(strDir, "req -x509 -newkey rsa:2048 -nodes -keyout other.key -out other.pem -days 30 -subj /CN=Other");
             Run(strDir, "pkcs12 -export -in other.pem -inkey other.key -out other.pfx -passout pass:secret");
             X509Certificate.CreateFromCertFile(Path.Combine(strDir, "ca.pem")).bTrusted = true;
@@ -111,6 +115,22 @@ namespace SecureMail.Tests
             oWrong.DecryptNotDecryptedWithKey(oKey);
             Assert.Equal(StateOfEncryption.Decrypted, oWrong.StateOfWholeEmailEncryption());
             Assert.Contains("Secret body", oWrong.GetAttachments()[0].GetBodyInString());
+        }
+
+        [Fact]
+        public void OpenSSLErrorsReachTheirResults()
+        {
+            SMIME oSMIME = new SMIME();
+            byte[] aBody = Encoding.ASCII.GetBytes("Content-Type: text/plain\r\n\r\nBody\r\n"), aData = null;
+            Assert.Equal(SignState.NotTrustedCA, oSMIME.VerifyMessage(oSMIME.SignMessage(Key("web"), aBody), ref aData));
+
+            PKCS12 oUser = Key("user"), oOther = Key("other");
+            oUser.Certificate.Store();
+            oOther.Certificate.Store();
+            File.Copy(oUser.KeyFileName, Path.Combine(OpenSSL.STORED_KEYS_DIR, oUser.Certificate.strCertificateID), true);
+            Assert.Throws<InvalidPasswordException>(() => oSMIME.SignMessage(oUser.Certificate, "wrong", aBody));
+            Assert.Throws<PrivateKeyNotFoundException>(() => oSMIME.SignMessage(oOther.Certificate, "secret", aBody));
+            Assert.Throws<PrivateKeyMismatchException>(() => oSMIME.DecryptMessage(oOther, oSMIME.EncryptMessage(oUser.Certificate, aBody)));
         }
     }
 }

@@ -117,28 +117,50 @@ namespace Belririo.Security.Cryptography
 		}
 
 		/// <summary>
-		/// Finds the first error record, the first line holding ":error:" (thread:error:code:
-		/// library:function:reason:file:line:), and takes the number between its 7th and 8th
-		/// colons, the source line that raised it. Any parse failure becomes a StorageException.
+		/// Reads openssl's error records (thread:error:code:library:function:reason:file:line:) and
+		/// gives the first reason the callers tell apart as the number their switches know it by,
+		/// the source line that raised it in the openssl build the product shipped with; the
+		/// reason text, unlike the line, is the same in every release. A key that could not be read
+		/// at all gives no record, only the line naming it: no private key. Any other error gives
+		/// -1; output without an error record becomes a StorageException.
 		/// </summary>
 		static public int ParseForErrorNumber(string strErrorOutput)
 		{
-			int nCurrent = 0;
-			try
+			int nNumber = -1;
+			foreach (string strLine in strErrorOutput.Split('\n'))
 			{
-				nCurrent = strErrorOutput.LastIndexOf('\n', strErrorOutput.IndexOf(":error:"));
-				for (int n = 0; n < 7; n++)
-					nCurrent = strErrorOutput.IndexOf(':', nCurrent + 1);
-
-				int nEndOfNumber = strErrorOutput.IndexOf(':', nCurrent + 1);
-				int nNumber = int.Parse(strErrorOutput.Substring(nCurrent + 1, nEndOfNumber - nCurrent - 1));
-				Logger.LogMessage(LogLevel.METHOD, "SecureMail: Parsing For Error Nuber found number: " + nNumber);
-				return nNumber;
+				string[] aFields = strLine.Split(':');
+				if (nNumber == -1 && aFields.Length > 7 && aFields[1] == "error")
+					nNumber = ErrorNumberOfReason(aFields[5]);
 			}
-			catch (Exception)
+			if (nNumber == -1 && strErrorOutput.IndexOf("signing key") > -1)
+				nNumber = 245;
+			if (nNumber == -1 && strErrorOutput.IndexOf(":error:") == -1)
 			{
 				Logger.LogMessage(LogLevel.METHOD, "SecureMail: Parsing For Error Nuber didn't find number");
 				throw new StorageException();
+			}
+			Logger.LogMessage(LogLevel.METHOD, "SecureMail: Parsing For Error Nuber found number: " + nNumber);
+			return nNumber;
+		}
+
+		static private int ErrorNumberOfReason(string strReason)
+		{
+			switch (strReason)
+			{
+				case "certificate verify error":						// signer not trusted
+					return 213;
+				case "digest failure":								// signed data changed
+				case "signature failure":
+					return 808;
+				case "bad decrypt":									// wrong password
+				case "bad password read":
+					return 277;
+				case "private key does not match certificate":		// key of another certificate
+				case "no recipient matches certificate":			// message not encrypted to the key
+					return 411;
+				default:
+					return -1;
 			}
 		}
 

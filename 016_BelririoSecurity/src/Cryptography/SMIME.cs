@@ -12,8 +12,6 @@ namespace Belririo.Security.Cryptography
 	public class SMIME :
 		MarshalByRefObject
 	{
-		private static Random m_oRandom = new Random();
-
 		public SelectingCertificate MultipleCertsSolving;
 
 		private static string EscapeArgument(string strValue)
@@ -93,7 +91,7 @@ namespace Belririo.Security.Cryptography
 				}
 			}
 
-			string strTmpMessageFile = Path.GetTempPath() + Thread.CurrentThread.GetHashCode().ToString() + m_oRandom.Next() + ".msg";
+			string strTmpMessageFile = Path.GetTempPath() + Thread.CurrentThread.GetHashCode().ToString() + Guid.NewGuid().ToString("N") + ".msg";
 			StreamWriter oWriter = File.CreateText(strTmpMessageFile);
 			oWriter.Write(strMessage);
 			oWriter.Close();
@@ -208,8 +206,8 @@ namespace Belririo.Security.Cryptography
 			}
 
 
-			string strTmpMessageFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".msg";
-			string strTmpOutFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".out";
+			string strTmpMessageFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + Guid.NewGuid().ToString("N") + ".msg";
+			string strTmpOutFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + Guid.NewGuid().ToString("N") + ".out";
 
 			FileStream oTmpMessageFileStream = File.Create(strTmpMessageFile);
 			oTmpMessageFileStream.Write(Message, 0, Message.Length);
@@ -392,10 +390,8 @@ namespace Belririo.Security.Cryptography
 					case 0:
 						return SignState.OK;
 					case 213:
-					case 292:	// the same error in Debian's OpenSSL 3.0
 						return SignState.NotTrustedCA;
 					case 808:
-					case 1101:	// the same error in Debian's OpenSSL 3.0
 						return SignState.WrongSign;
 					default:
 						Logger.LogMessage(LogLevel.ERROR, "SMIME: VerifyMessage 2 ("+iExitCode+")");
@@ -495,8 +491,8 @@ namespace Belririo.Security.Cryptography
 				}
 
 
-				string strTmpOutFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".out";
-				string strTmpInFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + m_oRandom.Next() + ".in";
+				string strTmpOutFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + Guid.NewGuid().ToString("N") + ".out";
+				string strTmpInFile = Path.GetTempPath() + Process.GetCurrentProcess().Id.ToString() + Guid.NewGuid().ToString("N") + ".in";
 				FileStream oTmpInFile = File.Create(strTmpInFile);
 				oTmpInFile.Write(MimeMessage, 0, MimeMessage.Length);
 				oTmpInFile.Close();
@@ -543,10 +539,8 @@ namespace Belririo.Security.Cryptography
 					case 0:
 						return SignState.OK;
 					case 213:
-					case 292:	// the same error in Debian's OpenSSL 3.0
 						return SignState.NotTrustedCA;
 					case 808:
-					case 1101:	// the same error in Debian's OpenSSL 3.0
 						return SignState.WrongSign;
 					default:
 						Logger.LogMessage(LogLevel.ERROR, "SMIME: VerifyMessage 2 ("+iExitCode+")");
