@@ -165,7 +165,7 @@ namespace Belririo.AML.Engine
 				throw new SecurityException("Invalid password");
 			foreach(MemberListSettings oMemberListSettings in oMergedMember.GetSubsriptionSettings())
 				if ( this.GetSubsriptionSettings(oMemberListSettings.List) == null )
-					oMemberListSettings.SetMember(oMergedMember);
+					oMemberListSettings.SetMember(this);
 				else
 					oMergedMember.DropSubscription(oMemberListSettings.List);
 			AML.Database.MergeMemberMessages(this.ID, oMergedMember.ID);

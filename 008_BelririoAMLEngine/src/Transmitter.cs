@@ -1133,7 +1133,7 @@ namespace Belririo.AML.Engine
                         		
 						// Authentication failed by the not direct commands - second case
 						oContext["CommandToCheck"] = 
-							(aParams[0] as Commands.Command).ToString();
+							(aParams[2] as Commands.CommandCollection).ToString();
 					}
                     
                     // Now the lists could be empty lists[]

@@ -92,7 +92,7 @@
 </asp:RadioButtonList>
 <bel:ConditionalPlaceHolder id="Help16" runat="server"><div class="help">When the list encrypts its mails.</div></bel:ConditionalPlaceHolder>
 </td></tr>
-<tr><td>Approval timeout (days):</td><td><asp:TextBox id="ApprovalTimeout" runat="server" /><bel:ConditionalPlaceHolder id="Help17" runat="server"><div class="help">How long a message waits for approval.</div></bel:ConditionalPlaceHolder>
+<tr><td>Approval timeout (hours):</td><td><asp:TextBox id="ApprovalTimeout" runat="server" /><bel:ConditionalPlaceHolder id="Help17" runat="server"><div class="help">How long a message waits for approval.</div></bel:ConditionalPlaceHolder>
 </td></tr>
 <tr><td>Safe extensions:</td><td><asp:TextBox id="SafeExtensions" runat="server" /><bel:ConditionalPlaceHolder id="Help18" runat="server"><div class="help">Attachment extensions that are always allowed, comma separated.</div></bel:ConditionalPlaceHolder>
 </td></tr>

@@ -49,6 +49,17 @@ namespace Mail.Tests
 			Reply("joe@approved.test", "Please confirm your command", "{Subscribe:}");
 			Reply("mod@approved.test", "asks to join the list", "{Confirm:");
 			Expect("joe@approved.test", "Welcome to the list");
+
+			// Where moderators answer by their address alone, the moderator's answer is confirmed
+			// by a code over the whole answer.
+			oList = NewList("vetted@lists.test", "mod@vetted.test");
+			oList.ModerationAuthenticationRequired = AuthenticationMethod.EmailAddress;
+			Member("mod@vetted.test").GetSubsriptionSettings(oList).Permission = ListPermission.Moderator;
+			Drop("joe@vetted.test", "vetted@lists.test", "Command", "{Subscribe:}");
+			Reply("joe@vetted.test", "Please confirm your command", "{Subscribe:}");
+			Reply("mod@vetted.test", "asks to join the list", "{Confirm:");
+			Reply("mod@vetted.test", "Please confirm your command", "{Confirm:");
+			Expect("joe@vetted.test", "Welcome to the list");
 		}
 
 		[Fact]

@@ -80,6 +80,12 @@ namespace SecureMail.Tests
                 Assert.Equal(new byte[] { 0, 1, 2, 255 }, oParts[1].GetAttachmentData());
                 Assert.Equal("a.bin", oParts[1].FileName);
             }
+
+            AlternativeAttachmentsContainer oAlternative = Assert.IsType<AlternativeAttachmentsContainer>(new Mail(Encoding.ASCII.GetBytes(
+                "From: a@example.com\r\nMIME-Version: 1.0\r\nContent-Type: multipart/alternative; boundary=\"YY\"\r\n\r\n" +
+                "--YY\r\nContent-Type: text/plain\r\n\r\nPlain part\r\n--YY\r\nContent-Type: text/html\r\n\r\n<p>HTML part</p>\r\n--YY--\r\n")).Root);
+            Assert.Contains("Plain part", oAlternative["text/plain"].GetBodyInString());
+            Assert.Contains("HTML part", oAlternative["text/html"].GetBodyInString());
         }
 
         [Fact]

@@ -104,11 +104,14 @@ namespace Web.Tests
         {
             Client oClient = LoggedIn("left@web.test");
             string strPassword = NewMember("right@web.test");
+            List oBeta = new RemoteController().CreateNewList("beta@web.test");
+            Member.FindByEmail("right@web.test").AttachToList(oBeta.ID, false);
             oClient.Post("MergeMember.aspx", "Mail", "right@web.test", "Password", "bad", "Save", "Merge");
             Assert.Contains("could not be merged", oClient.Body);
             oClient.Post("MergeMember.aspx", "Mail", "right@web.test", "Password", strPassword, "Save", "Merge");
             Assert.Contains("were merged", oClient.Body);
             Assert.Equal(Member.FindByEmail("left@web.test").ID, Member.FindByEmail("right@web.test").ID);
+            Assert.NotNull(Member.FindByEmail("left@web.test").GetSubsriptionSettings(oBeta));
         }
 
         [Fact]

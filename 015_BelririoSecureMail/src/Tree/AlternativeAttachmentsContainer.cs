@@ -39,7 +39,8 @@ namespace Belririo.SecureMail.Tree
 
 			byte[] startmark = Encoding.ASCII.GetBytes("\r\n--" + ctheader["boundary"] + "\r\n");
 
-			int startmarkoffset = Source.IndexOf(startmark, Offset);
+			// The CRLF that ends the header also opens a first boundary written with no preamble.
+			int startmarkoffset = Source.IndexOf(startmark, Offset - 2);
 
 			// With no opening boundary, the container stays empty.
 			if(startmarkoffset == -1) return;
