@@ -642,6 +642,28 @@ namespace CodeBase
 		}
 
 		/// <summary>
+		/// Checks the unique tags for a row about to hold aNew, then writes its memos and the
+		/// record. Returns 0, or the code of CheckUnique or e4write.
+		/// </summary>
+		private int CheckAndWrite(byte[] aNew, Row oRow, Dictionary<int, byte[]> aMemos, bool[] aSkip)
+		{
+			int nRes = CheckUnique(aNew, oRow, aSkip);
+			if(nRes != 0)
+				return nRes;
+			try
+			{
+				foreach(KeyValuePair<int, byte[]> oMemo in aMemos)
+					WriteMemo(aNew, m_aFields[oMemo.Key], oMemo.Value);
+				WriteRecord(oRow.m_nRecNo, aNew);
+			}
+			catch(IOException)
+			{
+				return Code4.e4write;
+			}
+			return 0;
+		}
+
+		/// <summary>
 		/// Writes the fields a handle changed into a row (other fields keep what other handles
 		/// wrote), updates the tags and the file. Waits while another thread locks it.
 		/// </summary>
@@ -664,19 +686,9 @@ namespace CodeBase
 					if(aDirty[i])
 						Buffer.BlockCopy(aBuffer, m_aFields[i].m_nOffset, aNew, m_aFields[i].m_nOffset, m_aFields[i].Size);
 				bool[] aSkip = new bool[m_aTags.Count];
-				nRes = CheckUnique(aNew, oRow, aSkip);
+				nRes = CheckAndWrite(aNew, oRow, aMemos, aSkip);
 				if(nRes != 0)
 					return nRes;
-				try
-				{
-					foreach(KeyValuePair<int, byte[]> oMemo in aMemos)
-						WriteMemo(aNew, m_aFields[oMemo.Key], oMemo.Value);
-					WriteRecord(oRow.m_nRecNo, aNew);
-				}
-				catch(IOException)
-				{
-					return Code4.e4write;
-				}
 				for(int t = 0; t < m_aTags.Count; t++)
 				{
 					TagDef oTag = m_aTags[t];
@@ -707,19 +719,9 @@ namespace CodeBase
 				byte[] aNew = (byte[])aBuffer.Clone();
 				Row oRow = new Row(aNew, m_aRecords.Count + 1, m_nLastSeq + 1);
 				bool[] aSkip = new bool[m_aTags.Count];
-				nRes = CheckUnique(aNew, oRow, aSkip);
+				nRes = CheckAndWrite(aNew, oRow, aMemos, aSkip);
 				if(nRes != 0)
 					return nRes;
-				try
-				{
-					foreach(KeyValuePair<int, byte[]> oMemo in aMemos)
-						WriteMemo(aNew, m_aFields[oMemo.Key], oMemo.Value);
-					WriteRecord(oRow.m_nRecNo, aNew);
-				}
-				catch(IOException)
-				{
-					return Code4.e4write;
-				}
 				m_nLastSeq++;
 				m_aRecords.Add(oRow);
 				for(int t = 0; t < m_aTags.Count; t++)

@@ -130,8 +130,8 @@ namespace Belririo.Security.Cryptography
 			foreach (string strLine in strErrorOutput.Split('\n'))
 			{
 				string[] aFields = strLine.Split(':');
-				if (nNumber == -1 && aFields.Length > 7 && aFields[1] == "error")
-					nNumber = ErrorNumberOfReason(aFields[5]);
+				if (aFields.Length > 7 && aFields[1] == "error" && (nNumber = ErrorNumberOfReason(aFields[5])) != -1)
+					break;
 			}
 			if (nNumber == -1 && strErrorOutput.IndexOf("signing key") > -1)
 				nNumber = 245;
