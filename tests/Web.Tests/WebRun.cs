@@ -35,7 +35,8 @@ namespace Web.Tests
             oListener.Stop();
             Url = "http://127.0.0.1:" + nPort + "/";
             m_oLorroLix = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(strBin, "LorroLix.exe") + "\" " + nPort + " -1 \"" + Root + "\"") { UseShellExecute = false });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { m_oLorroLix.Kill(); m_oLorroLix.WaitForExit(); Directory.Delete(Root, true); } catch { } };
+            // xunit runs the tests in their own domain, whose unload raises DomainUnload and no ProcessExit.
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => { try { m_oLorroLix.Kill(); m_oLorroLix.WaitForExit(); Directory.Delete(Root, true); } catch { } };
             // The first visit compiles the pages and, with no last access yet, logs the admin in once.
             for (int i = 0; i < 100; i++)
                 try { new Client().Get("Login.aspx"); break; }
