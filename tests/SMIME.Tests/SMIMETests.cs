@@ -107,6 +107,7 @@ namespace SMIME.Tests
 			Drop("ann@smime.test", "sealed@lists.test", "sealed", "Subject: Sealed\r\n" + strSigned);
 			Assert.Contains("Sealed body", Open("Subject: Sealed"));
 		}
+
 		[Fact]
 		public void EncryptedPostIsRefused()
 		{
