@@ -1,5 +1,8 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Belririo.AML.Engine;
+using Belririo.Security.Cryptography;
 using Tests.Shared;
 using Xunit;
 
@@ -65,13 +68,20 @@ namespace Web.Tests
         public void ServerSettingsAreKeptAKeyIsRefusedAndOthersAreSentAway()
         {
             Client oAdmin = Admin();
-            // The page lists the trusted certificates of the engine's folder, which the installer ships.
-            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "SecureMail/trusted"));
+            // A trusted CA: the page gets it from the engine by remoting, as a certificate sent by value.
+            string strDir = EngineRun.Folder + "SecureMail/";
+            Directory.CreateDirectory(OpenSSL.TRUSTED_CERTS_DIR = strDir + "trusted");
+            Directory.CreateDirectory(OpenSSL.STORED_CERTS_DIR = strDir + "stored");
+            OpenSSL.OPENSSL_EXE = "openssl";
+            Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 9 -subj /CN=WebTrustedCA")
+                { WorkingDirectory = strDir, UseShellExecute = false }).WaitForExit();
+            X509Certificate.CreateFromCertFile(strDir + "ca.pem").bTrusted = true;
             oAdmin.Post("ServerSettings.aspx", "DisplayEmailName", "Web Lists", "BackupTime", "3:00", "License", "AAAA-BBBB-CCCC-DDDD", "Save", "Save");
             oAdmin.Get("ServerSettings.aspx");
             Assert.Contains("value=\"Web Lists\"", oAdmin.Body);
             Assert.Contains("selected=\"selected\" value=\"3:00\"", oAdmin.Body);
             Assert.Contains("Unregistered", oAdmin.Body);
+            Assert.Contains("WebTrustedCA (", oAdmin.Body);
             Assert.Null(new RemoteController().AML.License);
 
             List oList = new RemoteController().CreateNewList("kept@lists.test");

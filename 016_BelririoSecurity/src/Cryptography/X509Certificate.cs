@@ -13,7 +13,7 @@ using Belririo.Logger;
 namespace Belririo.Security.Cryptography
 {
 	[Serializable]
-	public class X509Certificate : System.Security.Cryptography.X509Certificates.X509Certificate, ISerializable
+	public class X509Certificate : System.Security.Cryptography.X509Certificates.X509Certificate, ISerializable, IDeserializationCallback
 	{
 		private string m_strCertID;
 		private CertificateState m_eState = CertificateState.NotVerified;
@@ -29,6 +29,12 @@ namespace Belririo.Security.Cryptography
 			info.AddValue( "m_eState", (int) m_eState );
 			info.AddValue( "m_strCertID", m_strCertID );
 			info.AddValue( "X509Base64Source", GetBase64Format() );
+		}
+
+		// The deserialization constructor rebuilds the whole certificate; the base class's callback
+		// has nothing left to do (and throws PlatformNotSupportedException under Mono).
+		void IDeserializationCallback.OnDeserialization( object sender )
+		{
 		}
 
 		public X509Certificate( string strCertID ) : base( CertificateStorage.GetCertificateStorage().GetX509Source( strCertID ))
