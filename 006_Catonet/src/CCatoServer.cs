@@ -17,8 +17,8 @@ namespace Catonet
 		/// <summary>
 		/// Entry point for each request. It makes sure the app host exists and hands the request
 		/// over. After the first failure the cached server is cleared and creation is tried again.
-		/// On the second failure an HTML error page with the message and stack trace is written to
-		/// the response.
+		/// On the second failure an HTML error page with the message is written to the response,
+		/// and the stack trace is sent to the trace listeners.
 		/// </summary>
 		public void ProcessRequest(object ServerObject, object RequestObject, object ResponseObject) 
 		{										
@@ -45,8 +45,8 @@ namespace Catonet
 					object TMPOBJ;
 					TMPOBJ = ResponseObject;
 					TMPOBJ.GetType().InvokeMember("Write", BindingFlags.InvokeMethod, null, ResponseObject, new object[] { "<html><body><H1>Error while executing .NET page</H1>" });
-					TMPOBJ.GetType().InvokeMember("Write", BindingFlags.InvokeMethod, null, ResponseObject, new object[] { "<p>Internal error <b>" + e2.Message + "</b></p>" });
-					TMPOBJ.GetType().InvokeMember("Write", BindingFlags.InvokeMethod, null, ResponseObject, new object[] { "<p>Stack trace: " + e2.StackTrace + "</p>" });
+					TMPOBJ.GetType().InvokeMember("Write", BindingFlags.InvokeMethod, null, ResponseObject, new object[] { "<p>Internal error <b>" + System.Security.SecurityElement.Escape(e2.Message) + "</b></p>" });
+					System.Diagnostics.Trace.WriteLine("Stack trace: " + e2.StackTrace);
 					TMPOBJ.GetType().InvokeMember("Write", BindingFlags.InvokeMethod, null, ResponseObject, new object[] { "<hr>" });
 					TMPOBJ.GetType().InvokeMember("Write", BindingFlags.InvokeMethod, null, ResponseObject, new object[] { "</body></html>" });
 					CatonetApp.m_netServer = null;
