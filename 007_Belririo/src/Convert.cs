@@ -92,11 +92,12 @@ namespace Belririo {
 			foreach (byte iB in aBytes) {
 				string sHex = iB.ToString("X");
 				// Leading zero bytes are skipped until the first nonzero byte. Example: {0x00,
-				// 0x0A, 0x05} gives ":A:05".
+				// 0x0A, 0x05} gives "A:05".
 				if (!sHex.Equals("0") || sResult.Length != 0) {
-					// The separator is also written before the first byte, so a non-empty result
-					// starts with ':'.
-					sResult.Append(':');
+					// The separator is written only between bytes, never before the first one.
+					if (sResult.Length != 0) {
+						sResult.Append(':');
+					}
 					// This pads to two digits every byte after the first one written; the first
 					// written byte keeps one digit.
 					if (sHex.Length == 1 && sResult.Length != 0) {
