@@ -79,9 +79,9 @@ namespace Belririo {
 		/// </summary>
 		/// <returns>Time shift in hours.</returns>
 		public static int GetLocalTimeShift() {
-			DateTime now = DateTime.Now;
+			DateTime now = DateTime.UtcNow;
 			// Hours only, so fractional-hour offsets are lost.
-			return now.ToLocalTime().Hour - now.Hour;
+			return (int) (now.ToLocalTime() - now).TotalHours;
 		}
 
 		/// <summary>
@@ -128,11 +128,14 @@ namespace Belririo {
 
 			for (int index = 0;index < len;index++) {
 				c = strEmail[index];
+				if (c > 0xff) {
+					return false;
+				}
 
 				switch (state) {
 					case EmailValidationStates.BEGIN: {
-							// The tables hold 256 entries, so a char above 0xFF throws
-							// IndexOutOfRangeException.
+							// The tables hold 256 entries, so a char above 0xFF is rejected
+							// before the lookup.
 							if (EMAIL_ATOM_CHARS[c]) {
 								state = EmailValidationStates.ATOM;
 							} else {
@@ -195,7 +198,7 @@ namespace Belririo {
 				}
 			}
 			// A named domain needs at least two labels and must not end on '.' or '-'.
-			if (!possible_ip && state == EmailValidationStates.SUBDOMAIN && subdomains >= 2) {
+			if ((!possible_ip || dots.Count != subdomains) && state == EmailValidationStates.SUBDOMAIN && subdomains >= 2) {
 				return true;
 			}
 
