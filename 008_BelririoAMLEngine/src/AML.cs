@@ -223,11 +223,16 @@ namespace Belririo.AML.Engine
             // The folder timer is stopped while the folder is scanned and restarted at the end
             // with a 10 second period, so scans never overlap.
             m_oTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            try
+            {
             if (System.IO.Directory.Exists(FolderPath))
             {
                 foreach (string FilePath in System.IO.Directory.GetFiles(FolderPath, "*.eml"))
                 {
-                    Stream oStream = System.IO.File.Open(FilePath, FileMode.Open);
+                    Stream oStream = null;
+                    try
+                    {
+                    oStream = System.IO.File.Open(FilePath, FileMode.Open);
                     byte[] aRawMessage = new byte[oStream.Length];
                     oStream.Read(aRawMessage, 0, aRawMessage.Length);
                     MailHeaderFieldCollection oHeaders = MailHeaderFieldCollection.ParseHeader(new MailPart(aRawMessage));
@@ -289,11 +294,29 @@ namespace Belririo.AML.Engine
                     // it is still open.
                     oStream.Close();
                     // Each file leaves the pickup folder after one pass; an existing file with the
-                    // same name in Processed makes Move throw.
-                    System.IO.File.Move(FilePath, strProcessedPath  + Path.DirectorySeparatorChar + Path.GetFileName(FilePath));
+                    // same name in Processed makes the moved file get a unique suffix.
+                    string strTargetPath = strProcessedPath  + Path.DirectorySeparatorChar + Path.GetFileName(FilePath);
+                    if (System.IO.File.Exists(strTargetPath))
+                        strTargetPath = strProcessedPath + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(FilePath) + "." + Guid.NewGuid().ToString("N") + Path.GetExtension(FilePath);
+                    System.IO.File.Move(FilePath, strTargetPath);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        if (oStream != null)
+                            oStream.Close();
+                        Logger.LogMessage(LogLevel.Error, "Email folder: Exception thrown for " + FilePath + ": " + ex.Message);
+                    }
                 }
             }
-            m_oTimer.Change(10000, 10000);
+            }
+            catch (System.Exception e)
+            {
+                Logger.LogMessage(LogLevel.Error, "Email folder: Exception thrown: " + e.Message);
+            }
+            finally
+            {
+                m_oTimer.Change(10000, 10000);
+            }
             return 0;
         }
 		#endregion //Process new messages methods
