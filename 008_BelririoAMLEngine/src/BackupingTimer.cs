@@ -52,6 +52,8 @@ namespace Belririo.AML.Engine
 
                     // Stop the engine
                     AML.StopEngine();
+                    try
+                    {
 
                     // Make backup
                     String backupPath = Path.GetFullPath(Path.Combine(AML.ApplicationPath, AML.Instance.BackupDirectory));
@@ -67,8 +69,12 @@ namespace Belririo.AML.Engine
                         File.Copy(file, backupPath + Path.DirectorySeparatorChar + Path.GetFileName(file), true);
                     }
 
-                    // Restart the engine
-                    AML.StartEngine();
+                    }
+                    finally
+                    {
+                        // Restart the engine
+                        AML.StartEngine();
+                    }
 
                     Logger.Logger.LogMessage(Belririo.Logger.LogLevel.TALL, "Engine: Backuping finished at " + DateTime.Now);
 
