@@ -18,8 +18,8 @@ namespace Belririo
 
 				public static void Init()
 				{
-					if (!AML.Instance.UseIIS || (m_oProcess == null) 
-						|| m_oProcess.HasExited)
+					if (!AML.Instance.UseIIS && ((m_oProcess == null) 
+						|| m_oProcess.HasExited))
 					{
 						int nHTTPPort = AML.Instance.WebServerPorts.Length>0 
 							? AML.Instance.WebServerPorts[0] 
