@@ -41,6 +41,7 @@ namespace Belririo
 				#region HTML processing
 				private static Hashtable m_oHTMLTransforms;
 				private static Regex HTMLTokens;
+				private static Regex UnsafeAttributes = new Regex(@"\son[a-z]*\s*=|script\s*:", RegexOptions.IgnoreCase);
 
 				static Message()
 				{
@@ -210,10 +211,19 @@ namespace Belririo
 					{
 						oOutput.Append(strHTMLCode.Substring(nLastPresedPosition , oTokenProp.Index - nLastPresedPosition));
 						nLastPresedPosition = oTokenProp.Index + oTokenProp.Length;
-						// Now we can check only for tag-name, but we can make it smart - check and attributes.
+						// Only the tag name is looked up; an allowed tag whose attributes carry an
+						// event handler or a script link is written without its attributes.
 						if (m_oHTMLTransforms[oTokenProp.Groups["Tag"].Value.ToLower()] != null)
 						{
-							oOutput.Append(oTokenProp.Value);
+							if (oTokenProp.Value.StartsWith("<") && UnsafeAttributes.IsMatch(oTokenProp.Value))
+							{
+								oOutput.Append(oTokenProp.Value.StartsWith("</") ? "</" : "<");
+								oOutput.Append(oTokenProp.Groups["Tag"].Value).Append('>');
+							}
+							else
+							{
+								oOutput.Append(oTokenProp.Value);
+							}
 						}
 					}
 
