@@ -155,7 +155,7 @@ namespace Belririo.AML.Engine
 							MethodParams oMethod = new MethodParams();
 							oMethod.SetDefaults();
 							string strMethod = oMethod.Method.ToString();
-							if (!System.DBNull.Value.Equals(oRow["cachingMethod"]))
+							if (oRow.Table.Columns.Contains("cachingMethod") && !System.DBNull.Value.Equals(oRow["cachingMethod"]))
 							{
 								strMethod = oRow["cachingMethod"] as string;
 							}
@@ -170,9 +170,9 @@ namespace Belririo.AML.Engine
 									oMethod.Method = Methods.FIFO;
 									if (!System.DBNull.Value.Equals(oRow["objectsToCache"]))
 									{
-										// XML inference reads the count as a long, so it is cast
+										// The count read from the XML is converted
 										// to int; the queue has room for one extra.
-										oMethod.Arguments = new object[] {(int)((long)oRow["objectsToCache"]), new Queue((int)((long)oRow["objectsToCache"]) + 1)};
+										oMethod.Arguments = new object[] {Convert.ToInt32(oRow["objectsToCache"]), new Queue(Convert.ToInt32(oRow["objectsToCache"]) + 1)};
 									}
 									else if (MethodParams.Defaults.Method != Methods.FIFO)
 									{
@@ -209,13 +209,16 @@ namespace Belririo.AML.Engine
 		protected void AddToCache()
 		{
 			bool bLocked = false;
+			bool bGlobalLocked = false;
 			Hashtable oCachedObjects = null;
 			try
 			{
+				Monitor.Enter(m_oCachedObjects);
+				bGlobalLocked = true;
 				lock (m_oCachedObjects)
 				{
-					// The outer lock is held only while the table is found or created; the work is
-					// done under the table's own lock.
+					// The outer lock is held for the whole add and taken before the table's own
+					// lock, so the locks are always taken in the same order.
 					if ((oCachedObjects = m_oCachedObjects[this.TableID] as Hashtable) == null)
 					{
 						m_oCachedObjects[this.TableID] = oCachedObjects = new Hashtable();
@@ -252,6 +255,10 @@ namespace Belririo.AML.Engine
 				if (bLocked)
 				{
 					Monitor.Exit(oCachedObjects);
+				}
+				if (bGlobalLocked)
+				{
+					Monitor.Exit(m_oCachedObjects);
 				}
 			}
 		}
