@@ -58,8 +58,11 @@ namespace Belririo.AML.Engine
 			MessageWaybill oResult = (MessageWaybill) FindInCache ("MessageWaybill", nID.ToString());
 			if (oResult == null)
 			{
+				Hashtable oData = AML.Database.GetMessageWaybillInfoForMessage (nID);
+				// No waybill for this message gives null.
+				if (oData == null) return null;
 				oResult = new MessageWaybill();
-				oResult.Init(AML.Database.GetMessageWaybillInfoForMessage (nID));
+				oResult.Init(oData);
 			}
 			return oResult;
 		}

@@ -10,8 +10,9 @@ namespace Belririo.AML.Engine.Commands
 
         internal override bool Validate(out AuthenticationMethod eRequiredMethod)
         {
-            MessageWaybill oMail = MessageWaybill.GetWaybill(int.Parse(Parameters[0]));
-            m_bSelf = IncomingMessage.Sender.Equals(oMail.Message.Sender);
+            int nFirstID;
+            MessageWaybill oMail = int.TryParse(Parameters[0], out nFirstID) ? MessageWaybill.GetWaybill(nFirstID) : null;
+            m_bSelf = oMail != null && IncomingMessage.Sender.Equals(oMail.Message.Sender);
             eRequiredMethod = AuthenticationMethod.None;
 
             if (!m_bSelf)
