@@ -31,10 +31,10 @@ namespace Belririo.AML.Engine.Commands
             eRequiredMethod = AuthenticationMethod.None;
             for (int i = 0; i < Lists.Length; i++)
             {
-                if ((Lists[i].AllowToSubscribe == List.AllowToCommand.Supervisor)
-                    || ((Lists[i].AllowToSubscribe == List.AllowToCommand.Moderators) && (aPositions[i] >= ListMembersHierarchy.Moderator)))
+                if (((Lists[i].AllowToSubscribe == List.AllowToCommand.Supervisor) && (aPositions[i] < ListMembersHierarchy.Supervisor))
+                    || ((Lists[i].AllowToSubscribe == List.AllowToCommand.Moderators) && (aPositions[i] < ListMembersHierarchy.Moderator)))
                 {
-                    if (aPositions[i] >= ListMembersHierarchy.Supervisor)
+                    if (aPositions[i] < ListMembersHierarchy.Supervisor)
                     {
                         if (oCommand == null)
                             throw new Exception("Forbidden");
