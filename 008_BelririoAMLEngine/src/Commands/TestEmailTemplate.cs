@@ -93,7 +93,8 @@ namespace Belririo.AML.Engine.Commands
                 }
             }
             else
-                m_oGrouping = Grouping.GetGrouping(-1);
+                try { m_oGrouping = Grouping.GetGrouping(-1); }
+                catch { m_oGrouping = null; }
 
             // Without message IDs there is nothing to rebuild the grouping from, so it must
             // already exist.
