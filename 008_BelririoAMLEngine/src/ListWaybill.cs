@@ -116,10 +116,9 @@ namespace Belririo.AML.Engine
 		{
 			lock (this)
 			{
-				// A waybill already in the requested final state returns false, so a second
-				// approval never queues the recipients twice.
-				if ((State == States.Approved) && (!bApprove)) return false;
-				if ((State == States.Disapproved) && (bApprove)) return false;
+				// A waybill in a final state stays in it: approving or disapproving it again
+				// returns false, so a second approval never queues the recipients twice.
+				if ((State == States.Approved) || (State == States.Disapproved)) return false;
 				if (bApprove)
 				{
 					// одобряем статью
