@@ -72,8 +72,9 @@ namespace Belririo.AML.Engine
 					oGrouping.SetSubscibeMode (eSubscriptionMethod);
 				}
 			}
-			// The key's entry is cleared outside the table lock once creation is done.
-			m_oWaybillCreationLock[strKey] = null;
+			// The key's entry is removed under the table lock once creation is done.
+			lock (m_oWaybillCreationLock)
+				m_oWaybillCreationLock.Remove(strKey);
 		}
 
 		private void Init (Hashtable oData)
