@@ -20,9 +20,9 @@ namespace Belririo.AML.Engine.Templates.CommandElements
 
 		public override void Process (Hashtable oContext, StringBuilder oOutput)
 		{
-            // Unlike ApproveMailTo, the bysender branch is not checked for Message or
-            // RecipientEmail, so a missing entry throws rather than printing the notice.
-            if (oContext["DynamicParameters"] == null)
+            // Unlike ApproveMailTo, the bysender branch is checked only for Message,
+            // not for RecipientEmail.
+            if ((!bSender && oContext["DynamicParameters"] == null) || (bSender && oContext["Message"] == null))
             {
                 oOutput.Append(" Context does not contain the data for the element '" + this.Name + "' ");
                 return;
