@@ -49,13 +49,13 @@ namespace Belririo.AML.Engine.Templates.MessageElements
 					oOutput.Append(oMessage.ID);
 					oOutput.Append("\"></a>");
 				}
-				// Both branches call GetText with the same arguments; only the anchor depends on
-				// HTML output.
+				// The text is requested as HTML here and as plain text otherwise; the anchor also
+				// depends on HTML output.
 				oMessage.GetText(true, oOutput);
 			}
 			else
 			{
-				oMessage.GetText(true, oOutput);
+				oMessage.GetText(false, oOutput);
 			}
 		}
 	}
