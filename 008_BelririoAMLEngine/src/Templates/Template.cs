@@ -453,7 +453,7 @@ namespace Belririo.AML.Engine.Templates
 			string strNewFileName = Path.GetFullPath (Path.Combine (m_strTemplatesFolder, strFileName));
 			// full name does not correspond to relative name, 
 			// possibly an attempt to access a restricted resource
-			if (!strNewFileName.StartsWith (m_strTemplatesFolder))
+			if (!strNewFileName.StartsWith (m_strTemplatesFolder + Path.DirectorySeparatorChar))
 				throw new SecurityException ("Template: Possible attack!! The requested template points out from the templates folder! The template folder: "+
 					m_strTemplatesFolder+", the requested template: "+strFileName+", location of the template: "+strNewFileName);
 			// All checked, succesfully
