@@ -143,7 +143,7 @@ namespace Belririo.AML.Engine
 				        
 			        try
 			        {
-				        lock( m_aThreads )
+				        lock( m_oArrayLock )
 				        {
 					        for( int nThread = 0; nThread < m_aThreads.Length; nThread++)
 					        {
@@ -686,7 +686,7 @@ namespace Belririo.AML.Engine
                     break;
 
                 case List.ReplyToFields.Sender:
-                    oMail.ReplyTo=new EmailAddressTuple((oTable["Message"] as Message).Sender.FullName, (oTable["Message"] as Message).Sender.MainEmailAddress);
+                    oMail.ReplyTo=new EmailAddressTuple((oTable["Message"] as IMessageContainer).Message.Sender.FullName, (oTable["Message"] as IMessageContainer).Message.Sender.MainEmailAddress);
                     break;
             }
 
@@ -1257,6 +1257,8 @@ namespace Belririo.AML.Engine
 
                     //for each email address to send this report to...
                     if ( (AML.Instance.EncryptingMode == EncryptingModes.Always) && 
+				        eReportType != ReportType.CannotEncryptMessage &&
+				        eReportType != ReportType.CannotEncryptSystemMessage &&
 				        X509Certificate.GetCertificatesForEmail( strCurrentRecepient ).Count < 1 )
                     {
 				        // Sending of the report to the user withoud required encryption
@@ -1427,8 +1429,8 @@ namespace Belririo.AML.Engine
 
 			if (bExpectCertificates)
 			{
-				// The nested report passes Never as its encryption mode, so it cannot itself start
-				// another CannotEncrypt report.
+				// The nested report is exempt from the certificate check above, so it cannot itself
+				// start another CannotEncrypt report.
 				NewReport(ReportType.CannotEncryptSystemMessage, strSendTo, (object)eReportType);
 			}
 
@@ -1460,7 +1462,7 @@ namespace Belririo.AML.Engine
 				    m_oChecker = null;
 			    }
 
-			    lock( m_aThreads )
+			    lock( m_oArrayLock )
 			    {
 				    for( int nIndex = 0; nIndex < m_aThreads.Length; nIndex++ )
 				    {
