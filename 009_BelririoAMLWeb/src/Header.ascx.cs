@@ -156,11 +156,11 @@ namespace Belririo.AML.Web
 				Member rUser = Global.AuthenticatedUser(Context);
 				string sUser = "";
 				if(!Tools.IsEmpty(Context.User.Identity.Name))
-					sUser = " &lt;" + Context.User.Identity.Name + "&gt;";
+					sUser = " &lt;" + HttpUtility.HtmlEncode(Context.User.Identity.Name) + "&gt;";
 				if(rUser == null)
 					return "Anonymous" + sUser;
 				else
-					return (Tools.IsEmpty(rUser.FullName) ? rUser.MainEmailAddress : rUser.FullName) + sUser;
+					return HttpUtility.HtmlEncode(Tools.IsEmpty(rUser.FullName) ? rUser.MainEmailAddress : rUser.FullName) + sUser;
 			}
 		}
 		protected void OnLogoutClicked(Object sender, EventArgs e)
