@@ -20,6 +20,8 @@ namespace Belririo.AML.Web
 		{
 			int nID = int.Parse(Request["id"]);
 			List list = RemoteController.Remote.GetList(nID);
+			if(list == null)
+				Response.Redirect("AuthorizationFailed.aspx", true);
 			this.Header1.ListName = list.Email;
 			if(!IsPostBack)
 			{				
