@@ -342,7 +342,7 @@ namespace Belririo.AML.Web
 			{
 				this.Header1.ListName="Default List";
 			}
-			else
+			else if (list != null)
 			{
 				this.Header1.ListName=list.Email;
 			}
