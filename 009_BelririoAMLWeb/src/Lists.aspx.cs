@@ -41,8 +41,11 @@ namespace Belririo.AML.Web
 					this.ListsGrid.VirtualItemCount = RemoteController.Remote.CountPublicLists();
 				}
 				this.m_nIndex = 0;                               
+				ViewState["PublicLists"] = this.m_bPulicLists;
 				this.BuildDataSource();
 			}
+			else if(ViewState["PublicLists"] != null)
+				this.m_bPulicLists = (bool)ViewState["PublicLists"];
 		}
 
 		#region Web Form Designer generated code
