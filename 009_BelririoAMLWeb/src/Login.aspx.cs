@@ -20,7 +20,7 @@ namespace Belririo.AML.Web
 	
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			if(Engine.RemoteController.Remote.AML.LastAccess.Equals(DateTime.MinValue))
+			if(Request.IsLocal && Engine.RemoteController.Remote.AML.LastAccess.Equals(DateTime.MinValue))
 			{
 				LoggAdmin();
 			}
