@@ -66,7 +66,7 @@ namespace Belririo.AML.Web
 
 			foreach(string mail in parts)
 			{
-				List aList =  RemoteController.Remote.FindListByEmail(mail);
+				List aList =  RemoteController.Remote.FindListByEmail(mail.Trim());
 				if(aList!=null) lists.Add(aList);
 			}
 			
@@ -87,9 +87,9 @@ namespace Belririo.AML.Web
 				Text.Text="";
 				MailTo.Text="";
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
-				Text.Text="Error";
+				Trace.Warn("Mailer", "Error processing message", ex);
 			}
 		}
 	}
