@@ -63,6 +63,12 @@ namespace Belririo.AML.Web
 				} 
 			}
 
+			if (RemoteController.Remote.AML.Admin.ID != Global.AuthenticatedUser( this.Context ).ID
+				&& m.MainEmailAddress != Global.AuthenticatedUser( this.Context ).MainEmailAddress)
+			{
+				Response.Redirect("AuthorizationFailed.aspx",true);
+			}
+
 			MN =  m.FullName;
 			Header1.MemberEmail = m.MainEmailAddress;
 			Header1.MemberName = m.FullName;	

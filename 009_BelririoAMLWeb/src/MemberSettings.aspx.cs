@@ -143,6 +143,8 @@ namespace Belririo.AML.Web
 				member = Belririo.AML.Engine.RemoteController.Remote.FindMemberByEmail(Email);
 				if (member==null) Response.Redirect("AuthorizationFailed.aspx",true);
 			}
+			if (member.Equals(Global.AuthenticatedUser(this.Context)) == false && Global.AuthenticatedUser(this.Context).Equals(Belririo.AML.Engine.RemoteController.Remote.AML.Admin) == false)
+				Response.Redirect("AuthorizationFailed.aspx",true);
 			DM1.Visible = DM2.Visible = member.ID!=0;
 			if (member.ID==0) 
 			{

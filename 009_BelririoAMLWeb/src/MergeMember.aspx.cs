@@ -70,6 +70,8 @@ namespace Belririo.AML.Web
 				member = RemoteController.Remote.FindMemberByEmail(strMail);
 				if (member == null) Response.Redirect("AuthorizationFailed.aspx", true);
 			}
+			if (member.Equals(Global.AuthenticatedUser(this.Context)) == false && Global.AuthenticatedUser(this.Context).Equals(RemoteController.Remote.AML.Admin) == false)
+				Response.Redirect("AuthorizationFailed.aspx", true);
 
 			MN = member.FullName;
 

@@ -350,6 +350,8 @@ namespace Belririo.AML.Web
 							m_oMember = RemoteController.Remote.FindMemberByEmail(strMail);
 							if (m_oMember == null) Response.Redirect("AuthorizationFailed.aspx", true);
 						}
+						if (m_oMember.Equals(Global.AuthenticatedUser(this.Context)) == false && Global.AuthenticatedUser(this.Context).Equals(RemoteController.Remote.AML.Admin) == false)
+							Response.Redirect("AuthorizationFailed.aspx", true);
 					}
 				}
 				return m_oMember;
