@@ -207,6 +207,8 @@ namespace Belririo.AML.Web
 				{
 					member = RemoteController.Remote.GetMember(int.Parse(strID));
 					if (member == null) Response.Redirect("AuthorizationFailed.aspx", true);
+					if (member.Equals(Global.AuthenticatedUser(this.Context)) == false && Global.AuthenticatedUser(this.Context).Equals(RemoteController.Remote.AML.Admin) == false)
+						Response.Redirect("AuthorizationFailed.aspx", true);
 				}
 				else if (strMail != null)
 				{
