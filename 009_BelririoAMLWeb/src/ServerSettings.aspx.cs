@@ -314,6 +314,18 @@ namespace Belririo.AML.Web
 				Response.Redirect("AuthorizationFailed.aspx", true);
 				return;
 			}
+			System.Net.IPAddress OutgoingIP = null;
+			if(Tools.IsEmpty(this.SMTPIPToUse.Text) == false)
+			{
+				try
+				{
+					OutgoingIP = System.Net.IPAddress.Parse(this.SMTPIPToUse.Text);
+				}
+				catch(FormatException)
+				{
+					return;
+				}
+			}
 			RemoteController.Remote.AML.MailFromAddress				= this.MainEmailAddress.Text;
 			RemoteController.Remote.AML.DisplayEmailName			= this.DisplayEmailName.Text;
 			try
@@ -367,7 +379,7 @@ namespace Belririo.AML.Web
 			RemoteController.Remote.AML.UseIISSMTP = this.UseIISSMTP.Checked;
 			RemoteController.Remote.AML.IISSMTPFolder = this.SMTPPickupDir.Text;
 			RemoteController.Remote.AML.IISSMTPErrorFolder = this.SMTPErrorDir.Text;
-			RemoteController.Remote.AML.SMTPOutgoingIP = (Tools.IsEmpty(this.SMTPIPToUse.Text)) == true ? null : System.Net.IPAddress.Parse(this.SMTPIPToUse.Text);
+			RemoteController.Remote.AML.SMTPOutgoingIP = OutgoingIP;
 
 			switch(this.AllowRemeberLogin.SelectedIndex)
 			{
