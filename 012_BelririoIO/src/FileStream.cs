@@ -43,7 +43,14 @@ namespace Belririo.IO {
             // Same Int32 limit as in Write. Larger offsets or counts fall back to one ReadByte per
             // element.
             if (nCount <= Int32.MaxValue && nStartIndex <= Int32.MaxValue) {
-                base.Read(aBuffer, (int)nStartIndex, (int)nCount);
+                int nDone = 0;
+                while (nDone < (int)nCount) {
+                    int nRead = base.Read(aBuffer, (int)nStartIndex + nDone, (int)nCount - nDone);
+                    if (nRead == 0) {
+                        throw new System.IO.EndOfStreamException();
+                    }
+                    nDone += nRead;
+                }
             } else {
                 for (Int64 i = nStartIndex; i < nStartIndex + nCount; i++) {
                     aBuffer[i] = (byte)ReadByte();
