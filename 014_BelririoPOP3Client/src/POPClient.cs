@@ -89,7 +89,10 @@ namespace Belririo.POP3.Client
 				{
 					Belririo.Logger.Logger.LogMessage(Belririo.Logger.LogLevel.Debug,"->POP3: NOOP");
 					m_oSocket.Send(ASCIIEncoding.ASCII.GetBytes("NOOP\r\n"));
-					m_oSocket.ReadLine();
+					if (m_oSocket.ReadLine().ToUpper().StartsWith("+OK"))
+					{
+						Disconnect();
+					}
 				}
 				catch(SocketException)
 				{
@@ -161,7 +164,7 @@ namespace Belririo.POP3.Client
 					return false;
 				}
 				m_oSocket.Close();
-				m_oSocket = null;
+				InitSocket();
 				return true;
 			}
 		}
@@ -250,10 +253,15 @@ namespace Belririo.POP3.Client
 				{
 					Thread.Sleep(100);
 
-					m_nDownloadedBytes	+= m_oSocket.Receive(bBuffer,
+					long nRead = m_oSocket.Receive(bBuffer,
 						m_nDownloadedBytes - nReceivedBytes,
 						lBufferSize -m_nDownloadedBytes,
 						SocketFlags.None);
+					if (nRead == 0)
+					{
+						throw new Exception("Connection closed before end of message!");
+					}
+					m_nDownloadedBytes	+= nRead;
 
 					//	If the buffer don't end with "\r\n.\r\n", it meand the entire message isn't here.
 					//	Otherwise we substract the trailing characters and assume we get the entire buffer
