@@ -87,7 +87,8 @@ namespace Belririo.SecureMail
 					m_strContentDisposition = value;
 					return;
 				}
-				// Parameters already stored are not cleared, so a new body merges with them.
+				m_oParameters.Clear();
+				m_oParameterNames.Clear();
 				m_strContentDisposition = oMatch.Groups["ContentDisposition"].Value;
 				for (int i = 0; i < oMatch.Groups["ParameterName"].Captures.Count; i++)
 				{

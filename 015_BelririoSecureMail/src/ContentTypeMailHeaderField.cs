@@ -100,6 +100,8 @@ namespace Belririo.SecureMail
 					m_strContentType = value;
 					return;
 				}
+				m_oParameters.Clear();
+				m_oParameterNames.Clear();
 				m_strContentType = oMatch.Groups["ContentType"].Value;
 				for (int i = 0; i < oMatch.Groups["ParameterName"].Captures.Count; i++)
 				{
