@@ -64,7 +64,7 @@ namespace Belririo.SecureMail
 			foreach (string EmailAddress in aEmailAddresses)
 			{
 				EmailAddressTuple o = EmailAddressTuple.Parse(EmailAddress);
-				if (o != null)
+				if (o != null && EmailAddress.Trim().Length > 0)
 				{
 					Add(o);
 					retVal++;
