@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -583,6 +584,13 @@ namespace Belririo.SecureMail
 
 				Header.Remove("References");
 			}
+			if(Header.Find("Date") != null)
+			{
+				try{Sent = DateTime.Parse(Header.Find("Date").Body, CultureInfo.InvariantCulture);}catch(Exception){}
+				Header.Remove("Date");
+			}
+
+			HeaderFields = Header;
 
 			// The tree is parsed from the whole source, not only from the body after the header.
 			Root = AttachmentsTreeNode.Distribute(ParsingParameters, Mail);
