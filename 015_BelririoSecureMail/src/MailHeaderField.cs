@@ -159,8 +159,8 @@ namespace Belririo.SecureMail
 
 		/// <summary>
 		/// Source has to end with CRLF whenever SourceEncoding is not ASCII. One Q encoded-word
-		/// span runs from the first match to the last; it is widened to the left to take in the
-		/// spaces before it, and text outside the span is left as it is.
+		/// span runs from the first match to the last; it is widened to the whole words at its
+		/// ends, and text outside the span is left as it is.
 		/// </summary>
 		internal static byte[]  EncodingRFC2047(string Source, Encoding SourceEncoding)
 		{
@@ -174,9 +174,10 @@ namespace Belririo.SecureMail
 					string EncodingHead = " =?" + SourceEncoding.HeaderName + "?Q?";
 					string EncodingTail = "?=";
 					int encodingStart = matches[0].Index;
-					while (encodingStart > 0 && strSource[encodingStart- 1] == ' ') encodingStart--;
+					while (encodingStart > 0 && strSource[encodingStart- 1] != ' ') encodingStart--;
 													
 					int encodingEnd = ((System.Text.RegularExpressions.Capture)matches[matches.Count-1]).Index + ((System.Text.RegularExpressions.Capture)matches[matches.Count-1]).Length;
+					while (encodingEnd < strSource.Length && strSource[encodingEnd] != ' ') encodingEnd++;
 
 					string encodingSource = System.Text.Encoding.ASCII.GetString(RFCCodes.EncodeQuotedPrintable(SourceEncoding.GetBytes(strSource.Substring(encodingStart, encodingEnd - encodingStart)), -1).Join());
 					// Inside a Q encoded-word, '?' would end the word early and a space would
@@ -222,6 +223,8 @@ namespace Belririo.SecureMail
 							int allowed = 75 - LocalEncodingHead.Length - EncodingTail.Length - CharsCount;
 							if (encodingSource[allowed-2] == '=') allowed -= 2;
 							if (encodingSource[allowed-1] == '=') allowed--;
+							while (allowed > 3 && SplitsCharacter(encodingSource.Substring(0, allowed), SourceEncoding))
+								allowed -= (encodingSource[allowed-3] == '=') ? 3 : 1;
 							
 							strSource += LocalEncodingHead + encodingSource.Substring(0, allowed) + EncodingTail + "\r\n ";
 							
@@ -275,6 +278,12 @@ namespace Belririo.SecureMail
 			}
 			// Text that needed no encoding is only wrapped at spaces to 78 characters.
 			return System.Text.Encoding.ASCII.GetBytes(Belririo.Convert.SplitString(strSource, " ", "", 78));				
+		}
+		private static bool SplitsCharacter(string QEncoded, Encoding CharEncoding)
+		{
+			byte[] bytes = RFCCodes.DecodeQuotedPrintable(new MailPart(System.Text.Encoding.ASCII.GetBytes(QEncoded)));
+			System.Text.Decoder decoder = CharEncoding.GetDecoder();
+			return decoder.GetCharCount(bytes, 0, bytes.Length, false) != decoder.GetCharCount(bytes, 0, bytes.Length, true);
 		}
 		internal static string  DecodingRFC2047(byte[] EncodedData, Encoding OutputEncoding)
 		{
