@@ -36,9 +36,9 @@ namespace Belririo.SecureMail
 						// Soft line break
 						if(Start < i)
 							retVal.Add(Encoded.GetRange(Start, i-1));
-						// Steps past the two line-break bytes so the next copied run starts after
+						// Steps past the line-break bytes so the next copied run starts after
 						// them.
-						i += 2;
+						i += (Encoded.Length-2 > i && Encoded[i+1] == '\r' && Encoded[i+2] == '\n') ? 2 : 1;
 						Start = i+1;
 					}
 					else
