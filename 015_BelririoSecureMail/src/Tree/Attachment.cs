@@ -80,7 +80,7 @@ namespace Belririo.SecureMail.Tree
 				String charset = ctheader["charset"];
 				// The named charset is used only when its name matches the one resolved from the
 				// header. Otherwise the parse default is used.
-				Charset = (charset != null && ctheader.MailPartCharset.HeaderName.Equals(charset))
+				Charset = (charset != null && ctheader.MailPartCharset.HeaderName.Equals(charset, StringComparison.OrdinalIgnoreCase))
 					? ctheader.MailPartCharset
 					: ParsingParameters.DefaultCharSet;
 				ContentType = ctheader.MailPartContentType;
