@@ -41,7 +41,7 @@ namespace Belririo.SecureMail.Tree
 			if (FileName == null)
 				throw new NullReferenceException("The name of the file to be loaded as an attachment's body is null.");
 
-			FileStream stream = File.Open(FileName, FileMode.Open);
+			FileStream stream = File.Open(FileName, FileMode.Open, FileAccess.Read);
 			byte [] data = new byte[stream.Length];
 			// A single Read is assumed to fill the buffer, and files over 2 GB cannot be cast to
 			// int.
@@ -98,12 +98,12 @@ namespace Belririo.SecureMail.Tree
 					case 2:
 						switch(m_aSource[Pos])
 						{
-							case (byte)'\r': State = 3; break;	// Maybe it's the end of the header.
+							case (byte)'\r': State = 3; goto default;	// Maybe it's the end of the header.
 							// A line starting with a tab or space is a folded continuation; LastI
 							// is not moved, so it stays with the field before it.
 							case 9:	case 32: State = 4; break;	// Continuing from the previous line
 							default:
-								State = 4;	// In the header
+								if (m_aSource[Pos] != (byte)'\r') State = 4;	// In the header
 								for(int j = 0; j < NameCharArrays.Length; ++j)
 								{
 									int match = LastI;
