@@ -81,8 +81,8 @@ namespace Belririo.Security.Cryptography {
 
 				} catch (WebException e) {
 					// An unchanged list surfaces as a WebException and is recognised by its
-					// message text. Any other web error moves on to the next URI.
-					if (e.Status == WebExceptionStatus.ProtocolError && e.Message.IndexOf("The remote server returned an error: (304)") > -1) {
+					// status code. Any other web error moves on to the next URI.
+					if (e.Status == WebExceptionStatus.ProtocolError && e.Response is HttpWebResponse && ((HttpWebResponse) e.Response).StatusCode == HttpStatusCode.NotModified) {
 						Logger.Logger.LogMessage(LogLevel.DEBUG, "CRL: CRL didn't change");
 						// Loads the cached copy, which throws CRLNotFoundException if storage has
 						// none.
@@ -114,8 +114,9 @@ namespace Belririo.Security.Cryptography {
 				oRequest.IfModifiedSince = dLastModified;
 			}
 			
-			WebResponse oWebResp = oRequest.GetResponse();
-			return StreamExts.ReadToEnd(oWebResp.GetResponseStream(), (int) oWebResp.ContentLength);						
+			using (WebResponse oWebResp = oRequest.GetResponse()) {
+				return StreamExts.ReadToEnd(oWebResp.GetResponseStream(), (int) oWebResp.ContentLength);						
+			}
 		}
 
 		public Hashtable GetRevoked() {
