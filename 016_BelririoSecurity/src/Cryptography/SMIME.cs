@@ -227,13 +227,17 @@ namespace Belririo.Security.Cryptography
 
 			osslProcess.WaitForExit();
 
-			FileStream oTempOutFileStream = File.OpenRead(strTmpOutFile);
-			byte[] arrSigned = new byte[oTempOutFileStream.Length];
-			oTempOutFileStream.Read(arrSigned, 0, arrSigned.Length);
-			oTempOutFileStream.Close();
+			int iExitCode = osslProcess.ExitCode;
+			byte[] arrSigned = null;
+			if (iExitCode == 0)
+			{
+				FileStream oTempOutFileStream = File.OpenRead(strTmpOutFile);
+				arrSigned = new byte[oTempOutFileStream.Length];
+				oTempOutFileStream.Read(arrSigned, 0, arrSigned.Length);
+				oTempOutFileStream.Close();
+			}
 			
 
-			int iExitCode = osslProcess.ExitCode;
 			osslProcess.Dispose();
 			File.Delete(strTmpMessageFile);
 			File.Delete(strTmpOutFile);
