@@ -60,6 +60,11 @@ namespace Mail.Tests
 			Reply("mod@vetted.test", "asks to join the list", "{Confirm:");
 			Reply("mod@vetted.test", "Please confirm your command", "{Confirm:");
 			Expect("joe@vetted.test", "Welcome to the list");
+
+			// Where only the supervisor may add members, a newcomer is refused.
+			NewList("shut@lists.test").AllowToSubscribe = List.AllowToCommand.Supervisor;
+			Drop("joe@shut.test", "shut@lists.test", "Command", "{Subscribe:}");
+			Expect("joe@shut.test", "You cannot join the list");
 		}
 
 		[Fact]
@@ -83,6 +88,8 @@ namespace Mail.Tests
 			Expect("mod@held.test", "Approved text\r\n<BR>");
 			Reply("mod@held.test", "The message \"Bad post\"", "{Approve:");
 			Expect("mod@held.test", "were already rejected");
+			Drop("mod@held.test", "held@lists.test", "Command", "{Approve:99999}");
+			Expect("mod@held.test", "does not exist in the list");
 		}
 
 		[Fact]

@@ -42,9 +42,16 @@ namespace Mail.Tests
 		public void PostToAListReachesEachMember()
 		{
 			NewList("post@lists.test", "ann@post.test", "bob@post.test").ModerationMode = List.ModerationModes.NotModerated;
-			Drop("ann@post.test", "post@lists.test", "Hello", "Distinctive post body");
+			string strName = Drop("ann@post.test", "post@lists.test", "Hello", "Distinctive post body");
 			Assert.NotNull(EngineRun.Sink.WaitFor("ann@post.test", "Distinctive post body"));
 			Assert.NotNull(EngineRun.Sink.WaitFor("bob@post.test", "Distinctive post body"));
+
+			// A file whose name is already in Processed is taken in all the same.
+			string strFolder = EngineRun.Folder + "Pickup";
+			File.Copy(Path.Combine(strFolder, "Processed", strName), Path.Combine(strFolder, strName));
+			lock (EngineRun.Sink)
+				AML.GetNewMessagesFromFolder(strFolder);
+			Assert.False(File.Exists(Path.Combine(strFolder, strName)));
 		}
 
 		[Fact]

@@ -86,6 +86,11 @@ namespace SecureMail.Tests
                 "--YY\r\nContent-Type: text/plain\r\n\r\nPlain part\r\n--YY\r\nContent-Type: text/html\r\n\r\n<p>HTML part</p>\r\n--YY--\r\n")).Root);
             Assert.Contains("Plain part", oAlternative["text/plain"].GetBodyInString());
             Assert.Contains("HTML part", oAlternative["text/html"].GetBodyInString());
+
+            // A soft line break that ends in LF alone loses no byte after it; a word with a
+            // non-ASCII letter is encoded whole, spaced apart from the words around it.
+            Assert.Equal("soft break", Encoding.ASCII.GetString(RFCCodes.DecodeQuotedPrintable(new MailPart(Encoding.ASCII.GetBytes("soft =\nbreak")))));
+            Assert.Equal("Subject: Hi =?utf-8?Q?W=C3=B6rld?= again\r\n", Encoding.ASCII.GetString(new MailHeaderField("Subject", "Hi W\u00f6rld again", Encoding.UTF8).Build()));
         }
 
         [Fact]

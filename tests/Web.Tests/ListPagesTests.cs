@@ -59,9 +59,13 @@ namespace Web.Tests
             MemberListSettings oSettings = Member.FindByEmail("reader@lists.test").GetSubsriptionSettings().Single();
             Assert.Equal(SubscribeMethod.Direct, oSettings.SubscriptionMethod);
             Assert.Equal(ListPermission.NeverModerated, oSettings.Permission);
+            oGuest.Get("Subscribe.aspx?Send=OK&Email=reader@163.test&NoMailList=&List1=On&List1Email=post@lists.test&DoneOK=/index.html%3Fok&DoneError=/index.html%3Ferr");
+            Assert.Equal("index.html?ok", oGuest.Page);
 
             oAdmin.Post("Mailer.aspx", "MailTo", "post@lists.test", "Subject", "Web post", "Text", "Posted on the Mailer page", "Save", "Send");
             Assert.NotNull(EngineRun.Sink.WaitFor("reader@lists.test", "Posted on the Mailer page"));
+            oAdmin.Post("Mailer.aspx", "MailTo", "nowhere@lists.test, post@lists.test", "Subject", "Web post", "Text", "Sent to two addresses", "Save", "Send");
+            Assert.NotNull(EngineRun.Sink.WaitFor("reader@lists.test", "Sent to two addresses"));
         }
 
         [Fact]
