@@ -170,8 +170,8 @@ namespace Belririo.AML.Engine
 									oMethod.Method = Methods.FIFO;
 									if (!System.DBNull.Value.Equals(oRow["objectsToCache"]))
 									{
-										// The count read from the XML is converted
-										// to int; the queue has room for one extra.
+										// The count read from the XML is converted to int; the
+										// queue has room for one extra.
 										oMethod.Arguments = new object[] {Convert.ToInt32(oRow["objectsToCache"]), new Queue(Convert.ToInt32(oRow["objectsToCache"]) + 1)};
 									}
 									else if (MethodParams.Defaults.Method != Methods.FIFO)
@@ -213,16 +213,13 @@ namespace Belririo.AML.Engine
 			Hashtable oCachedObjects = null;
 			try
 			{
+				// The outer lock is held for the whole add and taken before the table's own
+				// lock, so the locks are always taken in the same order.
 				Monitor.Enter(m_oCachedObjects);
 				bGlobalLocked = true;
-				lock (m_oCachedObjects)
+				if ((oCachedObjects = m_oCachedObjects[this.TableID] as Hashtable) == null)
 				{
-					// The outer lock is held for the whole add and taken before the table's own
-					// lock, so the locks are always taken in the same order.
-					if ((oCachedObjects = m_oCachedObjects[this.TableID] as Hashtable) == null)
-					{
-						m_oCachedObjects[this.TableID] = oCachedObjects = new Hashtable();
-					}
+					m_oCachedObjects[this.TableID] = oCachedObjects = new Hashtable();
 				}
 				Monitor.Enter(oCachedObjects);
 				bLocked = true;

@@ -63,11 +63,8 @@ namespace Belririo.AML.Web
 				} 
 			}
 
-			if (RemoteController.Remote.AML.Admin.ID != Global.AuthenticatedUser( this.Context ).ID
-				&& m.MainEmailAddress != Global.AuthenticatedUser( this.Context ).MainEmailAddress)
-			{
+			if (m.Equals(Global.AuthenticatedUser(this.Context)) == false && Global.AuthenticatedUser(this.Context).Equals(RemoteController.Remote.AML.Admin) == false)
 				Response.Redirect("AuthorizationFailed.aspx",true);
-			}
 
 			MN =  m.FullName;
 			Header1.MemberEmail = m.MainEmailAddress;

@@ -315,17 +315,8 @@ namespace Belririo.AML.Web
 				return;
 			}
 			System.Net.IPAddress OutgoingIP = null;
-			if(Tools.IsEmpty(this.SMTPIPToUse.Text) == false)
-			{
-				try
-				{
-					OutgoingIP = System.Net.IPAddress.Parse(this.SMTPIPToUse.Text);
-				}
-				catch(FormatException)
-				{
-					return;
-				}
-			}
+			if(Tools.IsEmpty(this.SMTPIPToUse.Text) == false && System.Net.IPAddress.TryParse(this.SMTPIPToUse.Text, out OutgoingIP) == false)
+				return;
 			RemoteController.Remote.AML.MailFromAddress				= this.MainEmailAddress.Text;
 			RemoteController.Remote.AML.DisplayEmailName			= this.DisplayEmailName.Text;
 			try

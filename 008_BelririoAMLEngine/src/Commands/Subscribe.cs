@@ -31,7 +31,7 @@ namespace Belririo.AML.Engine.Commands
             eRequiredMethod = AuthenticationMethod.None;
             for (int i = 0; i < Lists.Length; i++)
             {
-                if (((Lists[i].AllowToSubscribe == List.AllowToCommand.Supervisor) && (aPositions[i] < ListMembersHierarchy.Supervisor))
+                if ((Lists[i].AllowToSubscribe == List.AllowToCommand.Supervisor)
                     || ((Lists[i].AllowToSubscribe == List.AllowToCommand.Moderators) && (aPositions[i] < ListMembersHierarchy.Moderator)))
                 {
                     if (aPositions[i] < ListMembersHierarchy.Supervisor)
