@@ -16,7 +16,7 @@ namespace Belririo.AML.TrayServiceController
 {
 	/// <summary>
 	/// Tray utility: the context menu owns the NotifyIcon and refreshes service state once a second
-	/// from a thread-pool timer.
+	/// from a timer on the UI thread.
 	/// </summary>
 	public class TrayMenu : ContextMenu
 	{
@@ -37,7 +37,7 @@ namespace Belririo.AML.TrayServiceController
 		private MenuItem	menuItemOnReboot;
 		private MenuItem	menuItemOnStartUp;
 		private MenuItem	menuItemExit;
-		private System.Threading.Timer m_oTimer = null;
+		private System.Windows.Forms.Timer m_oTimer = null;
 
 		private static string m_strInstallerPath=System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory()+ "InstallUtil.exe";
 		private static Hashtable Cache = new Hashtable();
@@ -46,9 +46,14 @@ namespace Belririo.AML.TrayServiceController
 		{
 			InitSystem();
 			InitializeComponent();
-			// Due time 0 runs the first refresh immediately, so the icon reflects service state
-			// before the menu is first opened.
-			m_oTimer = new System.Threading.Timer(new System.Threading.TimerCallback(Update), null, 0, 1000);
+			// The first refresh runs now, so the icon reflects service state before the menu is
+			// first opened. The timer ticks on this thread's message loop, the one thread that
+			// touches the icon, the menu items and the bitmap cache.
+			Update();
+			m_oTimer = new System.Windows.Forms.Timer();
+			m_oTimer.Interval = 1000;
+			m_oTimer.Tick += new EventHandler(Update);
+			m_oTimer.Start();
 		}
 
 
@@ -265,9 +270,9 @@ namespace Belririo.AML.TrayServiceController
 		}
 
 		/// <summary>
-		/// Timer callback signature adapter; runs on a thread-pool thread, not the UI thread.
+		/// Timer tick signature adapter; runs on the UI thread.
 		/// </summary>
-		private void Update(object state)
+		private void Update(object sender, EventArgs e)
 		{
 			Update();
 		}

@@ -545,10 +545,9 @@ namespace Catonet
 		{
 			if( m_debugOn )
 				TTrace("::SendResponseFromMemory");
-			// The length passed to the host comes from the array bounds, UBound minus LBound plus
-			// one, not from the length argument. For an array of 10 bytes that is 9 - 0 + 1 = 10.
+			// The runtime's buffer may be longer than the data in it: only length bytes are sent.
 			m_response.GetType().InvokeMember("WriteEx", BindingFlags.
-				InvokeMethod, null, m_response, new object[] {data, (Information.UBound(data, 1) - Information.LBound(data, 1) + 1)});
+				InvokeMethod, null, m_response, new object[] {data, length});
 		}
 
 		public override bool IsClientConnected()

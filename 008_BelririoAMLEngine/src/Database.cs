@@ -345,9 +345,6 @@ namespace Belririo.AML.Engine
 				oFields.add("MesgAuxB03",			'C',	1,		0);
 				oFields.add("MesgAuxB04",			'C',	1,		0);
 				oFields.add("MesgAuxB05",			'C',	1,		0);
-				oFields.add("MesgAuxI01",			'I',	0,		0);
-				oFields.add("MesgAuxI02",			'I',	0,		0);
-				oFields.add("MesgAuxI03",			'I',	0,		0);
 				oFields.add("MesgAuxD01",			'T',	0,		0);
 				oFields.add("MesgAuxD02",			'T',	0,		0);
 				oFields.add("MesgAuxM01",			'X',	0,		0);
@@ -1645,7 +1642,7 @@ namespace Belririo.AML.Engine
 			int nRes = oTable.seek(nUID);
 			while(nRes == 0)
 			{
-				if(strUsedEmail.Equals(oEmail.str()))
+				if(strUsedEmail.Equals(oEmail.str().ToLower()))
 				{
 					//this email was sent to
 					oTable.lockAll();
@@ -1794,7 +1791,7 @@ namespace Belririo.AML.Engine
                         if (oID.getInt() > 0)
                         {
                             oMembers.Add(TransformMemberHash(ReadRecord(oTable)));
-                            if (nCounter++ >= nCount)
+                            if (++nCounter >= nCount)
                             {
                                 return oMembers;
                             }
@@ -2095,7 +2092,7 @@ namespace Belririo.AML.Engine
 				int nRes = 0;
 				while(nRes == 0)
 				{
-					if(oField.getInt() == nUID)
+					if(oField.getInt() == nMergedMember)
 					{
 						oTable.deleteRec();
 						bSchanged = true;
@@ -3150,7 +3147,7 @@ namespace Belririo.AML.Engine
 						if(oID.getInt() > 0)
 						{
 							oRes.Add(TransformListHash(ReadRecord(oTable)));
-							if(nCounter++ >= nCount)
+							if(++nCounter >= nCount)
 							{
 								return oRes;
 							}
@@ -3198,7 +3195,13 @@ namespace Belririo.AML.Engine
             oTable.open(ref oCodeBase, TableNames[(int)Tables.List]);
             try
             {
-                return oTable.recCount() - 1;
+                int nCount = 0;
+                CodeBase.Field4 oID = new CodeBase.Field4(oTable, "ID");
+                CodeBase.Field4 oPublic = new CodeBase.Field4(oTable, "Public");
+                for (int nRes = oTable.top(); nRes == 0; nRes = oTable.skip())
+                    if ((oID.getInt() > 0) && (oPublic.getInt() == 1))
+                        nCount++;
+                return nCount;
             }
             finally
             {
@@ -3259,7 +3262,7 @@ namespace Belririo.AML.Engine
                         {
                             if (nCount-- <= 0)
                             {
-                                return oRes;
+                                break;
                             }
 
                             oRes.Add(TransformListHash(ReadRecord(oTable)));
@@ -3457,6 +3460,7 @@ namespace Belririo.AML.Engine
 				oParams = GetMemberListSettingsInfo(nListID, 0);
 				if(oParams == null)
 					oParams = CreateMemberListSettings(nListID, 0);
+				oParams["SUBSCRIBED"] = DateTime.Now;
 			}
 			else
 			{
@@ -4320,8 +4324,10 @@ namespace Belririo.AML.Engine
 					oTable.lockEnforce	= 1;
 
                     // The handle is stored only after it is fully configured, so other code on
-                    // this thread never sees a half-set-up engine.
-                    m_oCodeBases[Thread.CurrentThread.GetHashCode()] = oTable;
+                    // this thread never sees a half-set-up engine. A Hashtable takes many readers but
+                    // one writer at a time, so threads starting together store their handles in turn.
+                    lock (m_oCodeBases)
+                        m_oCodeBases[Thread.CurrentThread.GetHashCode()] = oTable;
                 }
                 return oTable;
             }

@@ -62,7 +62,7 @@
 </td></tr>
 <tr><td>Errors POP3 user:</td><td><asp:TextBox id="ErrorsPOP3User" runat="server" /><bel:ConditionalPlaceHolder id="Help12b" runat="server"><div class="help">Login of that account.</div></bel:ConditionalPlaceHolder>
 </td></tr>
-<tr><td>Errors POP3 password:</td><td><asp:TextBox id="ErrorsPOP3Pass" runat="server" TextMode="Password" /><bel:ConditionalPlaceHolder id="Help13" runat="server"><div class="help">Password of that account.</div></bel:ConditionalPlaceHolder>
+<tr><td>Errors POP3 password:</td><td><asp:TextBox id="ErrorsPOP3Pass" runat="server" TextMode="Password" /><bel:ConditionalPlaceHolder id="Help13" runat="server"><div class="help">Left empty, the password stays as it is.</div></bel:ConditionalPlaceHolder>
 </td></tr>
 <tr><td>From:</td><td><asp:RadioButtonList id="FromField" runat="server">
 	<asp:ListItem>The list</asp:ListItem>
@@ -74,6 +74,7 @@
 <tr><td>Reply to:</td><td><asp:RadioButtonList id="ReplyToField" runat="server">
 	<asp:ListItem>The list</asp:ListItem>
 	<asp:ListItem>Not set</asp:ListItem>
+	<asp:ListItem>The sender</asp:ListItem>
 </asp:RadioButtonList>
 <bel:ConditionalPlaceHolder id="Help15" runat="server"><div class="help">The Reply-To: field of the mails the list sends.</div></bel:ConditionalPlaceHolder>
 </td></tr>

@@ -218,7 +218,7 @@ namespace Belririo.AML.Web
                     {
                         case List.ReplyToFields.List: ReplyToField.SelectedIndex = 0;
                             break;
-                        case List.ReplyToFields.Sender: ReplyToField.SelectedIndex = 1;
+                        case List.ReplyToFields.Sender: ReplyToField.SelectedIndex = 2;
                             break;
                         case List.ReplyToFields.NotSet: ReplyToField.SelectedIndex = 1;
                             break;                       
@@ -432,6 +432,13 @@ namespace Belririo.AML.Web
 					list.SetPOP3(POP3Host.Text, POP3User.Text, pop3Pass);
 				}
 
+				Belririo.POP3.Client.POP3Structure errorsPOP3 = list.ErrorsPOP3;
+				errorsPOP3.Server = ErrorsPOP3Host.Text;
+				errorsPOP3.Login = ErrorsPOP3User.Text;
+				if (ErrorsPOP3Pass.Text.Length > 0)
+					errorsPOP3.Password = ErrorsPOP3Pass.Text;
+				list.ErrorsPOP3 = errorsPOP3;
+
 
 				index = FromField.SelectedIndex;
 				switch(index)
@@ -454,6 +461,8 @@ namespace Belririo.AML.Web
 					case 0: list.ReplyToField = List.ReplyToFields.List;
 					    break;
                     case 1: list.ReplyToField = List.ReplyToFields.NotSet;
+					    break;
+                    case 2: list.ReplyToField = List.ReplyToFields.Sender;
 					    break;
 				}
 

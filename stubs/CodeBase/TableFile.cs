@@ -242,6 +242,12 @@ namespace CodeBase
 			lock(s_oTables)
 			{
 				TableFile oTable = new TableFile(strFull);
+				// A new table may name a field only once.
+				if(aFields.Exists(oDef => aFields.FindAll(o => String.Equals(o.m_strName, oDef.m_strName, StringComparison.OrdinalIgnoreCase)).Count > 1))
+				{
+					nRes = Code4.e4fieldName;
+					return null;
+				}
 				try
 				{
 					oTable.Define(aFields, aTags);

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using Belririo.AML.Engine;
+using Belririo.AML.Engine.Templates;
 using Tests.Shared;
 using Xunit;
 
@@ -24,6 +25,75 @@ namespace Engine.Tests
             Assert.Equal(nMember, (int)oDatabase.FindMemberByEmail("reader@mail.test")["ID"]);
             Assert.Null(oDatabase.FindMemberByEmail("nobody@mail.test"));
             oDatabase.Dispose();
+        }
+
+        static Database NewDatabase()
+        {
+            string strData = Path.Combine(Path.GetTempPath(), "aml-" + Guid.NewGuid().ToString("N"), "Data");
+            Directory.CreateDirectory(strData);
+            return new Database(strData);
+        }
+
+        [Fact]
+        public void PagesHoldTheAskedCountAndOnlyPublicListsAreCounted()
+        {
+            Database oDatabase = NewDatabase();
+            for (int i = 0; i < 5; i++)
+            {
+                oDatabase.CreateMember("reader" + i + "@mail.test", "Reader");
+                int nList = (int)oDatabase.CreateList("news" + i + "@lists.test")["ID"];
+                oDatabase.ChangeMember(Tables.List, nList, "Public", i < 3 ? "1" : "0");
+            }
+            Assert.Equal(2, oDatabase.GetMembers(0, 2).Count);
+            Assert.Equal(2, oDatabase.GetLists(0, 2).Count);
+            Assert.Equal(2, oDatabase.GetPublicLists(0, 2).Count);
+            Assert.Equal(3, oDatabase.CountPublicLists());
+            oDatabase.Dispose();
+        }
+
+        [Fact]
+        public void MergeDeliveryResultsAndNewSubscriptionsKeepTheirMembersData()
+        {
+            Database oDatabase = NewDatabase();
+            int nKept = (int)oDatabase.CreateMember("Kept@Mail.test", "Kept")["ID"];
+            int nMerged = (int)oDatabase.CreateMember("merged@mail.test", "Merged")["ID"];
+            int nKeptGrouping = (int)oDatabase.CreateGrouping()["ID"], nMergedGrouping = (int)oDatabase.CreateGrouping()["ID"];
+            oDatabase.ChangeMember(Tables.Grouping, nKeptGrouping, "Recipient", nKept);
+            oDatabase.ChangeMember(Tables.Grouping, nMergedGrouping, "Recipient", nMerged);
+            oDatabase.MergeMemberMessages(nKept, nMerged);
+            Assert.NotNull(oDatabase.GetGroupingInfo(nKeptGrouping));
+            Assert.Null(oDatabase.GetGroupingInfo(nMergedGrouping));
+
+            // A failed delivery counts against the address whatever the case it was stored in.
+            Assert.True(oDatabase.SendingEmailResult(nKept, "Kept@Mail.test", false));
+            Assert.Equal(1, (int)((Hashtable)oDatabase.GetMembersEmails(nKept)[0])["FAILURES"]);
+
+            // A subscription is dated when it is made, not when the list's default settings were.
+            int nList = (int)oDatabase.CreateList("news@lists.test")["ID"];
+            oDatabase.CreateMemberListSettings(nList, 0);
+            oDatabase.ChangeMember(Tables.MemberListSettings, nList.ToString().PadLeft(10) + "0".PadLeft(10), "Subscribed", new DateTime(2001, 1, 1));
+            Assert.True((DateTime)oDatabase.CreateMemberListSettings(nList, nKept)["SUBSCRIBED"] > DateTime.Now.AddHours(-1));
+            oDatabase.Dispose();
+        }
+
+        [Fact]
+        public void SetSubjectTakesItsBlockOrElseItsValue()
+        {
+            string strFile = Path.Combine(Template.TemplateFolder, "SetSubject-" + Guid.NewGuid().ToString("N") + ".html");
+            File.WriteAllText(strFile, "=AML=SetSubject==For =AML=ToAddr/==.=AML=/SetSubject==Body =AML=SetSubject/==");
+            try
+            {
+                Hashtable oContext = new Hashtable();
+                oContext["Subject"] = "System report";
+                oContext["RecipientEmail"] = "reader@mail.test";
+                string strBody = Template.GetTemplate(Path.GetFileName(strFile)).Process(oContext);
+                Assert.Equal("For reader@mail.test.", oContext["Subject"]);
+                Assert.StartsWith("Body  The element 'SetSubject' doesnot contain value", strBody);
+            }
+            finally
+            {
+                File.Delete(strFile);
+            }
         }
 
         [Fact]

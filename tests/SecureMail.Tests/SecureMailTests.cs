@@ -129,6 +129,15 @@ namespace SecureMail.Tests
         }
 
         [Fact]
+        public void CertificateRemovedFromStorageIsNoLongerTrusted()
+        {
+            X509Certificate oCert = X509Certificate.CreateFromCertFile(Path.Combine(s_strDir, "other.pem"));
+            oCert.bTrusted = true;
+            CertificateStorage.GetCertificateStorage().RemoveCertificateFromStorage(oCert);
+            Assert.False(oCert.bTrusted);
+        }
+
+        [Fact]
         public void OpenSSLErrorsReachTheirResults()
         {
             SMIME oSMIME = new SMIME();

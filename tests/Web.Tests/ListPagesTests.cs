@@ -22,7 +22,8 @@ namespace Web.Tests
         public void ListIsCreatedSetUpListedAndDeleted()
         {
             Client oAdmin = Admin();
-            oAdmin.Post("ListSettings.aspx", "EmailAddress", "made@lists.test", "Name", "Made here", "FromField", "The server", "Signing", "Always", "Save", "Save");
+            oAdmin.Post("ListSettings.aspx", "EmailAddress", "made@lists.test", "Name", "Made here", "FromField", "The server", "Signing", "Always",
+                "ReplyToField", "The sender", "ErrorsPOP3Host", "pop.lists.test", "ErrorsPOP3User", "bounces", "ErrorsPOP3Pass", "secret", "Save", "Save");
             Assert.StartsWith("ListSubscriptionSettings.aspx?ID=", oAdmin.Page);
             string strID = oAdmin.Page.Split('=')[1];
             oAdmin.Submit(null, "AllowToSubscribe", "Anybody", "CanPost", "Moderators", "Save", "Save");
@@ -33,6 +34,10 @@ namespace Web.Tests
             oAdmin.Get("ListSettings.aspx?ID=" + strID);
             Assert.Contains("value=\"The server\" checked=\"checked\"", oAdmin.Body);
             Assert.Contains("value=\"Always\" checked=\"checked\"", oAdmin.Body);
+            // Saved unchanged, the page keeps what it shows and the password it does not show.
+            oAdmin.Submit(null, "Save", "Save");
+            Assert.Equal(List.ReplyToFields.Sender, oList.ReplyToField);
+            Assert.Equal("pop.lists.test bounces secret", oList.ErrorsPOP3.Server + " " + oList.ErrorsPOP3.Login + " " + oList.ErrorsPOP3.Password);
 
             Assert.Contains("made@lists.test", oAdmin.Get("Lists.aspx"));
             Assert.Contains("Made here", oAdmin.Get("ListInfo.aspx?ID=" + strID));

@@ -15,13 +15,6 @@ namespace Belririo.AML.Engine.Templates
 		{
 			if (SubElements.Count > 0)
 			{
-				// With sub-elements a value attribute must still be present, though the subject
-				// comes from the sub-elements' output.
-				if (this["value"] == null)
-				{
-					oOutput.Append(" The element '" + Name + "' doesnot contain value of the subject.");
-					return;
-				}
 				StringBuilder oValueOutput = new StringBuilder();
 				// Output of the sub-elements goes into a separate buffer and never into the mail
 				// text.
@@ -30,6 +23,12 @@ namespace Belririo.AML.Engine.Templates
 			}
 			else
 			{
+				// Without sub-elements the subject is the value attribute, which must be present.
+				if (this["value"] == null)
+				{
+					oOutput.Append(" The element '" + Name + "' doesnot contain value of the subject.");
+					return;
+				}
 				oContext["Subject"] = this["value"];
 			}
 		}

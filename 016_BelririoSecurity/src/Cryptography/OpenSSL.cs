@@ -100,11 +100,13 @@ namespace Belririo.Security.Cryptography
 
 		/// <summary>
 		/// All three streams are redirected, so callers must drain both output streams before
-		/// reading ExitCode.
+		/// reading ExitCode. A key password reaches openssl in the variable KEY_PASSWORD
+		/// (-passin env:KEY_PASSWORD), never on the command line, which other users can list.
 		/// </summary>
-		static public Process StartOpenSSL(String strParameters)
+		static public Process StartOpenSSL(String strParameters, String strPassword = null)
 		{
 			ProcessStartInfo oInfo = new ProcessStartInfo(OpenSSL.OPENSSL_EXE, strParameters);
+			oInfo.EnvironmentVariables["KEY_PASSWORD"] = strPassword ?? "";
 			oInfo.RedirectStandardInput = true;
 			oInfo.RedirectStandardOutput = true;
 			oInfo.RedirectStandardError = true;
@@ -422,7 +424,7 @@ namespace Belririo.Security.Cryptography
 			if (((ICertificateStorage)this).IsStoredCertificate(oCert))
 				File.Delete(STORED_CERTS_DIR + Path.DirectorySeparatorChar + oCert.strCertificateID);
 
-			if(!((ICertificateStorage)this).IsTrustedCertificate(oCert))
+			if(((ICertificateStorage)this).IsTrustedCertificate(oCert))
 				((ICertificateStorage)this).RemoveCertificateFromTrustedStore(oCert);
 		}
 
@@ -557,7 +559,8 @@ namespace Belririo.Security.Cryptography
 				{
 					lock (m_oReadLocker)
 					{
-						strCRL = File.OpenText(STORED_CRLS_DIR + Path.DirectorySeparatorChar + strURI.GetHashCode()).ReadToEnd();
+						using (StreamReader stmCRL = File.OpenText(STORED_CRLS_DIR + Path.DirectorySeparatorChar + strURI.GetHashCode()))
+							strCRL = stmCRL.ReadToEnd();
 						break;
 					}
 				}

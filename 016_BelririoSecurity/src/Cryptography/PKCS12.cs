@@ -31,9 +31,9 @@ namespace Belririo.Security.Cryptography
 			m_bOwnFiles = true;
 
 			// openssl gets the path with this system's separators (callers build paths with backslashes).
-			string strIn = "pkcs12 -in \"" + strPFXFile.Replace('\\', Path.DirectorySeparatorChar) + "\" -passin pass:\"" + strPassword + "\"";
-			string strCert = RunOpenSSL(strIn + " -clcerts -nokeys", strPFXFile);
-			string strKey = RunOpenSSL(strIn + " -nocerts " + (String.IsNullOrEmpty(strPassword) ? "-nodes" : "-passout pass:\"" + strPassword + "\""), strPFXFile);
+			string strIn = "pkcs12 -in \"" + strPFXFile.Replace('\\', Path.DirectorySeparatorChar) + "\" -passin env:KEY_PASSWORD";
+			string strCert = RunOpenSSL(strIn + " -clcerts -nokeys", strPFXFile, strPassword);
+			string strKey = RunOpenSSL(strIn + " -nocerts " + (String.IsNullOrEmpty(strPassword) ? "-nodes" : "-passout env:KEY_PASSWORD"), strPFXFile, strPassword);
 
 			// Only the PEM blocks are written: readers of these files expect the BEGIN line first,
 			// not the "Bag Attributes" lines openssl prints before it.
@@ -71,7 +71,7 @@ namespace Belririo.Security.Cryptography
 			if (!File.Exists(m_strKeyFileName))
 				throw new PrivateKeyNotFoundException(m_strKeyFileName);
 
-			string strKeyPublic = RunOpenSSL("pkey -in \"" + m_strKeyFileName + "\" -passin pass:\"" + m_strPassword + "\" -pubout", m_strKeyFileName);
+			string strKeyPublic = RunOpenSSL("pkey -in \"" + m_strKeyFileName + "\" -passin env:KEY_PASSWORD -pubout", m_strKeyFileName, m_strPassword);
 			string strCertPublic = RunOpenSSL("x509 -in \"" + m_strCertificateFileName + "\" -noout -pubkey", m_strCertificateFileName);
 			if (!strKeyPublic.Replace("\r", "").Equals(strCertPublic.Replace("\r", "")))
 			{
@@ -86,9 +86,9 @@ namespace Belririo.Security.Cryptography
 		/// Runs openssl and returns what it printed. A failure that names a bad password is an
 		/// InvalidPasswordException, any other a StorageException.
 		/// </summary>
-		private static string RunOpenSSL(string strParameters, string strFile)
+		private static string RunOpenSSL(string strParameters, string strFile, string strPassword = null)
 		{
-			Process oOpenSSLProcess = OpenSSL.StartOpenSSL(strParameters);
+			Process oOpenSSLProcess = OpenSSL.StartOpenSSL(strParameters, strPassword);
 			oOpenSSLProcess.StandardInput.Close();
 			string strOut = oOpenSSLProcess.StandardOutput.ReadToEnd();
 			string strErr = oOpenSSLProcess.StandardError.ReadToEnd();

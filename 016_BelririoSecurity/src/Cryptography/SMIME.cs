@@ -98,8 +98,8 @@ namespace Belririo.Security.Cryptography
 
 			Process osslProcess = OpenSSL.StartOpenSSL(
 				"smime -sign -inkey \"" + EscapeArgument(strKeyFile) + "\" -signer \"" + EscapeArgument(strCertFile) + 
-				"\"" + strChain + " -passin pass:\"" + EscapeArgument(strKeyPassword) +
-				"\" -in \"" + strTmpMessageFile + "\""
+				"\"" + strChain + " -passin env:KEY_PASSWORD" +
+				" -in \"" + strTmpMessageFile + "\"", strKeyPassword
 				);
 			osslProcess.StandardInput.Flush();
 			osslProcess.StandardInput.Close();
@@ -216,8 +216,8 @@ namespace Belririo.Security.Cryptography
 
 			Process osslProcess = OpenSSL.StartOpenSSL(
 				"smime -sign -inkey \"" + EscapeArgument(KeyFile) + "\" -signer \"" + EscapeArgument(CertFile) +
-				"\"" + strChain + " -passin pass:\"" + EscapeArgument(KeyPassword) +
-				"\" -in \"" + strTmpMessageFile + "\" -out \"" + strTmpOutFile + "\"");
+				"\"" + strChain + " -passin env:KEY_PASSWORD" +
+				" -in \"" + strTmpMessageFile + "\" -out \"" + strTmpOutFile + "\"", KeyPassword);
 
 			osslProcess.StandardInput.Flush();
 			osslProcess.StandardInput.Close();
@@ -690,8 +690,7 @@ namespace Belririo.Security.Cryptography
 			Process osslProcess = OpenSSL.StartOpenSSL(
 				"smime -decrypt -recip \"" + EscapeArgument(strCertFile) +
 				"\" -inkey \"" + EscapeArgument(strKeyFile) +
-				"\" -passin pass:\"" + EscapeArgument(strKeyPassword) +
-				"\"");
+				"\" -passin env:KEY_PASSWORD", strKeyPassword);
 			
 			osslProcess.StandardInput.Write(strMessage);
 			osslProcess.StandardInput.Close();
@@ -776,8 +775,7 @@ namespace Belririo.Security.Cryptography
 			Process osslProcess = OpenSSL.StartOpenSSL(
 				"smime -decrypt -recip \"" + EscapeArgument(CertFile) +
 				"\" -inkey \"" + EscapeArgument(KeyFile) +
-				"\" -passin pass:\"" + EscapeArgument(KeyPassword) +
-				"\"");
+				"\" -passin env:KEY_PASSWORD", KeyPassword);
 			
 			osslProcess.StandardInput.BaseStream.Write(Message,0,Message.Length);
 			osslProcess.StandardInput.Close();
