@@ -3189,24 +3189,7 @@ namespace Belririo.AML.Engine
         /// <returns>Number of lists</returns>
         public int CountPublicLists()
         {
-            CodeBase.Code4 oCodeBase = CodeBase;
-            CodeBase.Data4 oTable = new CodeBase.Data4();
-
-            oTable.open(ref oCodeBase, TableNames[(int)Tables.List]);
-            try
-            {
-                int nCount = 0;
-                CodeBase.Field4 oID = new CodeBase.Field4(oTable, "ID");
-                CodeBase.Field4 oPublic = new CodeBase.Field4(oTable, "Public");
-                for (int nRes = oTable.top(); nRes == 0; nRes = oTable.skip())
-                    if ((oID.getInt() > 0) && (oPublic.getInt() == 1))
-                        nCount++;
-                return nCount;
-            }
-            finally
-            {
-                oTable.close();
-            }
+            return GetPublicLists().Count;
         }
 
         public ArrayList GetPublicLists()

@@ -243,7 +243,7 @@ namespace CodeBase
 			{
 				TableFile oTable = new TableFile(strFull);
 				// A new table may name a field only once.
-				if(aFields.Exists(oDef => aFields.FindAll(o => String.Equals(o.m_strName, oDef.m_strName, StringComparison.OrdinalIgnoreCase)).Count > 1))
+				if(new HashSet<string>(aFields.ConvertAll(oDef => oDef.m_strName), StringComparer.OrdinalIgnoreCase).Count < aFields.Count)
 				{
 					nRes = Code4.e4fieldName;
 					return null;

@@ -10,11 +10,17 @@ namespace Engine.Tests
 {
     public class EngineTests
     {
-        [Fact]
-        public void TablesKeepAListAndAMemberAcrossReopening()
+        static string NewDataFolder()
         {
             string strData = Path.Combine(Path.GetTempPath(), "aml-" + Guid.NewGuid().ToString("N"), "Data");
             Directory.CreateDirectory(strData);
+            return strData;
+        }
+
+        [Fact]
+        public void TablesKeepAListAndAMemberAcrossReopening()
+        {
+            string strData = NewDataFolder();
             Database oDatabase = new Database(strData);
             int nList = (int)oDatabase.CreateList("news@lists.test")["ID"];
             int nMember = (int)oDatabase.CreateMember("reader@mail.test", "Reader")["ID"];
@@ -27,17 +33,10 @@ namespace Engine.Tests
             oDatabase.Dispose();
         }
 
-        static Database NewDatabase()
-        {
-            string strData = Path.Combine(Path.GetTempPath(), "aml-" + Guid.NewGuid().ToString("N"), "Data");
-            Directory.CreateDirectory(strData);
-            return new Database(strData);
-        }
-
         [Fact]
         public void PagesHoldTheAskedCountAndOnlyPublicListsAreCounted()
         {
-            Database oDatabase = NewDatabase();
+            Database oDatabase = new Database(NewDataFolder());
             for (int i = 0; i < 5; i++)
             {
                 oDatabase.CreateMember("reader" + i + "@mail.test", "Reader");
@@ -54,7 +53,7 @@ namespace Engine.Tests
         [Fact]
         public void MergeDeliveryResultsAndNewSubscriptionsKeepTheirMembersData()
         {
-            Database oDatabase = NewDatabase();
+            Database oDatabase = new Database(NewDataFolder());
             int nKept = (int)oDatabase.CreateMember("Kept@Mail.test", "Kept")["ID"];
             int nMerged = (int)oDatabase.CreateMember("merged@mail.test", "Merged")["ID"];
             int nKeptGrouping = (int)oDatabase.CreateGrouping()["ID"], nMergedGrouping = (int)oDatabase.CreateGrouping()["ID"];
